@@ -1,0 +1,43 @@
+namespace Galtenor.Engine.CogTasks.Tools
+{
+    using System;
+    using System.Collections.Generic;
+    using UnityEngine;
+
+    public static class DefaultDifficultyAdapter
+    {
+        /// <summary>
+        /// Scales each normalized value of the task by a random 0.8 to 1.2 and then by factor; the
+        /// result is clamped to [0,1] by the view.
+        /// </summary>
+        private static void AddNoise(CogTaskKind kind, ParamsVector prms, double factor)
+        {
+            IEnumerable<ParamDefinition> enumerable = KnownParams.ByKind(kind);
+            foreach (ParamDefinition definition in enumerable)
+            {
+                double num = prms.Normalized[definition];
+                double num2 = num * UnityEngine.Random.Range((float) 0.8f, (float) 1.2f);
+                prms.Normalized[definition] = num2 * factor;
+            }
+        }
+
+        public static CogTaskSessionInput GenerateDifficulties(CogTaskKind kind, IList<CogTaskSession> sessions, ParamsVector difficultyParams)
+        {
+            // With no sessions the parameters are returned unchanged.
+            if (sessions.Count == 1)
+            {
+                AddNoise(kind, difficultyParams, 1.0);
+            }
+            else if (sessions.Count >= 2)
+            {
+                CogTaskSession session = sessions[sessions.Count - 2];
+                CogTaskSession session2 = sessions[sessions.Count - 1];
+                // The ratio of the last two scores; 0.6 after 0.5 raises difficulty by 1.2 times.
+                // A previous score of 0 gives an infinite or NaN factor.
+                double factor = session2.Score / session.Score;
+                AddNoise(kind, difficultyParams, factor);
+            }
+            return new CogTaskSessionInput { difficultyParams = difficultyParams, additionalParams = null };
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace Galtenor.Engine.Purchases
+{
+    public class PurchasesAnalytics
+    {
+        public PurchasesAnalytics(PurchasesManager purchasesManager)
+        {
+
+        }
+
+		private static readonly int[] s_ReportThreshold = { 200, 500, 1000, 5000, 10000, 50000, 100000, 200000, 500000, 1000000 };
+
+
+        public void TakeCategorizedIncome(string incomeCategory, int incomeMoneyAmount, int prevMoney, int newMoney)
+		{
+			foreach (var tr in s_ReportThreshold) 
+            {
+				if (prevMoney < tr && newMoney >= tr) 
+                {
+					Galtenor.Analytics.Logger.ReportEvent(incomeCategory, "IncomeThreshold", tr.ToString());
+				}
+			}
+			Galtenor.Analytics.Logger.ReportEvent("Money", "Cogbits.Income", incomeCategory, incomeMoneyAmount);
+		}
+    }
+}

@@ -1,0 +1,16 @@
+using Galtenor.Engine.Audio;
+using UnityEngine;
+
+namespace Galtenor.Metagames.Spaceship
+{
+    public class SpaceshipAudioExecutor : BaseAudioExecutor
+    {
+        protected override BaseAudioController FindController()
+        {
+            // FindObjectOfType searches all loaded objects and returns null when no controller is
+            // active.
+            var controller = FindObjectOfType<SpaceshipAudioController>();
+            return controller;
+        }
+    }
+}
