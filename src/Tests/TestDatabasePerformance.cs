@@ -18,14 +18,14 @@ namespace Tests
     {
         private class TestModel
         {
-            [SQLite4Unity3d.PrimaryKey, SQLite4Unity3d.AutoIncrement]
+            [PrimaryKey, AutoIncrement]
             public int Id { get; set; }
             public string Data { get; set; }
         }
 
         private class JournalMode
         {
-            [SQLite4Unity3d.Column("journal_mode")]
+            [Column("journal_mode")]
             public string Value { get; set; }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Galtenor.Engine.Input;
-using DarkTonic.MasterAudio;
 
 namespace Galtenor.TitleScreen
 {

@@ -4,7 +4,7 @@ using VRPlatform;
 using Debug = Galtenor.Engine.Log.GaltenorDebug;
 
 namespace Galtenor.Engine.Account {
-    [SQLite4Unity3d.Table("users")]
+    [Table("users")]
     public class User {
 
         private VRPlatform.User platformUser;
@@ -23,7 +23,7 @@ namespace Galtenor.Engine.Account {
             AssignLocalUniqueId();
         }
 
-        [SQLite4Unity3d.PrimaryKey]
+        [PrimaryKey]
         public int Id {
             get { return id; }
             set {
@@ -36,13 +36,13 @@ namespace Galtenor.Engine.Account {
 
         public string Name { get; set; }
 
-        [SQLite4Unity3d.Column("PlatformUser")]	// to avoid conflict with the property PlatformUser
+        [Column("PlatformUser")]	// to avoid conflict with the property PlatformUser
         public string PlatformUserStr {
             get { return platformUser != null ? platformUser.Serialize() : null; }
             set { platformUser = value != null ? VRPlatform.User.Deserialize(value) : null; }
         }
 
-        [SQLite4Unity3d.Ignore]
+        [Ignore]
         public VRPlatform.User PlatformUser {
             get { return platformUser; }
             set { platformUser = value; }

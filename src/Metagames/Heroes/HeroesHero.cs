@@ -1,7 +1,6 @@
 using Galtenor.Engine.Audio;
 using Galtenor.Extensions;
 using Galtenor.Tools;
-using PathologicalGames;
 using UnityEngine;
 
 namespace Galtenor.Metagames.Heroes {

@@ -1,7 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Core.Easing;
-using DG.Tweening.Plugins.Options;
 using Galtenor.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
