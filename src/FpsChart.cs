@@ -217,10 +217,10 @@ public class FpsChart: MonoBehaviour
         if (drawIn3d)
         {
             GL.PushMatrix();
-            var h = Translate3dMatrix();
+            var m = Translate3dMatrix();
             if (alwaysInFront)
-                h = myTransform.localToWorldMatrix*h;
-           GL.MultMatrix(h);
+                m = myTransform.localToWorldMatrix*m;
+           GL.MultMatrix(m);
 
 
             // Centres the chart on the 3D anchor.

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 
-namespace Galtenor.Engine {
-    public static class Debug {
+namespace Galtenor.Engine.Log {
+    public static class GaltenorDebug {
         /// <summary>
         /// Calls to these methods, argument evaluation included, are removed at compile time unless
         /// GALTENOR_ENABLE_LOGGING is defined for the calling assembly.

@@ -133,25 +133,4 @@ namespace Galtenor.Engine
 			public IEnumerable<string> Tags { get { return tags; } }
 		}
 	}
-	[Obsolete]
-	public enum GaltenorPlatform
-	{
-		Unknown,
-		AndroidDaydream,
-		AndroidGear,
-	}
-	[Obsolete]
-	public enum GaltenorDevice
-	{
-		Unknown,
-		Daydream,
-		GearVR
-	}
-	[Obsolete]
-	public enum GaltenorInputType
-	{
-		Unknown,
-		DaydreamController,
-		GearVRController
-	}
 }

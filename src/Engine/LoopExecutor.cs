@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Debug = Galtenor.Engine.Debug;
+using Debug = Galtenor.Engine.Log.GaltenorDebug;
 
 namespace Galtenor.Engine {
 	namespace Tools {

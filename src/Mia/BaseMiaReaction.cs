@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Galtenor.Engine.Events;
+using Event = Galtenor.Engine.Events.Event;
 using UnityEngine;
 
 namespace Galtenor.Mia

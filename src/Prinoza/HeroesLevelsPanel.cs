@@ -3,8 +3,6 @@ using Galtenor.Engine.Input;
 using Galtenor.Metagames.Heroes;
 using UnityEngine;
 using Galtenor.Engine.Audio;
-using Galtenor.Metagames.Heroes.Serialization;
-using Galtenor.Game;
 
 namespace Galtenor.Prinoza
 {

@@ -1,7 +1,6 @@
 using Galtenor.Engine;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Metagames;
-using Galtenor.Engine.Metagames.Serialization;
 using Galtenor.Engine.Purchases;
 using Galtenor.Metagames.Heroes;
 using Galtenor.UI;

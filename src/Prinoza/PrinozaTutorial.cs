@@ -2,7 +2,6 @@ using Galtenor.Engine.Tutorials;
 using Galtenor.Tutorial;
 using System.Collections.Generic;
 using Galtenor.Engine.Events;
-using Galtenor.Engine.Tutorials.Storage;
 
 namespace Galtenor.Prinoza
 {

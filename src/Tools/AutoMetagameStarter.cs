@@ -17,7 +17,7 @@ namespace Galtenor.Tools
             // The base Awake must run first, because GaltenorEnvironment.Current is read right
             // after it.
             base.Awake();
-            if (kind != MetagameKind.None)
+            if (kind != MetagameKind.Unknown)
             {
                 var env = GaltenorEnvironment.Current;
 

@@ -1,5 +1,4 @@
 using System;
-using VRPlatform;
 
 using Debug = Galtenor.Engine.Log.GaltenorDebug;
 

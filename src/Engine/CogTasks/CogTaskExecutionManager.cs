@@ -1,7 +1,6 @@
 using Galtenor.Engine.Account;
 using Galtenor.Engine.Events;
 using Galtenor.Engine.Loader;
-using Galtenor.Engine.Logging;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.Tools;
 

@@ -1,8 +1,6 @@
 using System;
 
-using Galtenor.Engine.CogTasks.Inputs;
 using Galtenor.Engine.Database;
-using Galtenor.Engine.Logging;
 using Galtenor.Engine.Tools;
 
 using SQLite4Unity3d;

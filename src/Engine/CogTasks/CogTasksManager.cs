@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Galtenor.Engine.Events;
-using Galtenor.Engine.Logging;
 using Galtenor.Engine.Metagames;
 
 

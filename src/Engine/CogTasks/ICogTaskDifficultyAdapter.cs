@@ -9,7 +9,7 @@ namespace Galtenor.Engine.CogTasks
     public struct CogTaskSessionInput
     {
         public ParamsVector difficultyParams;
-        public Tools.ParamsDict<string> additionalParams;
+        public Galtenor.Engine.Tools.ParamsDict<string> additionalParams;
     }
 
     public struct CogTaskSessionOutput
@@ -27,7 +27,7 @@ namespace Galtenor.Engine.CogTasks
             IList<CogTaskSession> sessions,
             ParamsVector difficultyParams,
             ParamsMatrix dependencyMatrix,
-            Tools.ParamsDict<string> additionalParams
+            Galtenor.Engine.Tools.ParamsDict<string> additionalParams
         );
 
         /// <summary>

@@ -82,11 +82,11 @@ namespace Galtenor.Engine.Database
             // and research-report calls need these services.
             if (runServices) {
 
-                this.dbThreadedInserter = new DbThreadedInserter(database: this, sqc: sqc, dbLock: dbLock);
+                this.dbThreadedInserter = new DbThreadedInserter(database: this, sqc: sqc, dbLockObj: dbLock);
 
                 this.dbCounterImpl = new DbCounterImpl(database: this, sqc: sqc);
 
-                this.dbCtSessionsCache = new DbCogTaskSessionsCache(database: this, sqc: sqc, dbThreadedInserter: dbThreadedInserter, dbLock: dbLock);
+                this.dbCtSessionsCache = new DbCogTaskSessionsCache(database: this, sqc: sqc, dbThreadedInserter: dbThreadedInserter, dbLockObj: dbLock);
             }
         }
 
@@ -297,7 +297,7 @@ namespace Galtenor.Engine.Database
 		/// </summary>
 		/// <param name="kind">the cog task kind</param>
 		/// <param name="number">number of the last played cog task sessions</param>
-		public IList<CogTaskSession> SelectLastCogTaskSessions(CogTaskKind kind, int number)
+		public IList<CogTaskSession> SelectLastCogTaskSessions(CogTaskKind kind, int number = 0)
 		{
 			using (this.dbLock.Lock("SelectLastCogTaskSessions2"))
 			{
@@ -937,13 +937,13 @@ namespace Galtenor.Engine.Database
             {
                 LambdaExpression lambda = predExpr;
                 Expression pred = lambda.Body;
-                List<Object> args = new List<Object>();
+                List<object> args = new List<object>();
 
                 // CompileExpr is non-public, so it is reached through reflection. It fills args
                 // with the parameter values and returns an object whose CommandText is the WHERE
                 // clause. For dbq => dbq.QuestId == q.QuestId, the clause compares the QuestId
                 // column with a parameter, and args holds the value of q.QuestId.
-                object tl = compExprMethod.Invoke(tableQuery, new Object[] { pred, args });
+                object tl = compExprMethod.Invoke(tableQuery, new object[] { pred, args });
 
                 Type TqType = tl.GetType();
                 PropertyInfo TqProp = TqType.GetProperty("CommandText");

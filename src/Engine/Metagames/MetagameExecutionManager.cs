@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 using Galtenor.Metagames;
-using Galtenor.Scenes;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Engine.Events;
+using Event = Galtenor.Engine.Events.Event;
 using Galtenor.Engine.Account;
 using Galtenor.Engine.Audio;
 using Galtenor.Engine.CogTasks;

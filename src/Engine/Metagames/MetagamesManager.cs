@@ -5,7 +5,6 @@ using Galtenor.Engine;
 using Galtenor.Engine.Account;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.Events;
-using Galtenor.Scenes;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Audio;

@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Galtenor.Analytics;
-using Galtenor.Common;
 using Galtenor.Engine.Account;
 using Galtenor.Engine.Database;
-using Galtenor.Metagames.Retail;
 using Galtenor.Metagames.Spaceship;
-using Galtenor.Metagames.Spaceship.Equipment;
-using Galtenor.Metagames.Spaceship.Equipment.InappPurchases;
-using Galtenor.Metagames.Spaceship.Equipment.SlotGroupProviders;
-using Galtenor.Metagames.Spaceship.Equipment.SlotProviders;
 using Galtenor.Metagames.Spaceship.Quests;
 using SQLite4Unity3d;
 using Galtenor.Engine.Tools;
@@ -99,7 +93,7 @@ namespace Galtenor.Engine.Purchases
         private readonly Dictionary<string, List<PurchaseContainer>> purchasesByTags;
         private readonly Dictionary<string, int> incomesByCategory;
 
-        private readonly MoneyAmount ingameMoneyAmount;
+        private MoneyAmount ingameMoneyAmount;
 
         #endregion
 
@@ -182,7 +176,7 @@ namespace Galtenor.Engine.Purchases
             string itemId,
             MoneyAmount income,
             TransactionResultDelegate onTransactionResult,
-            object context)
+            object context = null)
         {
             return TakeIncome_int(incomeCategory, itemId, income, onTransactionResult, context);
         }

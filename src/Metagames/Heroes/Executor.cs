@@ -1,13 +1,13 @@
 using Galtenor.Engine;
 using Galtenor.Engine.Loader;
 using Galtenor.Engine.Events;
+using Event = Galtenor.Engine.Events.Event;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Audio;
 using Galtenor.Engine.Tutorials;
 using UnityEngine;
 using Galtenor.Mia;
-using Galtenor.Analitix;
 
 namespace Galtenor.Metagames.Heroes
 {

@@ -44,7 +44,7 @@ namespace Galtenor.Metagames.Heroes
         public HeroInfoPanelsController infoPanelsController;
         public MiaBehaviour mia;
         public AudioSpeaker speaker;
-        public Cursor cursor;
+        public Galtenor.Engine.Input.Cursor.Cursor cursor;
         public HeroesLevelManager levelManager;
         public HeroesCrystallController crystallLivesController;
         public HeroesLevelPanelController levelPanelController;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Galtenor.Audio;
 using Galtenor.Tools;
 
 namespace Galtenor.Metagames.Heroes {

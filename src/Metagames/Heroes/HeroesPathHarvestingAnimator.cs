@@ -1,6 +1,4 @@
 using UnityEngine;
-using Galtenor.Audio;
-using Galtenor.Scenario;
 using Galtenor.Tools;
 
 namespace Galtenor.Metagames.Heroes {

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Galtenor.Audio;
-using Galtenor.Scenario;
 using Galtenor.UI;
 
 namespace Galtenor.Metagames.Heroes {

@@ -5,7 +5,6 @@ using Galtenor.Metagames.Heroes.Purchases;
 using Galtenor.Animations;
 using Galtenor.Engine;
 using Galtenor.Engine.Audio;
-using Galtenor.Engine.Cog.Heroes;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Input;
 using Galtenor.Tools;

@@ -3,7 +3,6 @@ using Galtenor.Engine.Events;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Tutorial;
 using UnityEngine;
-using UsbExchange;
 
 namespace Galtenor.Metagames.Heroes
 {

@@ -1,4 +1,3 @@
-using Galtenor.Metagames.Utils;
 using DG.Tweening;
 using UnityEngine;
 

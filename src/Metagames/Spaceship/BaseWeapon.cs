@@ -6,7 +6,6 @@ using Galtenor.Analytics;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Metagames.Spaceship.Purchases.UpgradesImpl;
 using System;
-using Galtenor.Engine.Game;
 
 namespace Galtenor.Metagames.Spaceship
 {

@@ -1,6 +1,5 @@
 using Galtenor.Engine.Audio;
 using Galtenor.Engine.Metagames;
-using Galtenor.Engine.Storage;
 using Galtenor.Engine.Tutorials;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Galtenor.Graphics;
 using Galtenor.Tools;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Galtenor.Player;
 using Galtenor.Tools;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using Galtenor.Player;
 using UnityEngine;
 
 namespace Galtenor.Metagames.Spaceship {

@@ -11,7 +11,6 @@ using Galtenor.Engine.Database;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
 using Galtenor.Engine.Metagames;
-using Galtenor.Game;
 using Galtenor.Mia;
 using Galtenor.UI;
 using Galtenor.Metagames.Spaceship.Purchases;

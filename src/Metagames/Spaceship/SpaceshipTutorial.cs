@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Galtenor.Android;
 using Galtenor.Engine;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.CogTasks;
-using Galtenor.Engine.Events.Metagames.Tutorial;
 using Galtenor.Engine.Events;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Tutorial;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using UnityEngine;
 using SQLite4Unity3d;
 using System.Threading;
+using Debug = UnityEngine.Debug;
 
 namespace Galtenor.Engine.Database.LowLevel
 {

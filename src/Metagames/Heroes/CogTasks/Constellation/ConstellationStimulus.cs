@@ -1,7 +1,6 @@
 using UnityEngine;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
-using Galtenor.Logs;
 using Galtenor.Tutorial;
 
 namespace Galtenor.Metagames.Heroes.CogTasks.Constellation

@@ -7,8 +7,6 @@ using Galtenor.Engine.Audio;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.CogTasks.Tools;
 using Galtenor.Engine.Input;
-using Galtenor.Engine.Label;
-using Galtenor.Logs;
 using Galtenor.Tools;
 using Galtenor.Tutorial;
 using Random = UnityEngine.Random;

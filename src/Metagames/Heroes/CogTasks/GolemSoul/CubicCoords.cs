@@ -10,8 +10,6 @@ using J = Newtonsoft.Json.JsonPropertyAttribute;
 using P = Newtonsoft.Json.JsonIgnoreAttribute;
 
 namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul {
-	using Base;
-	using Lib;
 
 	
 

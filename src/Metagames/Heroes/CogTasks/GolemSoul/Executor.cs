@@ -2,7 +2,6 @@ using Galtenor.Engine.Audio;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Events;
 using Galtenor.Engine.Metagames;
-using Galtenor.Engine.Metagames.Types;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Mia;
 using UnityEngine;

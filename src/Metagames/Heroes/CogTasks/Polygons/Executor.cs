@@ -1,7 +1,6 @@
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Events;
 using Galtenor.Engine.Loader;
-using Galtenor.Engine.Profile;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Engine;
 using Galtenor.Engine.Metagames;

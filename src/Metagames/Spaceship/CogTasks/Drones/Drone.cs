@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
-using Galtenor.Services.Audio;
 using Galtenor.Tools;
 using Galtenor.Tutorial;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Galtenor.Metagames.Spaceship.Upgrades;
 using Galtenor.Tools;
 using Galtenor.Tools.Animations;
 using Galtenor.Tutorial;

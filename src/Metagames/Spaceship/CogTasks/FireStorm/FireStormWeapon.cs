@@ -6,8 +6,6 @@ using DG.Tweening;
 using Galtenor.Engine;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Tools;
-using Galtenor.Tutorials.Tooltips;
-using Galtenor.Metagames.Spaceship.Audio;
 
 using UnityEngine;
 

@@ -1,12 +1,11 @@
-using Galtenor.Audio;
 using Galtenor.Engine;
 using Galtenor.Engine.Audio;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Events;
+using Event = Galtenor.Engine.Events.Event;
 using Galtenor.Engine.Loader;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.Tutorials;
-using Galtenor.Metagames.Spaceship.Audio;
 using Galtenor.Mia;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Events;
-using Galtenor.Metagames.Spaceship.CogTasks.Input;
 using Galtenor.Metagames.Spaceship.Quests;
 using Galtenor.Primitives;
 using Galtenor.Tools;
