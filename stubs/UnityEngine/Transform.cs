@@ -289,5 +289,27 @@ namespace UnityEngine
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        // The size is sizeDelta plus the part of the parent's rect that the anchors stretch over.
+        public Rect rect
+        {
+            get
+            {
+                RectTransform p = parent as RectTransform;
+                Vector2 size = sizeDelta;
+                if (p != null)
+                {
+                    Vector2 ps = p.rect.size;
+                    size = new Vector2(size.x + ps.x * (anchorMax.x - anchorMin.x), size.y + ps.y * (anchorMax.y - anchorMin.y));
+                }
+                return new Rect(new Vector2(-pivot.x * size.x, -pivot.y * size.y), size);
+            }
+        }
     }
 }
