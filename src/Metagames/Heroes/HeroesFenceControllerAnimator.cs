@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Galtenor.Audio;
 using Galtenor.Tools;
+using System.Collections.Generic;
 
 namespace Galtenor.Metagames.Heroes {
 	/// <summary>

@@ -3,6 +3,7 @@ using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
 using Galtenor.Logs;
 using Galtenor.Tutorial;
+using Galtenor.Tools;
 
 namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
 {
