@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Galtenor.Tools;
+using System.Collections.Generic;
 
 namespace Galtenor.Metagames.Heroes {
 	/// <summary>

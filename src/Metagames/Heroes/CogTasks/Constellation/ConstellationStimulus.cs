@@ -2,6 +2,7 @@ using UnityEngine;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
 using Galtenor.Tutorial;
+using Galtenor.Tools;
 
 namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
 {
