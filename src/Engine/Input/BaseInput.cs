@@ -140,6 +140,22 @@ namespace Galtenor.Engine.Input
                 }
             }
         }
+
+        /// <summary>
+        /// Raises the swipe of a gesture's main direction; a gesture shorter than minDistance
+        /// raises nothing and returns false.
+        /// </summary>
+        protected bool OnSwipe(List<IInputListener> listeners, Vector2 delta, float minDistance)
+        {
+            if (delta.magnitude < minDistance)
+                return false;
+
+            if (Mathf.Abs(delta.x) >= Mathf.Abs(delta.y))
+                OnSwipe(listeners, delta.x < 0 ? InputType.SwipeLeft : InputType.SwipeRight);
+            else
+                OnSwipe(listeners, delta.y < 0 ? InputType.SwipeDown : InputType.SwipeUp);
+            return true;
+        }
     }
 
 }

@@ -3,6 +3,14 @@ using UnityEngine;
 namespace Galtenor.Engine.Input
 {
     /// <summary>
+    /// Marks an object that InputController.AddListener accepts; the input sources pick the
+    /// listener kinds below from the list.
+    /// </summary>
+    public interface IInputListener
+    {
+    }
+
+    /// <summary>
     /// Each listener also implements IFilteredListener, so input filters can target it.
     /// </summary>
     public interface IInputBackListener : IFilteredListener, IInputListener
