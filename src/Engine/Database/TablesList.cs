@@ -7,6 +7,7 @@ using Galtenor.Engine.Metagames;
 using Galtenor.Engine.Quests;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Engine.Purchases;
+using Galtenor.Engine.Research;
 using MigrationRecord = Galtenor.Engine.Database.MigrationTool.MigrationRecord;
 
 namespace Galtenor.Engine.Database
@@ -32,7 +33,8 @@ namespace Galtenor.Engine.Database
 			typeof(Counter),
 			typeof(DbQuest),
 			typeof(DbQuestTask),
-			typeof(DbTransaction)
+			typeof(DbTransaction),
+			typeof(ResearchEventReport)
 		};
 
 		public static IEnumerable<Type> Models { get { return c_TablesList; } }

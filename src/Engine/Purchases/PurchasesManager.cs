@@ -406,6 +406,7 @@ namespace Galtenor.Engine.Purchases
                 Currency = CurrencyKind.Ingame,
                 Kind = DbTransactionKind.IngameIncome,
                 MoneyAmount = income.Value,                // added income value
+                CategoryId = incomeCategory,
                 ItemId = itemId,
                 ItemsAmount = 1,
                 ExternalTransactionData = null

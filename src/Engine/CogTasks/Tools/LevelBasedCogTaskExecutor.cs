@@ -133,11 +133,12 @@ namespace Galtenor.Engine.CogTasks.Tools
         }
 
         /// <summary>
-        /// This overload ignores its arguments; only the three-argument Init stores the parameters
-        /// and callbacks.
+        /// Stores the parameters and callbacks through the three-argument Init; the dispatcher is
+        /// not kept.
         /// </summary>
         public void Init(IEventDispatcher eventDispatcher, IMetagameExecutor metagameExecutor, ParamsVector taskParams, ICogTaskExecutionCallbacks callbacks)
         {
+            Init(metagameExecutor, taskParams, callbacks);
         }
     }
 }
