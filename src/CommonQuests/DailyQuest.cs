@@ -16,6 +16,11 @@ namespace Galtenor.CommonQuests
 		{
 		}
 
+		public DailyQuest(string id, QuestSequencing sequencing, params IQuestTask[] tasks)
+			: base(id, sequencing, tasks)
+		{
+		}
+
 		public override QuestEventResult ReceiveEvent(string eventId, double value)
 		{
 			DateTime? lastLaunchDate = null;

@@ -23,6 +23,11 @@ namespace Galtenor.Engine.Quests
             Tasks = taskList;
         }
 
+        public SimpleQuest(string id, QuestSequencing sequencing, params IQuestTask[] tasks)
+            : this(id, sequencing, (IEnumerable<IQuestTask>)tasks)
+        {
+        }
+
         protected IList<IQuestTask> Tasks { get; private set; }
 
         protected string Id { get; private set; }
