@@ -3,6 +3,7 @@ using System.Collections;
 using Galtenor.UI;
 using UnityEngine.UI;
 using Galtenor.Analytics;
+using Galtenor.Tools;
 
 namespace Galtenor.Prinoza {
 	/// <summary>
@@ -82,6 +83,12 @@ namespace Galtenor.Prinoza {
 			btnAbout.SetAudioProvider(prinozaController);
 
 			(btnAbout as SimpleUiButton).SetEnabled(!prinozaController.IsTutorialActive);
+
+			// The title screen's first-launch request is kept until the about screen is reachable,
+			// i.e. when its button is enabled.
+			if (!prinozaController.IsTutorialActive && SmartLevelLoader.TakeShowAboutScreen()) {
+				aboutScreen.Show();
+			}
 		}
 
 		void HandleAboutClick(SimpleButton btn) {

@@ -37,6 +37,12 @@ namespace UnityEngine
             Console.WriteLine("OpenURL: " + url);
         }
 
+        // Sends OnApplicationQuit to every script, then destroys everything (Host.Quit).
+        public static void Quit()
+        {
+            Host.Quit();
+        }
+
         // Every object but the DontDestroyOnLoad ones goes; the host builds the level's objects
         // (Host.LevelLoading). Done at the end of the frame, or at once outside a frame.
         public static void LoadLevel(string name)

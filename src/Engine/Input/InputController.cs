@@ -107,6 +107,11 @@ namespace Galtenor.Engine.Input
             Input.Update(Listeners);
         }
 
+        public bool AllowExitGamePopup
+        {
+            get { return allowExitGamePopup; }
+        }
+
         void SetAllowExitGamePopup(bool allow)
         {
             allowExitGamePopup = allow;
