@@ -17,7 +17,7 @@ namespace Galtenor.Tutorial
 	/// Runs one tutorial step at a time: starts its track, hint and marker, waits for the step's
 	/// end condition, then records progress in persisted settings and in per-session settings.
 	/// </summary>
-	public abstract class BaseTutorialExecutor: IFilteredListener, ITutorialExecutor
+	public abstract class BaseTutorialExecutor: IFilteredListener, ITutorialExecutor, IInputClickListener
 	{
 		const float c_DebugRepeatLastTrackInterval = 5f;
 

@@ -1,0 +1,8 @@
+using Galtenor.Engine.Events;
+
+namespace Galtenor.Engine.Audio
+{
+    public interface IAudioExecutor : IRunnable, IEventListener
+    {
+    }
+}
