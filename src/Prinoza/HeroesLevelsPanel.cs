@@ -52,9 +52,9 @@ namespace Galtenor.Prinoza
             this.heroesData = heroesData;
 
             levelsTotal = levelManagerPrefab.levels.Length;
-            // Level count comes from the prefab, not from saved data. The division is between two
-            // ints.
-            pagesTotal = Mathf.CeilToInt(levelsTotal / levelButtons.Length);
+            // Level count comes from the prefab, not from saved data. pagesTotal is the last page's
+            // index.
+            pagesTotal = Mathf.CeilToInt((float)levelsTotal / levelButtons.Length) - 1;
 
             buttonLeft.SetAudioProvider(audioProvider);            
             buttonRight.SetAudioProvider(audioProvider);            

@@ -299,17 +299,16 @@ namespace Galtenor.Tools
             TempArraySequential();
 
             int count = numUnique;
+            int remaining = prefabs.Length;
             while (count > 0)
             {
                 // pick unique one
-                int random = UnityEngine.Random.Range(0, count);
-                // The 1-based rank among the remaining prefabs, 1..count. The loop counts down
+                int random = UnityEngine.Random.Range(0, remaining);
+                // The 1-based rank among the remaining prefabs, 1..remaining. The loop counts down
                 // over unpicked slots and stops at the chosen one.
                 random += 1;
                 int pick = -1;
-                // Only the first numUnique prefab indices are candidates. When numUnique <
-                // prefabs.Length, the later prefabs are never picked here.
-                for (int i = 0; i < numUnique; i++)
+                for (int i = 0; i < prefabs.Length; i++)
                 {
                     // only check elements that are non -1 (not spawned already)
                     if (tempArray[i] >= 0)
@@ -322,6 +321,7 @@ namespace Galtenor.Tools
                         if (outCollection != null)
                             outCollection.Add(inst);
                         count--;
+                        remaining--;
                         break;
                     }
                 }

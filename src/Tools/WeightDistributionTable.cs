@@ -69,7 +69,8 @@ namespace Galtenor.Tools
                 float w = weights[index];
                 // Each entry owns [start, start+w). Example: weights 1 and 3 give [0,1) and [1,4),
                 // so 3 has a 75% chance.
-                if (rand >= summ && rand < summ + w)
+                // The roll may equal the total, which the last entry takes.
+                if (rand >= summ && (rand < summ + w || i == available.Count - 1))
                 {
                     return index;
                 }

@@ -204,6 +204,9 @@ namespace Galtenor.UI
         {
             if (IsInteractable)
             {
+                // The click fires first: the base ignores it once the button is disabled below.
+                base.OnCursorClick();
+
                 if (postClickBehavior == PostClickBehavior.MoveOutAndDisable)
                 {
                     // Cleared before the animation switch; the base setter may fire OnCursorOut,
@@ -243,8 +246,6 @@ namespace Galtenor.UI
 
                     state = State.MoveIn;
                 }
-
-                base.OnCursorClick();
             }
         }
 

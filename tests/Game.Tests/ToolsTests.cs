@@ -92,6 +92,10 @@ namespace Game.Tests
                 Assert.Equal(2, picked);
             }
             Assert.Equal(-1, table.WeightedRandom(index => index == 0));
+
+            // The roll may land on the total (this seed draws 1 first): the last allowed entry takes it.
+            UnityEngine.Random.InitState(1077281552);
+            Assert.Equal(2, table.WeightedRandom(index => true));
         }
 
         [Fact]

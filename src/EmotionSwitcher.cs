@@ -1,10 +1,12 @@
+using Galtenor.Mia;
 using UnityEngine;
 
 /// <summary>
 /// Lerps the eye colour toward miaColor every frame; number keys switch animation state and colour
 /// when animationTest is on.
+/// Scenarios switch Mia's emotion and light her eyes while she speaks.
 /// </summary>
-public class SpaceShip_Animations_Mia : MonoBehaviour {
+public class EmotionSwitcher : MonoBehaviour {
 
 	public GameObject mia;
 	public int miaEmotion;
@@ -27,6 +29,10 @@ public class SpaceShip_Animations_Mia : MonoBehaviour {
 
 	public bool animationTest;
 
+	// Eye brightness added per unit of the speech spectrum's sum
+	public float spectrumBrightness = 4.0f;
+	float brightness = 1.0f;
+
 	void Start () {
 		anim = mia.GetComponent<Animator> ();
 		miaColorOld = miaColor_Idle;
@@ -39,7 +45,7 @@ public class SpaceShip_Animations_Mia : MonoBehaviour {
 
 		// Exponential smoothing: at 60 fps each frame closes about 12% of the gap (7/60).
 		miaColorOld = Color.Lerp(miaColorOld, miaColor, Time.deltaTime*7.0f);
-		miaEyeMaterial.SetColor ("_Color", miaColorOld);
+		miaEyeMaterial.SetColor ("_Color", miaColorOld * brightness);
 
 		if (animationTest) {
 
@@ -79,5 +85,34 @@ public class SpaceShip_Animations_Mia : MonoBehaviour {
 				miaColor = miaColor_Ashamed;											
 			}
 		}
+	}
+
+	public void SwitchEmotion(ScenarioTrack.AnimationState state) {
+		anim.SetInteger ("miaAnimationState", (int)state.Action);
+		miaAnimation = (int)state.Action;
+		miaEmotion = (int)state.Eyes;
+
+		switch (state.Eyes) {
+			case ScenarioTrack.AnimationState.EyesType.Yes: miaColor = miaColor_Yes; break;
+			case ScenarioTrack.AnimationState.EyesType.No: miaColor = miaColor_Nope; break;
+			case ScenarioTrack.AnimationState.EyesType.Soso: miaColor = miaColor_SoSo; break;
+			case ScenarioTrack.AnimationState.EyesType.Hey: miaColor = miaColor_Hey; break;
+			case ScenarioTrack.AnimationState.EyesType.Wating: miaColor = miaColor_Waiting; break;
+			case ScenarioTrack.AnimationState.EyesType.Sad: miaColor = miaColor_Sad; break;
+			case ScenarioTrack.AnimationState.EyesType.Ashamed: miaColor = miaColor_Ashamed; break;
+			default: miaColor = miaColor_Idle; break;
+		}
+	}
+
+	public void BrightnessFromSpectrum(float[] spectrum) {
+		float sum = 0.0f;
+		foreach (float s in spectrum) {
+			sum += s;
+		}
+		brightness = 1.0f + sum * spectrumBrightness;
+	}
+
+	public void ResetBrightness() {
+		brightness = 1.0f;
 	}
 }
