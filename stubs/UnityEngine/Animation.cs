@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's legacy Animation, AnimationState and Animator: data holders with no clips, nothing is animated.
+// Stand-in for UnityEngine's legacy Animation, AnimationState, AnimationClip and Animator: data holders, nothing is animated.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -10,6 +10,10 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public float time { get; set; }
         public float length { get; private set; }
+    }
+
+    public sealed class AnimationClip : Object
+    {
     }
 
     public class Animation : Behaviour, IEnumerable
@@ -38,6 +42,12 @@ namespace UnityEngine
 
         public void CrossFade(string animation, float fadeLength)
         {
+        }
+
+        // The scene's clips, one state each under its name.
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            states.Add(new AnimationState { name = newName });
         }
 
         public int GetClipCount()

@@ -132,7 +132,7 @@ namespace Galtenor.Engine.CogTasks
 		/// Returns false and does not throw when nothing is running or the task is already
 		/// terminated.
 		/// </summary>
-		public bool TerminateSafe(bool shouldAccountResults)
+		public bool TerminateSafe(bool shouldAccountResults = false)
 		{
 			if (currentKind      != CogTaskKind.Unknown &&
 			    currentExecutor   != null &&

@@ -188,7 +188,7 @@ namespace Galtenor.Metagames.Heroes
             onComplete = null;
         }
 
-        public void ReplaceButton(int buttonIndex, int newHeroIndex, bool animated, Action onComplete)
+        public void ReplaceButton(int buttonIndex, int newHeroIndex, bool animated = false, Action onComplete = null)
         {
             this.onComplete = onComplete;
             var btn = buttons[buttonIndex];
@@ -235,7 +235,7 @@ namespace Galtenor.Metagames.Heroes
         /// Each public call stores its callback before the state check, so it replaces any pending
         /// one even when the call returns false.
         /// </summary>
-        public bool HideExcept(int buttonIndex, Action onComplete)
+        public bool HideExcept(int buttonIndex, Action onComplete = null)
         {
             this.onComplete = onComplete;
             var result = StartHiding(buttonIndex);

@@ -735,7 +735,7 @@ namespace Galtenor.Metagames.Heroes
 
             dataParser.UpdateLevelScore(this.levelIndex, score);
 
-            if (!gameOver)
+            if (!gameOver && this.levelIndex + 1 > dataParser.Data.LevelsOpened)
             {
                 dataParser.Data.SetLevelOpened(this.levelIndex + 1);
             }

@@ -182,8 +182,8 @@ namespace Galtenor.Metagames.Heroes {
           if (allowedPaths.Count > 0) {
             HeroesEnemySpawnInfo info = spawnManager.Start(allowedPaths.ToArray(), HeroesSet);
             if (info != null) {
-              Debug.Log(string.Format("spawn enemy with type {1} on path {0}", info.PathIndex, nextHeroIndex));
-              SpawnHeroWithPrefabId(info.PathIndex, nextHeroIndex);
+              Debug.Log(string.Format("spawn enemy with type {1} on path {0}", info.PathIndex, info.EnemyType));
+              SpawnHeroWithPrefabId(info.PathIndex, info.EnemyType);
             }
             else {
               Debug.Log("not enough energy or neither condition is not satisfied");

@@ -99,7 +99,7 @@ namespace Galtenor.Metagames.Heroes
 			if (loot == null || loot.Kind.CanUpgrade(maxTreasure))
 			{
 				// No enemies on the cell
-				var heroes = side == (int)HeroSide.Left ? track.EnemyHeroes : track.PlayerHeroes;
+				var heroes = side == (int)HeroSide.Player ? track.EnemyHeroes : track.PlayerHeroes;
 				var enemyClose = false;
 
 				// A hero coordinate of zero or less counts as standing on the cave cell, and any

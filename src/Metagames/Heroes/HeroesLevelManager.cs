@@ -22,6 +22,17 @@ namespace Galtenor.Metagames.Heroes
 		public HeroesWaveEnemyDefinition[] enemies;
 	}
 
+	[System.Serializable]
+	public class HeroesWaveEnemyDefinition
+	{
+		[HideInInspector]
+		public string name;
+		public HeroesHero.HeroTypeName type;
+		public int count;
+		public float powerFactor = 1f;
+		public float energyCost = 50f;
+	}
+
 	public class HeroesLevelManager : MonoBehaviour
 	{
 		public HeroesLevelDefinition[] levels;

@@ -109,6 +109,13 @@ namespace Galtenor.Metagames.Heroes
 			CleanList(playerHeroes);
 			CleanList(offsideHeroes);
 
+			// Bullets still in flight go back to their pool, so none reach the next run's heroes.
+			foreach (var bullet in bullets)
+			{
+				bullet.Cancel();
+			}
+			bullets.Clear();
+
 			toRemove.Clear();
 			path.Clean();
 		}
@@ -176,7 +183,8 @@ namespace Galtenor.Metagames.Heroes
 
 				var victim = bullet.Victim;
 				var agressor = bullet.Agressor;
-				if (!victim.TakeDamage(agressor, bullet.Damage, true))
+				// A victim already killed by another bullet this frame is listed only once.
+				if (!victim.TakeDamage(agressor, bullet.Damage, true) && !toRemove.Contains(victim))
 				{
 					toRemove.Add(victim);
 				}

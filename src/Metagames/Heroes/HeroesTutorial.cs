@@ -23,9 +23,6 @@ namespace Galtenor.Metagames.Heroes
 		public const string Heroes009MoveBonus = "Heroes009MoveBonus";
 		public const string Heroes010AttackBonus = "Heroes010AttackBonus";
 		public const string Heroes011LootBonus = "Heroes011LootBonus";
-	    /// <summary>
-	    /// Heroes011LootBonus has no entry in Steps, so GetStep returns null for it.
-	    /// </summary>
 	    public const string Heroes011CogbitsBonus = "Heroes011CogbitsBonus";
 
         public const string Constellation001AboutTask = "Constellation001AboutTask";
@@ -52,7 +49,7 @@ namespace Galtenor.Metagames.Heroes
 		public const string Polygons002AboutTask = "Polygons002AboutTask";
 
 		/// <summary>
-		/// Track indices are unique from 0 to 24; steps with no EndType set keep the TutorialStep
+		/// Track indices are unique from 0 to 30; steps with no EndType set keep the TutorialStep
 		/// default.
 		/// </summary>
 		public static readonly Dictionary<string, TutorialStep> Steps = new Dictionary<string, TutorialStep>
@@ -149,6 +146,14 @@ namespace Galtenor.Metagames.Heroes
 				}
 			},
 			{
+				Heroes011LootBonus,
+				new TutorialStep {
+					TrackIndex = 25,
+					Type = TutorialStep.StepType.Single,
+					EndType = TutorialStep.StepEndType.WaitClick
+				}
+			},
+			{
 				Constellation001AboutTask,
 				new TutorialStep {
 					TrackIndex = 0,
@@ -170,6 +175,46 @@ namespace Galtenor.Metagames.Heroes
 				new TutorialStep {
 					TrackIndex = 2,
 					TaskKind = CogTaskKind.Constellation,
+					Type = TutorialStep.StepType.Final
+				}
+			},
+			{
+				Elemental001AboutTask,
+				new TutorialStep {
+					TrackIndex = 26,
+					TaskKind = CogTaskKind.Elemental
+				}
+			},
+			{
+				Elemental002AboutTask,
+				new TutorialStep {
+					TrackIndex = 27,
+					TaskKind = CogTaskKind.Elemental,
+					EndType = TutorialStep.StepEndType.WaitAction,
+					TrackRepeat = true
+				}
+			},
+			{
+				Elemental003AboutTask,
+				new TutorialStep {
+					TrackIndex = 28,
+					TaskKind = CogTaskKind.Elemental,
+					EndType = TutorialStep.StepEndType.WaitAction,
+					TrackRepeat = true
+				}
+			},
+			{
+				Elemental004AboutTask,
+				new TutorialStep {
+					TrackIndex = 29,
+					TaskKind = CogTaskKind.Elemental
+				}
+			},
+			{
+				Elemental005AboutTask,
+				new TutorialStep {
+					TrackIndex = 30,
+					TaskKind = CogTaskKind.Elemental,
 					Type = TutorialStep.StepType.Final
 				}
 			},

@@ -17,7 +17,7 @@ namespace Galtenor.Metagames.Heroes
 	{
 		protected override BaseTutorialController FindController()
 		{
-			return FindObjectOfType<HeroesTutorialController>();
+			return Object.FindObjectOfType<HeroesTutorialController>();
 		}
 
 		protected override Dictionary<string, TutorialStep> TutorialSteps

@@ -189,7 +189,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
 
         public CursorState GetCursorState()
         {
-            return Task.State == ConstellationTask.TaskState.Select && isHighlightable ? CursorState.HandPointer : CursorState.Default;
+            return Task.State == ConstellationTask.TaskState.Select && isHighlightable ? CursorState.Active : CursorState.Default;
         }
         #endregion
         #region IFilteredListener

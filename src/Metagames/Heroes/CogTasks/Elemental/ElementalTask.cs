@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Galtenor.Engine.Events;
 using Galtenor.Engine.Tutorials;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.CogTasks;
@@ -671,9 +672,9 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
             step.Start += InputController.Instance.DisableAllInput;
             step.Waiting += () => {
                 InputController.Instance.ClearFilters();
-                InputController.Instance.AddFilter(this);
+                InputController.Instance.AddFilter(this, InputType.Any);
                 foreach (var layer in Layers) {
-                    InputController.Instance.AddFilter(layer);
+                    InputController.Instance.AddFilter(layer, InputType.Any);
                 }
             };
             ShowTutorial(step);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using Galtenor.Tools;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -87,7 +88,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
 
         IEnumerable<CubicCoords> GetRaycastableNeighbors(CubicCoords coords)
         {
-            CubicCoords[] neis = arry.GetAllNeighbors(coords);
+            CubicCoords[] neis = arry.GetAllNeighbors(coords).ToArray();
             foreach (CubicCoords cubicCoordse in neis)
             {
                 if (arry.GetState(cubicCoordse) != CubeState.Empty && arry.Raycast(cubicCoordse))
@@ -103,7 +104,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         /// </summary>
         private void TraverseSingle(CubicCoords nei)
         {
-            CubicCoords[] neis = arry.GetSideNeighbors(nei);
+            CubicCoords[] neis = arry.GetSideNeighbors(nei).ToArray();
             foreach (CubicCoords cubicCoordse in neis)
             {
                 CubeItem ci = arry[cubicCoordse];
@@ -127,7 +128,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         /// </summary>
         private bool TraverseNeighbors(CubicCoords c)
         {
-            CubicCoords[] side = arry.GetSideNeighbors(c);
+            CubicCoords[] side = arry.GetSideNeighbors(c).ToArray();
             foreach (CubicCoords cubicCoords in side)
             {
                 arry.ResetNums();

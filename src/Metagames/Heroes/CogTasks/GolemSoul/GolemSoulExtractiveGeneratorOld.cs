@@ -207,13 +207,31 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         }
 
         /// <summary>
+        /// Counts non-empty face neighbours other than except; nei ends up as the last one found.
+        /// </summary>
+        int CalcNumLinks(CubicCoords c, out CubicCoords nei, CubicCoords except)
+        {
+            int num = 0;
+            nei = new CubicCoords(-1);
+            foreach (CubicCoords cc in GetCubeNeighbors(c))
+            {
+                if (cc == except)
+                    continue;
+
+                num++;
+                nei = cc;
+            }
+            return num;
+        }
+
+        /// <summary>
         /// Follows a chain of cubes that each have a single remaining neighbour, pinning every link
         /// as Presents and taking it off the removable list.
         /// </summary>
         private void CheckAlmostAlone(CubicCoords cube, CubicCoords excludingCube)
         {
             CubicCoords specialNei;
-            int numNeis = CountNeighbors(cube, excludingCube, out specialNei);
+            int numNeis = CalcNumLinks(cube, out specialNei, excludingCube);
 
             if(numNeis == 1)
             {

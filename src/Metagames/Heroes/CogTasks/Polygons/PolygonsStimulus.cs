@@ -214,8 +214,8 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Polygons
 
     public CursorState GetCursorState()
     {
-      // Non-interactable objects report hover, interactable ones interact only.
-      return IsInteractable ? CursorState.InteractOnly : CursorState.InteractWithHover;
+      // Only an interactable stimulus shows the active cursor.
+      return IsInteractable ? CursorState.Active : CursorState.Default;
     }
 
     #endregion
