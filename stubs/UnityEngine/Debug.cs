@@ -30,6 +30,11 @@ namespace UnityEngine
             Console.WriteLine("Warning: " + message);
         }
 
+        public static void LogWarning(object message, Object context)
+        {
+            LogWarning(message);
+        }
+
         public static void LogWarningFormat(string format, params object[] args)
         {
             LogWarning(string.Format(format, args));

@@ -21,7 +21,7 @@ namespace UnityEngine
             Object asset;
             if (!placeholders.TryGetValue((typeof(T), path), out asset))
             {
-                asset = (Object)Activator.CreateInstance(typeof(T));
+                asset = (Object)Activator.CreateInstance(typeof(T), true);
                 asset.name = Path.GetFileName(path);
                 placeholders[(typeof(T), path)] = asset;
             }

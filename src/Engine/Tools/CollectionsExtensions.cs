@@ -36,4 +36,10 @@ public static class CollectionsExtensions {
 		}
 		return array;
 	}
+
+	public static void Fill<T>(this T[] array, T value) {
+		for (int i = 0; i < array.Length; i++) {
+			array[i] = value;
+		}
+	}
 }

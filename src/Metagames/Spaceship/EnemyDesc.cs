@@ -89,6 +89,7 @@ namespace Galtenor.Metagames.Spaceship
         public HealthPointsValue HealthPoints
         {
             get { return healthPoints; }
+            set { healthPoints = value; }
         }
 
         public int InitialArmor

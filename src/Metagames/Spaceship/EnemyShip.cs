@@ -175,6 +175,7 @@ namespace Galtenor.Metagames.Spaceship
                 debugDealDamage = false;
                 var hp = myDesc.HealthPoints;
                 hp.FakeDamage(myDesc.HealthPoints.Shield / 2, myDesc.HealthPoints.Armor / 2);
+                myDesc.HealthPoints = hp;
 
                 UpdateHP();
             }

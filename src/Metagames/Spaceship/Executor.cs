@@ -83,6 +83,25 @@ namespace Galtenor.Metagames.Spaceship
         public TutorialStartedEvent() : base(EventSource.CogTask, "TutorialStarted") { }
     }
 
+    public class TrialStartedEvent : Event
+    {
+        public TrialStartedEvent() : base(EventSource.CogTask, "TrialStarted") { }
+    }
+
+    public class TrialFinishedEvent : Event
+    {
+        public TrialFinishedEvent(int shotsFired, int shotsMissed, string customData) : base(EventSource.CogTask, "TrialFinished")
+        {
+            ShotsFired = shotsFired;
+            ShotsMissed = shotsMissed;
+            CustomData = customData;
+        }
+
+        public int ShotsFired { get; private set; }
+        public int ShotsMissed { get; private set; }
+        public string CustomData { get; private set; }
+    }
+
     public class Executor :
         ISpaceshipExecutorCommands,
         IEventListener,

@@ -41,7 +41,7 @@ namespace Galtenor.Metagames.Spaceship {
         var b = prefab.Kind;
         // Array.Find returns the default value when the wave lists no entry for this kind.
         var bp = Array.Find(waveDesc.bonusesParams, (pbp) => { return pbp.bonusKind == b; });
-        float f = bp.spawnProbability * 0.01f;
+        float f = bp != null ? bp.spawnProbability * 0.01f : 0f;
         bonusesProbabilities[index] = p + f;
         p += f;
       }

@@ -9,7 +9,7 @@ namespace Galtenor.Metagames.Spaceship
         {
             // FindObjectOfType searches all loaded objects and returns null when no controller is
             // active.
-            var controller = FindObjectOfType<SpaceshipAudioController>();
+            var controller = UnityEngine.Object.FindObjectOfType<SpaceshipAudioController>();
             return controller;
         }
     }

@@ -146,6 +146,7 @@ namespace Galtenor.Metagames.Spaceship
 		State	state;
 
 		int		currentWaveNum;
+		int		runFirstWaveNum;
 		SpaceWave				currentWaveDesc;
 
 		PurchasesManager		purchasesManager;
@@ -454,12 +455,12 @@ namespace Galtenor.Metagames.Spaceship
 
 			UpdateStats();
 
+			runFirstWaveNum = currentWaveNum;
 			SpawnWave(currentWaveNum);
 		}
 
 		/// <summary>
-		/// Coroutines stop last. GameOver starts its reaction coroutine before calling this, so
-		/// that coroutine is stopped here too.
+		/// Coroutines stop last. GameOver starts its reaction coroutine after calling this.
 		/// </summary>
 		void Terminate()
 		{
@@ -485,9 +486,9 @@ namespace Galtenor.Metagames.Spaceship
 			state = State.GameOver;
 			analyticsGameOverEvent.ReportValue(Score);
 
-			StartCoroutine(GameOverReaction());
-
 			Terminate();
+
+			StartCoroutine(GameOverReaction());
 
             if (currentWaveNum == 0)
             {
@@ -616,7 +617,7 @@ namespace Galtenor.Metagames.Spaceship
         {
             Debug.Log("Spaceship Wave #" + waveNumber);
 
-            if (waveNumber == 10 && !armorDamageReceived)
+            if (waveNumber - runFirstWaveNum == 10 && !armorDamageReceived)
             {
                 QuestReporter.ReportEvent(QuestEvent.NotLoosingArmor10Waves, 1, 1);
             }

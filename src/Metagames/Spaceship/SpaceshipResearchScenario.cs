@@ -39,14 +39,15 @@ public class SpaceshipResearchScenario : MonoBehaviour
 	public enum WavesBehavior
 	{
 		Sequential,
-		Random
+		Random,
+		AlwaysStartFromBegining
 	}
 
 	[Header("Research Behaviour")]
 	public ResearchBehaviour behavior = ResearchBehaviour.EachTaskThenFree2Play;
 
 	[Header("Waves Behavior")]
-	public WavesBehavior wavesBehavior = WavesBehavior.Sequential;
+	public WavesBehavior wavesBehavior = WavesBehavior.AlwaysStartFromBegining;
 
 	[Header("Each Task Then Free2Play")]
 	public float timeForEachTask = 300f;

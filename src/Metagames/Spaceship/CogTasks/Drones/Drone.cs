@@ -282,7 +282,7 @@ public class Drone : MonoBehaviour, ICursorHandler, IFilteredListener
 	public CursorState GetCursorState()
 	{
 		// Only highlightable drones show the clickable cursor.
-		return _highlightable ? CursorState.CLICKABLE : CursorState.DEFAULT;
+		return _highlightable ? CursorState.Active : CursorState.Default;
 	}
 
 	private void SetMaterialColorIntensity(float value)

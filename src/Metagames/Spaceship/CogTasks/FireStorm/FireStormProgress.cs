@@ -74,7 +74,7 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
 
         public override CursorState GetCursorState()
         {
-            return IsShown ? CursorState.CLICKABLE : CursorState.NOT_CLICKABLE;
+            return IsShown ? CursorState.Active : CursorState.Default;
         }
 
         public void Show()

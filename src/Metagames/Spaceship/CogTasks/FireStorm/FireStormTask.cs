@@ -570,10 +570,10 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
                 laser.SetVertexCount(0);
             }
             
-            // Completion is signalled before the damage event is sent. Keep this order unless the
-            // handlers of both are checked.
-            OnComplete();
+            // The damage is sent before completion, which unsubscribes the executor's damage
+            // handler.
             DealDamage_int(DamageFactor);
+            OnComplete();
         }
 
         private void ActivateLasers()

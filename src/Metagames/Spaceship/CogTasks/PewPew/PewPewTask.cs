@@ -244,8 +244,7 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
         private void UpdatePushIn()
         {
             StateTimer += Time.deltaTime;
-            // Progress is divided by PopoutTime, but completion is checked against PushinTime.
-            var part = StateTimer / PopoutTime;
+            var part = StateTimer / PushinTime;
             foreach (PewPewStimulus sti in Stimuli)
             {
                 sti.AnimatePush(part);
