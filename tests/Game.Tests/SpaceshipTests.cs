@@ -458,15 +458,11 @@ namespace Game.Tests
         {
             FireStormWeapon weapon = scene.FireStormWeapon;
             Transform fill = weapon.ProgressBar.FillRenderer.transform;
-            RunUntil(() => weapon.Rings.All(r => r.gameObject.activeInHierarchy) && fill.localScale == Vector3.zero);
+            // The bar empties when the rings appear.
+            RunUntil(() => fill.localScale == Vector3.zero);
             var random = new System.Random(5);
-            RunUntil(() =>
+            for (int move = 0; move < 200 && fill.localScale.x <= 0f; move++)
             {
-                RunFor(1.5f);
-                if (fill.localScale.x > 0f)
-                {
-                    return true;
-                }
                 weapon.Rings[random.Next(weapon.Rings.Length)].OnCursorOver();
                 switch (random.Next(3))
                 {
@@ -474,8 +470,9 @@ namespace Game.Tests
                     case 1: scene.FireStorm.OnSwipeDown(); break;
                     default: scene.FireStorm.OnSwipeLeft(); break;
                 }
-                return false;
-            }, 600f);
+                RunFor(1.5f);
+            }
+            Assert.True(fill.localScale.x > 0f, "no match lined up");
             weapon.ProgressBar.OnCursorClick();
         }
 
