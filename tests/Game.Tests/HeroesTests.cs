@@ -589,6 +589,11 @@ namespace Game.Tests
                 i == 0 ? Add<HeroesLevelPanel>(Go("LevelPanel", prefabs)).transform : Add<HeroesWavePanel>(Go("WavePanel", prefabs)).transform);
 
             var mia = c.mia = Add<Galtenor.Mia.MiaBehaviour>(Go("Mia", root));
+            var reactions = Add<Galtenor.Mia.Scenario>(Go("Reactions", mia.gameObject));
+            reactions.type = Galtenor.Mia.ScenarioType.Reactions;
+            typeof(Galtenor.Mia.Scenario).GetField("TrackList", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(reactions, new List<Galtenor.Mia.ScenarioTrack>());
+            mia.scenarios = new[] { reactions };
             c.popupLevelover = Add<LeveloverPopupController>(Go("LeveloverPopup", root));
             c.popupLevelover.audioProvider = c;
 
