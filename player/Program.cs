@@ -2,6 +2,7 @@
 // level, builds the objects of the levels it hosts (as their scenes would hold them), runs frames,
 // and turns typed commands into the clicks a player would make on those levels.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Accounts.UI;
@@ -13,6 +14,10 @@ using UnityEngine.UI;
 public static class Program
 {
     private const int FramesPerCommand = 60;
+
+    // The user menu's launch buttons; the menu's Launch calls only the environment, so a launch
+    // typed after the metagame's level has replaced the menu still reaches the game's own check.
+    private static readonly Dictionary<MetagameKind, MetagameLauncher> launchers = new Dictionary<MetagameKind, MetagameLauncher>();
 
     public static int Main(string[] args)
     {
@@ -82,7 +87,7 @@ public static class Program
                 break;
             case "launch":
                 var kind = (MetagameKind)Enum.Parse(typeof(MetagameKind), w[1], true);
-                UnityEngine.Object.FindObjectsOfType<MetagameLauncher>().First(l => l.kind == kind).Launch();
+                launchers[kind].Launch();
                 break;
             case "frames":
                 return int.Parse(w[1]);
@@ -136,6 +141,8 @@ public static class Program
         transitionObject.AddComponent<MeshRenderer>();
         var transition = transitionObject.AddComponent<SceneTransition>();
         transition.sceneTransitionMaterial = new Material((Material)null);
+        transition.ausFadeIn = transitionObject.AddComponent<AudioSource>();
+        transition.ausFadeOut = new GameObject("FadeOutSound").AddComponent<AudioSource>();
         transition.loadLevelOnFadein = Galtenor.Engine.GaltenorLevel.Prinoza;
 
         var title = new GameObject("TitleScreen");
@@ -190,6 +197,7 @@ public static class Program
             var launcher = new GameObject("Launch" + kind).AddComponent<MetagameLauncher>();
             launcher.userMenuController = menu;
             launcher.kind = kind;
+            launchers[kind] = launcher;
         }
         menuObject.SetActive(true);
     }

@@ -26,7 +26,7 @@ namespace Game.Tests
     // The Heroes metagame as the program joins it: the environment launches it through
     // MetagamesManager, its executor loads the "Heroes" level, and the level's objects are built
     // here as its scene holds them (blank placeholders for art, the levels from
-    // Resources/Heroes/Levels.json), when the stand-in loads that level.
+    // tests/Game.Tests/Resources/Heroes/Levels.json), when the stand-in loads that level.
     public class HeroesTests : IDisposable
     {
         private readonly string dataPath = Path.Combine(Path.GetTempPath(), "heroes-tests-" + Guid.NewGuid().ToString("N"));
