@@ -274,6 +274,10 @@ namespace Galtenor.Engine.CogTasks.Tools
                         var decrement = -increment;
                         ModifyParam(difficultyParams, pd, decrement);
                         modified = true;
+                        if (additionalParams == null)
+                        {
+                            additionalParams = new ParamsDict<string>();
+                        }
                     }
                 }
             }
