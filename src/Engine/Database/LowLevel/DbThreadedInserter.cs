@@ -126,6 +126,8 @@ namespace Galtenor.Engine.Database.LowLevel
 				evtCycle.WaitOne();
 				FetchRecordsToInsert();
 			} while (!threadShouldTerminate);
+			// Close's signal may come during a batch: what was queued meanwhile is written here.
+			FetchRecordsToInsert();
 		}
 
 		/// <summary>
