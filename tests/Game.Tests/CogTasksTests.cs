@@ -170,6 +170,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnOlderSessionsPartialParamsAreKeptAndEveryOtherParamStartsAtItsMin()
+        {
+            // Spaceship and Polygons params only, one of them under a name no set knows now.
+            env.Account.Database.AddCogTaskSession(new CogTaskSession
+            {
+                TaskKind = CogTaskKind.Polygons,
+                TimeStarted = DateTime.Now,
+                TimeCompleted = DateTime.Now,
+                Score = 0.5,
+                DifficultyParams = ParamsVector.Deserialize("{\"FireStorm/num_lines\":6.0,\"Polygons/diff_level\":3.0,\"FireStorm/old_speed\":0.5}"),
+                DependencyMatrix = ParamsMatrix.Deserialize("{\"indices\":[\"FireStorm/num_lines\",\"FireStorm/num_colors\"],"
+                    + "\"values\":[[1.0,0.25],[0.5,1.0]]}"),
+            });
+
+            CogTaskSession session = Play(true);
+
+            Assert.Equal(21, session.DifficultyParams.Size);
+            Assert.Equal(6.0, session.DifficultyParams[KnownParams.FireStorm.NumLines]);
+            Assert.Equal(3.0, session.DifficultyParams[KnownParams.Polygons.DiffLevel]);
+            Assert.Equal(0.5, session.DifficultyParams[ParamDefinition.FromDefinitionString("FireStorm/old_speed")]);
+            Assert.Equal(KnownParams.GolemSoul.RememberTime.Min, session.DifficultyParams[KnownParams.GolemSoul.RememberTime]);
+            Assert.Equal(20, session.DependencyMatrix.Size);
+            Assert.Equal(0.5, session.DependencyMatrix[KnownParams.FireStorm.NumColors, KnownParams.FireStorm.NumLines]);
+            Assert.Equal(1.0, session.DependencyMatrix[KnownParams.Polygons.DiffLevel, KnownParams.Polygons.DiffLevel]);
+            Assert.Equal(0.0, session.DependencyMatrix[KnownParams.Polygons.DiffLevel, KnownParams.FireStorm.NumLines]);
+            // The older session is stored as it was.
+            CogTaskSession older = env.Account.Database.SelectLastCogTaskSessions(CogTaskKind.Polygons, 2).First(s => s.Score == 0.5);
+            Assert.Equal(3, older.DifficultyParams.Size);
+            Assert.Equal(2, older.DependencyMatrix.Size);
+        }
+
+        [Fact]
         public void OnlyOneTaskRunsAtATimeAndOnlyARunningOneIsTerminated()
         {
             Assert.Equal("unknown or unregistered CogTaskKind", Assert.Throws<Exception>(() => manager.Launch(CogTaskKind.Unknown, metagame)).Message);

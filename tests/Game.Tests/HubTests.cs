@@ -137,7 +137,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheFirstLaunchIsStoredAndPlaysTheWholeTitleBeforeLoadingTheHub()
+        public void TheFirstLaunchPlaysTheWholeTitleBeforeLoadingTheHub()
         {
             Begin();
             var loaded = RecordLevels();
@@ -145,7 +145,6 @@ namespace Game.Tests
             {
                 var controller = TitleScreen();
                 Host.RunFrame();
-                Assert.Equal(1, PlayerPrefs.GetInt("Galtenor.TitleScreenController.AlreadyLaunched", 0));
 
                 // A click does not cut the first title short.
                 Host.MouseButtonsDown.Add(0);

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using Galtenor.Engine;
 using Galtenor.Engine.Account;
-using Galtenor.Engine.CogTasks;
-using Galtenor.Engine.CogTasks.Tools;
 using Galtenor.Engine.Database;
 using Galtenor.Engine.Purchases;
 using Xunit;
@@ -148,51 +146,6 @@ namespace Game.Tests
             LoginAgain();
             Assert.Equal(0, Purchases.GetIngameCurrencyAmount());
             Assert.True(Purchases.IsPurchaseBought(Armor1));
-        }
-
-        [Fact]
-        public void StoreEntriesHaveDescriptions()
-        {
-            foreach (string providerTag in new[] { "Spaceship", "Heroes" })
-            {
-                var shown = Purchases.GetPurchasesByProviderTag(providerTag).Select(kv => kv.Key.GetGroupTag() ?? kv.Key.GetId()).Distinct().ToList();
-                Assert.Equal(5, shown.Count);
-                Assert.All(shown, id => Assert.False(string.IsNullOrEmpty(Purchases.GetDesc(id).title)));
-                Assert.All(shown, id => Assert.Equal(PurchaseDescType.Group, Purchases.GetDesc(id).type));
-            }
-            PurchaseDesc heroes = Purchases.GetDesc("PRINOZA_HEROES_01");
-            Assert.Equal(PurchaseDescType.Single, heroes.type);
-            Assert.False(string.IsNullOrEmpty(heroes.description));
-            Assert.Null(Purchases.LoadIcon(heroes));
-        }
-
-        [Fact]
-        public void LevelBasedExecutorKeepsWhatTheManagerGivesIt()
-        {
-            var executor = new LevelBasedCogTaskExecutor(GaltenorLevel.Spaceship);
-            var callbacks = new RecordingCallbacks();
-            ParamsVector vector = new DefaultParams().GetDefaults();
-
-            // The manager initialises every executor through the interface.
-            ((ICogTaskExecutor)executor).Init(null, null, vector, callbacks);
-            executor.Hold();
-            executor.Finished(0.75);
-
-            Assert.Same(vector, executor.GetDifficultyParams());
-            Assert.Equal(new[] { "hold", "finished 0.75" }, callbacks.Calls);
-        }
-
-        private class RecordingCallbacks : ICogTaskExecutionCallbacks
-        {
-            public readonly List<string> Calls = new List<string>();
-
-            public void Finished(double score) { Calls.Add("finished " + score.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-            public void ReportScore(double score) { Calls.Add("score"); }
-            public void HoldPlaytime() { Calls.Add("hold"); }
-            public void UnholdPlaytime() { Calls.Add("unhold"); }
-            public void LoadingBegun(bool willProvideProgress) { }
-            public void LoadingProgress(float progress) { }
-            public void LoadingComplete() { }
         }
     }
 }

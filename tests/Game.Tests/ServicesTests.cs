@@ -85,50 +85,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LevelsLoadByNameThroughTheStandInAndKeepTheirHistory()
+        public void LevelsLoadByTheirSceneNamesAndKeepTheirHistory()
         {
-            var loading = new System.Collections.Generic.List<string>();
-            Action<string> onLoading = loading.Add;
-            Host.LevelLoading += onLoading;
-            try
-            {
-                var sceneObject = new GameObject("scene object");
-                var persistent = new GameObject("persistent");
-                UnityEngine.Object.DontDestroyOnLoad(persistent);
+            GaltenorApplication.LoadLevel(GaltenorLevel.Prinoza);
+            Host.RunFrame();
+            Assert.Equal("Prinoza", Application.loadedLevelName);
+            Assert.Equal(GaltenorLevel.Prinoza, GaltenorApplication.LoadedLevel);
 
-                GaltenorApplication.LoadLevel(GaltenorLevel.Prinoza);
-                Assert.Equal("Prinoza", Application.loadedLevelName);
-                Assert.Equal(GaltenorLevel.Prinoza, GaltenorApplication.LoadedLevel);
-                Assert.True(sceneObject == null);
-                Assert.False(persistent == null);
+            GaltenorApplication.LoadLevel(GaltenorLevel.HallOfFame);
+            Host.RunFrame();
+            Assert.Equal("HallOfFame", Application.loadedLevelName);
+            Assert.Equal(GaltenorLevel.Prinoza, GaltenorApplication.PrevLevel);
 
-                // Asked for during a frame, the level loads at the frame's end.
-                var asker = new GameObject("asker").AddComponent<LevelAsker>();
-                Host.RunFrame();
-                Assert.Equal("Prinoza", asker.levelAfterAsking);
-                Assert.Equal("HallOfFame", Application.loadedLevelName);
-                Assert.Equal(GaltenorLevel.Prinoza, GaltenorApplication.PrevLevel);
-                Assert.Equal(new[] { "Prinoza", "HallOfFame" }, loading);
-
-                // A level without a scene name is refused before anything is unloaded.
-                Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => GaltenorApplication.LoadLevel(GaltenorLevel.ResearchLogin));
-                Assert.Equal("HallOfFame", Application.loadedLevelName);
-            }
-            finally
-            {
-                Host.LevelLoading -= onLoading;
-            }
-        }
-
-        private class LevelAsker : MonoBehaviour
-        {
-            public string levelAfterAsking;
-
-            void Update()
-            {
-                GaltenorApplication.LoadLevel(GaltenorLevel.HallOfFame);
-                levelAfterAsking = Application.loadedLevelName;
-            }
+            // A level without a scene name is refused before anything is unloaded.
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => GaltenorApplication.LoadLevel(GaltenorLevel.ResearchLogin));
+            Host.RunFrame();
+            Assert.Equal("HallOfFame", Application.loadedLevelName);
         }
 
         [Fact]

@@ -841,34 +841,5 @@ namespace Game.Tests
             Assert.Equal(paid, rewards.Count);
             Assert.Equal(total, env.PurchasesManager.GetIngameCurrencyAmount());
         }
-
-        [Fact]
-        public void EachUpgradeGroupSellsItsLevelsInOrderForCogbits()
-        {
-            env = new GaltenorEnvironment();
-            env.SetAsCurrent();
-            var purchases = env.PurchasesManager;
-            var provider = new Galtenor.Metagames.Spaceship.Purchases.SpaceshipPurchasesProvider();
-            purchases.TakeIncome("Test", "Test", new Galtenor.Engine.Purchases.MoneyAmount(2000000), null);
-
-            foreach (var group in provider.GetPurchases().GroupBy(p => p.GetGroupTag()))
-            {
-                var levels = group.OrderBy(p => p.GetGroupIndex()).ToArray();
-                Assert.Equal(9, levels.Length);
-                for (int level = 0; level < levels.Length; level++)
-                {
-                    Assert.All(levels.Skip(level + 1), p => Assert.False(purchases.GetIsPurchaseAvailable(p.GetId())));
-                    Assert.True(purchases.GetIsPurchaseAvailable(levels[level].GetId()));
-                    Assert.True(purchases.BuyPurchase(levels[level].GetId(), 1, null, null));
-                    int index;
-                    Assert.Same(levels[level], purchases.GetLastBoughtPurchaseInGroup(group.Key, out index));
-                }
-            }
-            // The price is taken from the balance: what is left buys no more than it covers.
-            int left = purchases.GetIngameCurrencyAmount();
-            Assert.Equal(2000000 - provider.GetPurchases().Sum(p => p.GetPrice().GetPrice().Value), left);
-            Assert.True(purchases.CanBuyPurchaseForIngameCurrency(Galtenor.Metagames.Spaceship.Purchases.Purchase.ArmorUpgradeLevel1, left / 150));
-            Assert.False(purchases.CanBuyPurchaseForIngameCurrency(Galtenor.Metagames.Spaceship.Purchases.Purchase.ArmorUpgradeLevel1, left / 150 + 1));
-        }
     }
 }

@@ -15,7 +15,10 @@ namespace Galtenor.Engine.CogTasks
 
         public ParamsVector CloneVector(ParamsVector source)
         {
-            if (source == null) return GetDefaults();
+            if (source == null)
+            {
+                return GetDefaults();
+            }
             return new ParamsVector(AddMissing(new List<KeyValuePair<ParamDefinition, double>>(source)));
         }
 
@@ -25,14 +28,23 @@ namespace Galtenor.Engine.CogTasks
         /// </summary>
         public ParamsMatrix CloneMatrix(ParamsMatrix source)
         {
-            if (source == null) return new ParamsMatrix(GetDefaults());
+            if (source == null)
+            {
+                return new ParamsMatrix(GetDefaults());
+            }
 
             var values = new List<KeyValuePair<ParamDefinition, double>>();
-            foreach (var pdef in source.Params) values.Add(new KeyValuePair<ParamDefinition, double>(pdef, 0));
+            foreach (var pdef in source.Params)
+            {
+                values.Add(new KeyValuePair<ParamDefinition, double>(pdef, 0));
+            }
             var result = new ParamsMatrix(new ParamsVector(AddMissing(values)));
             foreach (var i in source.Params)
             {
-                foreach (var j in source.Params) result[i, j] = source[i, j];
+                foreach (var j in source.Params)
+                {
+                    result[i, j] = source[i, j];
+                }
             }
             return result;
         }
@@ -43,7 +55,10 @@ namespace Galtenor.Engine.CogTasks
             {
                 foreach (var pdef in paramSet)
                 {
-                    if (!values.Exists(p => p.Key.Equals(pdef))) values.Add(new KeyValuePair<ParamDefinition, double>(pdef, pdef.Min));
+                    if (!values.Exists(p => p.Key.Equals(pdef)))
+                    {
+                        values.Add(new KeyValuePair<ParamDefinition, double>(pdef, pdef.Min));
+                    }
                 }
             }
             return values;

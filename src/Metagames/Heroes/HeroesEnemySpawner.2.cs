@@ -147,8 +147,7 @@ namespace Galtenor.Metagames.Heroes {
       }
 
       if (nextHeroIndex < 0) {
-        // The next unit is chosen once and kept until it spawns, so the energy wait is always for
-        // this same unit.
+        // The energy wait is for a unit chosen once here; the spawn manager picks the type that is sent.
         nextHeroIndex = HeroesSet[UnityEngine.Random.Range(0, HeroesSet.Count)];
       }
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class CollectionsTests
+    public class HudAndMeshGeneratorTests
     {
         // Each Component field of the panel gets its own UI object at a rest pose of its own, with a
         // CanvasGroup and a renderer, as the HUD prefab has them.
