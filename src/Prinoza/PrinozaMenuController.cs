@@ -87,8 +87,14 @@ namespace Galtenor.Prinoza {
 			// The title screen's first-launch request is kept until the about screen is reachable,
 			// i.e. when its button is enabled.
 			if (!prinozaController.IsTutorialActive && SmartLevelLoader.TakeShowAboutScreen()) {
-				aboutScreen.Show();
+				StartCoroutine(ShowAboutScreenNextFrame());
 			}
+		}
+
+		// The screen fades through the hub's SceneTransition, which is ready only after its own Start.
+		IEnumerator ShowAboutScreenNextFrame() {
+			yield return null;
+			aboutScreen.Show();
 		}
 
 		void HandleAboutClick(SimpleButton btn) {

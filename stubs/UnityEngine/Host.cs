@@ -24,7 +24,6 @@ namespace UnityEngine
         internal static string LoadedLevel = "";
         private static readonly List<string> levelIndices = new List<string>();
         private static string pendingLevel;
-        private static bool inFrame;
         private static bool loading;
         private static string persistentDataPath;
 
@@ -59,19 +58,12 @@ namespace UnityEngine
         public static Vector3 MousePosition;
 
         // One frame: pending Starts, Updates, coroutines and Invokes, FrameTick, LateUpdates,
-        // end-of-frame coroutines, pending destroys; then time advances and a pending level loads.
+        // end-of-frame coroutines, the Starts of scripts woken during the frame, pending destroys;
+        // then time advances and a pending level loads.
         public static void RunFrame()
         {
-            inFrame = true;
             Frame++;
-            foreach (MonoBehaviour b in LiveBehaviours())
-            {
-                if (b.IsLive && !b.started)
-                {
-                    b.started = true;
-                    b.Send("Start");
-                }
-            }
+            StartPending();
             foreach (MonoBehaviour b in LiveBehaviours())
             {
                 if (b.IsLive && b.started)
@@ -90,8 +82,8 @@ namespace UnityEngine
                 }
             }
             StepCoroutines(true);
+            StartPending();
             DestroyPending();
-            inFrame = false;
             Now += FrameStep;
             LoadPendingLevel();
             KeysDown.Clear();
@@ -153,13 +145,22 @@ namespace UnityEngine
             MousePosition = Vector3.zero;
         }
 
-        // Application.LoadLevel: at the end of the frame when called during one, else at once.
+        // Application.LoadLevel: at the end of the frame when called during one, else at the end
+        // of the next frame.
         internal static void LoadLevel(string name)
         {
             pendingLevel = name;
-            if (!inFrame)
+        }
+
+        private static void StartPending()
+        {
+            foreach (MonoBehaviour b in LiveBehaviours())
             {
-                LoadPendingLevel();
+                if (b.IsLive && !b.started)
+                {
+                    b.started = true;
+                    b.Send("Start");
+                }
             }
         }
 

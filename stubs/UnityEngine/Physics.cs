@@ -1,20 +1,70 @@
-// Stand-in for UnityEngine's physics and camera (Physics, Ray, RaycastHit, colliders, LayerMask, Camera, Screen): nothing is hit.
+// Stand-in for UnityEngine's physics and camera (Physics, Ray, RaycastHit, colliders, LayerMask, Camera, Screen): a raycast hits the axis-aligned bounds of enabled colliders, nothing is simulated.
 using System;
 
 namespace UnityEngine
 {
     public static class Physics
     {
+        // Unity's default mask: every layer but Ignore Raycast (2).
+        private const int DefaultRaycastLayers = -1 - (1 << 2);
+
+        // The nearest enabled collider of an active object on a layer of the mask whose bounds the
+        // ray enters within maxDistance; a box the ray starts in is not hit.
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            float nearest = maxDistance;
+            foreach (GameObject go in Host.Objects)
+            {
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
+                {
+                    continue;
+                }
+                foreach (Component c in go.components)
+                {
+                    var collider = c as Collider;
+                    float distance;
+                    if (collider != null && !collider.destroyed && collider.enabled && Enters(ray, collider.bounds, out distance) && distance <= nearest)
+                    {
+                        nearest = distance;
+                        hitInfo.collider = collider;
+                        hitInfo.point = ray.origin + ray.direction * distance;
+                    }
+                }
+            }
+            return hitInfo.collider != null;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            return Raycast(new Ray(origin, direction), out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
+        }
+
+        private static bool Enters(Ray ray, Bounds box, out float distance)
+        {
+            Vector3 min = box.center - box.size * 0.5f;
+            Vector3 max = box.center + box.size * 0.5f;
+            float[,] slabs = { { ray.origin.x, ray.direction.x, min.x, max.x }, { ray.origin.y, ray.direction.y, min.y, max.y }, { ray.origin.z, ray.direction.z, min.z, max.z } };
+            float near = float.NegativeInfinity;
+            float far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = slabs[i, 0], d = slabs[i, 1], low = slabs[i, 2], high = slabs[i, 3];
+                if (d == 0f)
+                {
+                    if (o < low || o > high)
+                    {
+                        near = float.PositiveInfinity;
+                    }
+                    continue;
+                }
+                float t1 = (low - o) / d;
+                float t2 = (high - o) / d;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            distance = near;
+            return near >= 0f && near <= far;
         }
     }
 

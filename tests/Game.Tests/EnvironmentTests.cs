@@ -155,6 +155,7 @@ namespace Game.Tests
             Assert.Equal(last.Id, hub.Account.Database.User.Id);
 
             Row(ada, "Ada").Login();
+            Host.RunFrame();
             GaltenorEnvironment env = GaltenorEnvironment.Current;
             Assert.NotSame(hub, env);
             Assert.True(env.IsReady);

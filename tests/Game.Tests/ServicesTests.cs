@@ -134,6 +134,7 @@ namespace Game.Tests
             new GameObject("title").AddComponent<TitleScreenController>();
             Host.RunFrame();
             GaltenorApplication.LoadLevel(GaltenorLevel.Prinoza);
+            Host.RunFrame();
 
             var camera = new GameObject("camera").AddComponent<Camera>();
             var sceneTransition = new GameObject("scene transition");

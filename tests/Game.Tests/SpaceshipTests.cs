@@ -354,6 +354,7 @@ namespace Game.Tests
             env = new GaltenorEnvironment();
             env.SetAsCurrent();
             env.MetagamesManager.Launch(MetagameKind.Spaceship);
+            Host.RunFrame();
         }
 
         private static void RunUntil(Func<bool> done, float seconds = 60f)
@@ -606,6 +607,7 @@ namespace Game.Tests
             Assert.Equal(2000 - 150 - 600 - 500, purchases.GetIngameCurrencyAmount());
 
             env.MetagamesManager.Launch(MetagameKind.Spaceship);
+            Host.RunFrame();
             RunUntil(() => scene.Controller.GetState() == SpaceshipController.State.PlayCogtask);
 
             Assert.Equal(8000, scene.Controller.InitialArmor);
@@ -651,6 +653,7 @@ namespace Game.Tests
             env.QuestsManager.QuestComplete += (kind, quest, desc) => completed.Add(quest.GetId());
 
             env.MetagamesManager.Launch(MetagameKind.Spaceship);
+            Host.RunFrame();
             RunUntil(() => scene.Controller.GetState() == SpaceshipController.State.PlayCogtask);
 
             Assert.Equal(10, scene.Controller.CurrentWave);
@@ -670,6 +673,7 @@ namespace Game.Tests
             env.QuestsManager.QuestComplete += (kind, quest, desc) => completed.Add(quest.GetId());
 
             env.MetagamesManager.Launch(MetagameKind.Spaceship);
+            Host.RunFrame();
             RunUntil(() => scene.Controller.GetState() == SpaceshipController.State.GameOver, 180f);
             RunFor(1f);
 
@@ -776,6 +780,7 @@ namespace Game.Tests
             scene.DefaultWeapon = CogTaskKind.PewPew;
 
             env.MetagamesManager.Launch(MetagameKind.Spaceship);
+            Host.RunFrame();
             RunUntil(() => scene.PewPew.boxesPool.AllSpawned.Count() == boxes);
 
             var board = scene.PewPew.boxesPool.AllSpawned.Select(t => t.GetComponent<PewPewStimulus>()).ToArray();
