@@ -120,7 +120,8 @@ namespace UnityEngine
         }
 
         // For tests: destroys everything now, forgets prefs held in memory (they are read again
-        // from the file), clears the input, sets time and the level name back.
+        // from the file), clears the input (the controller's orientation too), sets time and the
+        // level name back.
         public static void Reset()
         {
             DestroyAll();
@@ -143,6 +144,7 @@ namespace UnityEngine
             MouseButtonsUp.Clear();
             Axes.Clear();
             MousePosition = Vector3.zero;
+            GvrController.Orientation = Quaternion.identity;
         }
 
         // Application.LoadLevel: at the end of the frame when called during one, else at the end

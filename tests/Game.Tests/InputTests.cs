@@ -1,12 +1,19 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Galtenor.Engine;
 using Galtenor.Engine.Input;
+using Galtenor.Engine.Input.Cursor;
+using Galtenor.Engine.Metagames;
+using Galtenor.UI;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     // Input as the program joins it: InputController.Instance picks the source of the environment's
-    // input type (the Daydream controller) and feeds it the registered listeners each frame.
+    // input type (the Daydream controller) and feeds it the registered listeners each frame; the
+    // VR cursor raycasts along the controller's pointer.
     public class InputTests
     {
         private class Listener : IInputClickListener, IInputBackListener, IInputSwipeListener
@@ -95,6 +102,84 @@ namespace Game.Tests
             Tap();
             Assert.Single(listener.Got);
             Assert.Equal(2, other.Got.Count);
+        }
+
+        private class HubLoader : MonoBehaviour
+        {
+            void Update()
+            {
+                if (Application.loadedLevelName != "Prinoza")
+                    GaltenorApplication.LoadLevel(GaltenorLevel.Prinoza);
+            }
+        }
+
+        [Fact]
+        public void ALevelAskedForInTheFrameThatMadeTheControllerLoadsCleanlyAndItsInputWorks()
+        {
+            Host.Reset();
+            new GameObject("loader").AddComponent<HubLoader>();
+            TextWriter console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                Host.RunFrames(2);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Prinoza", Application.loadedLevelName);
+            Assert.DoesNotContain("Exception", log.ToString());
+
+            var listener = new Listener();
+            InputController.Instance.AddListener(listener);
+            Host.RunFrame();
+            Tap();
+            Assert.Equal(new[] { "click" }, listener.Got);
+        }
+
+        [Fact]
+        public void TheCursorSendsOverAndOutAsThePointerTurnsAndATapClicksWhatItPointsAt()
+        {
+            Host.Reset();
+            new GameObject("Main Camera").AddComponent<Camera>();
+            // The cursor's prefab: front and back sprites in a container, inactive until set up.
+            var cursorObject = new GameObject("Cursor");
+            cursorObject.SetActive(false);
+            var cursor = cursorObject.AddComponent<VRCursor>();
+            cursor.container = new GameObject("Container").transform;
+            cursor.container.SetParent(cursorObject.transform);
+            var front = new GameObject("Front").AddComponent<SpriteRenderer>();
+            front.transform.SetParent(cursor.container);
+            front.transform.localPosition = new Vector3(0.1f, 0f, 0f);
+            var back = new GameObject("Back").AddComponent<SpriteRenderer>();
+            back.transform.SetParent(cursor.container);
+            cursor.renderers = new[] { front, back };
+            cursor.front = new[] { front };
+            cursor.back = new[] { back };
+            cursor.spritesMaterial = new Material((Shader)null);
+            cursor.fpsText = new GameObject("Fps").AddComponent<TextMesh>();
+            cursor.colors = new[] { new VRCursor.CursorColor { metagame = MetagameKind.Unknown } };
+            cursorObject.SetActive(true);
+
+            // Three metres along the pointer, which the cursor tilts 15 degrees below the controller.
+            var button = new GameObject("Button").AddComponent<SimpleButton>();
+            button.gameObject.AddComponent<BoxCollider>();
+            button.transform.position = Quaternion.Euler(15f, 0f, 0f) * Vector3.forward * 3f;
+            var got = new List<string>();
+            button.Over += b => got.Add("over");
+            button.Out += b => got.Add("out");
+            button.Click += b => got.Add("click");
+
+            Host.RunFrames(2);
+            Assert.Equal(new[] { "over" }, got);
+            Tap();
+            Assert.Equal(new[] { "over", "click" }, got);
+            GvrController.Orientation = Quaternion.Euler(0f, 90f, 0f);
+            Host.RunFrame();
+            Tap();
+            Assert.Equal(new[] { "over", "click", "out" }, got);
         }
     }
 }
