@@ -4,18 +4,25 @@ using System.Linq;
 using Galtenor;
 using Galtenor.Analytics;
 using Galtenor.Engine;
+using Galtenor.Engine.Audio;
 using Galtenor.Engine.CogTasks;
 using Galtenor.Engine.Database;
 using Galtenor.Engine.Input;
+using Galtenor.Engine.Input.Cursor;
 using Galtenor.Engine.Metagames;
 using Galtenor.Engine.Quests;
 using Galtenor.Localization;
+using Galtenor.Metagames.Heroes;
+using Galtenor.Mia;
 using Galtenor.Prinoza;
 using Galtenor.TitleScreen;
 using Galtenor.Tools;
+using Galtenor.Tutorial;
 using Galtenor.UI;
 using Galtenor.UI.Achievements;
+using Galtenor.UI.Store;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -128,48 +135,148 @@ namespace Game.Tests
             Assert.True(exitBehaviour == null);
         }
 
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+
+        private static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        private static PrinozaPortalButton Portal(GameObject parent, string name, MetagameKind kind)
+        {
+            var portal = Add<PrinozaPortalButton>(parent, name);
+            portal.metagameKind = kind;
+            portal.button = Add<SimpleUiButton>(portal.gameObject, "Button");
+            portal.headerGroup = Add<CanvasGroup>(portal.gameObject, "Header");
+            portal.footerGroup = Add<CanvasGroup>(portal.gameObject, "Footer");
+            portal.scoreTitle = Add<Text>(portal.gameObject, "ScoreTitle");
+            portal.scoreTextField = Add<Text>(portal.gameObject, "Score");
+            return portal;
+        }
+
         [Fact]
-        public void AboutScreenFadesInOverTheHubAndTheAppButtonClosesItInsteadOfQuitting()
+        public void OnTheFirstLaunchTheAboutScreenFadesInOverTheHubAndTheAppButtonClosesItInsteadOfQuitting()
         {
             new GameObject("title").AddComponent<TitleScreenController>();
             Host.RunFrame();
             GaltenorApplication.LoadLevel(GaltenorLevel.Prinoza);
             Host.RunFrame();
 
-            var camera = new GameObject("camera").AddComponent<Camera>();
-            var sceneTransition = new GameObject("scene transition");
-            sceneTransition.AddComponent<MeshRenderer>();
-            var transition = sceneTransition.AddComponent<SceneTransition>();
-            transition.sceneTransitionMaterial = new Material((Shader)null);
-            transition.ausFadeIn = sceneTransition.AddComponent<AudioSource>();
-            transition.ausFadeOut = sceneTransition.AddComponent<AudioSource>();
-            transition.fadeOutOnStart = false;
-            transition.fadeTime = 1f;
+            // A player who switched the tutorials off, with a score in each metagame.
+            var env = new GaltenorEnvironment();
+            env.SetAsCurrent();
+            var user = env.Account.Database.User;
+            user.TutorialsEnabled = false;
+            env.Account.Database.User = user;
+            new MetagameScoreManager(env.Account, MetagameKind.Spaceship).UpdateScore(1200);
+            new MetagameScoreManager(env.Account, MetagameKind.Heroes).UpdateScore(35);
 
-            var cursorObject = new GameObject("cursor");
+            // The hub's scene; its root starts inactive so that every field is set before the
+            // scripts awake.
+            var camera = new GameObject("camera").AddComponent<Camera>();
+            var root = new GameObject("Prinoza");
+            root.SetActive(false);
+            var hub = root.AddComponent<PrinozaController>();
+            hub.resetPlayerOnStart = false;
+
+            var cursorObject = Child(root, "cursor");
             cursorObject.SetActive(false);
             cursorObject.layer = 8;
-            var badgeObject = new GameObject("badges");
+            hub.cursor = cursorObject.AddComponent<Galtenor.Engine.Input.Cursor.Cursor>();
+            hub.cursor.colors = new VRCursor.CursorColor[0];
+            hub.cursor.front = hub.cursor.back = new SpriteRenderer[0];
+            var badgeObject = Child(root, "badges");
             badgeObject.SetActive(false);
+            hub.AchiveBadge = badgeObject.AddComponent<AchieveBadgeSpawner>();
 
-            var screenObject = new GameObject("about");
+            var screenObject = Child(root, "about");
             screenObject.SetActive(false);
             screenObject.layer = 5;
-            var fadeObject = new GameObject("about fade");
-            fadeObject.transform.SetParent(screenObject.transform);
+            var fadeObject = Child(screenObject, "about fade");
             fadeObject.AddComponent<MeshRenderer>();
             var fade = fadeObject.AddComponent<FadeTransition>();
             fade.fadeTime = 1f;
             var about = screenObject.AddComponent<PrinozaAboutScreen>();
-            about.sceneTransition = transition;
             about.fadeTransition = fade;
-            about.cursor = cursorObject.AddComponent<Galtenor.Engine.Input.Cursor.Cursor>();
-            about.badgeSpawner = badgeObject.AddComponent<AchieveBadgeSpawner>();
-            about.tapToClose = new GameObject("tap to close");
-            Host.RunFrame();
+            about.cursor = hub.cursor;
+            about.badgeSpawner = hub.AchiveBadge;
+            about.tapToClose = Child(screenObject, "tap to close");
 
-            about.Show();
-            Host.RunFrames(150);
+            var menu = hub.menuController = Add<PrinozaMenuController>(root, "menu");
+            menu.aboutScreen = about;
+            menu.menuGroup = Add<CanvasGroup>(menu.gameObject, "group");
+            menu.btnSwitchMenu = Add<SimpleButton>(menu.gameObject, "switch");
+            menu.btnReset = Add<SimpleButton>(menu.gameObject, "reset");
+            menu.btnResetConfirm = Add<SimpleButton>(menu.gameObject, "reset confirm");
+            menu.btnResetReject = Add<SimpleButton>(menu.gameObject, "reset reject");
+            menu.panelResetConfirmation = Child(menu.gameObject, "reset confirmation");
+            menu.btnTutors = Add<SimpleButton>(menu.gameObject, "tutorials");
+            menu.btnClose = Add<SimpleButton>(menu.gameObject, "close");
+            var aboutButton = Add<SimpleUiButton>(menu.gameObject, "about");
+            aboutButton.uiButton = aboutButton.GetComponent<Button>();
+            menu.btnAbout = aboutButton;
+
+            hub.comingSoonPopup = Add<ComingSoonPopup>(root, "coming soon");
+            hub.speaker = Add<AudioSpeaker>(root, "speaker");
+            var music = Add<PrinozaAudioController>(root, "audio");
+            music.MusicList = new[] { new AudioClip() };
+            music.MusicSpeaker = music.gameObject.AddComponent<AudioSource>();
+            hub.store = Add<StoreView>(root, "store");
+            hub.store.backButton = Add<SimpleButton>(hub.store.gameObject, "back");
+            hub.store.prevButton = Add<SimpleButton>(hub.store.gameObject, "prev");
+            hub.store.nextButton = Add<SimpleButton>(hub.store.gameObject, "next");
+            hub.store.items = new StoreItemView[0];
+            hub.storeButton = Add<SimpleButton>(root, "store button");
+            hub.achievementsButton = Add<SimpleButton>(root, "achievements button");
+
+            hub.ButtonSpaceshipOverParticles = Add<ParticleSystem>(root, "spaceship particles");
+            hub.portalStardust = Portal(root, "stardust portal", MetagameKind.Spaceship);
+            hub.portalHeroes = Add<HeroesPortalController>(root, "heroes portal");
+            hub.portalHeroes.portalButton = Portal(hub.portalHeroes.gameObject, "button", MetagameKind.Heroes);
+            var levels = hub.portalHeroes.levelsPanel = Add<HeroesLevelsPanel>(hub.portalHeroes.gameObject, "levels");
+            levels.buttonLeft = Add<SimpleUiButton>(levels.gameObject, "left");
+            levels.buttonRight = Add<SimpleUiButton>(levels.gameObject, "right");
+            levels.buttonClose = Add<SimpleUiButton>(levels.gameObject, "close");
+            levels.levelButtons = new HeroesLevelButton[0];
+            levels.levelManagerPrefab = Add<HeroesLevelManager>(levels.gameObject, "level manager");
+            levels.levelManagerPrefab.levels = new HeroesLevelDefinition[0];
+
+            hub.Mia = Add<MiaBehaviour>(root, "Mia");
+            hub.Mia.scenarios = new Scenario[0];
+            hub.Mia.button = Add<SimpleButton>(hub.Mia.gameObject, "button");
+            hub.Mia.tutorialHelpButton = Add<BlinkUiButton>(hub.Mia.gameObject, "help");
+            hub.Mia.tutorialHelpButton.canvasGroup = hub.Mia.tutorialHelpButton.gameObject.AddComponent<CanvasGroup>();
+            hub.HighlightSpaceship = Add<TutorialHighlight>(root, "spaceship highlight");
+            hub.HighlightHeroes = Add<TutorialHighlight>(root, "heroes highlight");
+            hub.spaceshipHintContainer = Add<TutorialHintContainer>(root, "spaceship hint");
+            var tutorial = Add<PrinozaTutorialController>(root, "tutorial");
+            tutorial.Mia = hub.Mia;
+            tutorial.ringGenerator = tutorial.gameObject.AddComponent<RingMarkerGenerator>();
+
+            // Made after the controller, so it starts after the controller's Start: the about
+            // screen, asked for by the title screen, is shown once the transition is ready.
+            var transitionObject = Child(root, "scene transition");
+            transitionObject.AddComponent<MeshRenderer>();
+            var transition = transitionObject.AddComponent<SceneTransition>();
+            transition.sceneTransitionMaterial = new Material((Shader)null);
+            transition.ausFadeIn = transitionObject.AddComponent<AudioSource>();
+            transition.ausFadeOut = transitionObject.AddComponent<AudioSource>();
+            transition.fadeTime = 1f;
+            hub.sceneTransition = about.sceneTransition = transition;
+
+            string log = Logged(() =>
+            {
+                root.SetActive(true);
+                Host.RunFrames(150);
+            });
+            Assert.DoesNotContain("Exception", log);
+            Assert.Equal("1200", hub.portalStardust.scoreTextField.text);
+            Assert.Equal("35", hub.portalHeroes.portalButton.scoreTextField.text);
             // The hub went dark, then the screen's own overlay cleared over it, only its layers shown.
             Assert.True(screenObject.activeSelf);
             Assert.Equal(1f, transition.sceneTransitionMaterial.GetFloat("_Fade"));
