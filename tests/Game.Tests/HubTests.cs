@@ -59,14 +59,14 @@ namespace Game.Tests
             return root;
         }
 
-        private static GameObject Child(GameObject parent, string name)
+        internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform);
             return go;
         }
 
-        private static T Add<T>(GameObject parent, string name) where T : Component
+        internal static T Add<T>(GameObject parent, string name) where T : Component
         {
             return Child(parent, name).AddComponent<T>();
         }

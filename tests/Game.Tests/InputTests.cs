@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Galtenor.Engine;
 using Galtenor.Engine.Input;
 using Galtenor.Engine.Input.Cursor;
@@ -118,19 +116,9 @@ namespace Game.Tests
         {
             Host.Reset();
             new GameObject("loader").AddComponent<HubLoader>();
-            TextWriter console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                Host.RunFrames(2);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string log = ServicesTests.Logged(() => Host.RunFrames(2));
             Assert.Equal("Prinoza", Application.loadedLevelName);
-            Assert.DoesNotContain("Exception", log.ToString());
+            Assert.DoesNotContain("Exception", log);
 
             var listener = new Listener();
             InputController.Instance.AddListener(listener);

@@ -24,6 +24,7 @@ using Galtenor.UI.Store;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.HubTests;
 
 namespace Game.Tests
 {
@@ -52,7 +53,7 @@ namespace Game.Tests
             Directory.Delete(dir, true);
         }
 
-        private static string Logged(Action action)
+        internal static string Logged(Action action)
         {
             TextWriter console = Console.Out;
             var log = new StringWriter();
@@ -133,18 +134,6 @@ namespace Game.Tests
             Host.RunFrame();
             Assert.True(title == null);
             Assert.True(exitBehaviour == null);
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
-        private static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
         }
 
         private static PrinozaPortalButton Portal(GameObject parent, string name, MetagameKind kind)
