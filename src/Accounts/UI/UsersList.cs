@@ -34,10 +34,10 @@ namespace Accounts.UI
 
             var users = Database.GetAllUsers();
 
-            // With no users the content collapses to zero height and userPanels keeps its old,
-            // already destroyed entries.
+            // With no users the content collapses to zero height and userPanels is cleared.
             if (users == null || users.Length < 1)
             {
+                userPanels = null;
                 contentRect.SetHeight(0f);
                 return;
             }
