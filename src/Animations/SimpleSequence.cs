@@ -8,6 +8,7 @@ namespace Galtenor.Animations
 		private int CurrentIndex;
 
 		private System.Action OnComplete;
+		private bool IsStopping;
 
 		public void Play( System.Action onComplete = null )
 		{
@@ -32,6 +33,9 @@ namespace Galtenor.Animations
 		/// </summary>
 		protected void OnAnimationComplete()
 		{
+			if (IsStopping)
+				return;
+
 			CurrentIndex++;
 			if (CurrentIndex >= Animations.Length)
 			{
@@ -49,6 +53,7 @@ namespace Galtenor.Animations
 		/// </summary>
 		public void Stop()
 		{
+			IsStopping = true;
 			foreach (var anim in Animations)
 			{
 				if (anim.IsPlaying)
@@ -56,6 +61,7 @@ namespace Galtenor.Animations
 					anim.Stop();
 				}
 			}
+			IsStopping = false;
 
 			if (OnComplete != null)
 				OnComplete();
