@@ -33,10 +33,10 @@ namespace Galtenor.CommonQuests
 			if (lastLaunchDate != null)
 			{
 				var ll = lastLaunchDate.Value;
-				var hourDiff = (currentTime - ll).TotalHours;
-				// Within 24 hours, a second event on the same calendar day is ignored and one on
+				var dayDiff = (currentTime.Date - ll.Date).TotalDays;
+				// Within one calendar day, a second event on the same calendar day is ignored and one on
 				// the next day advances the streak.
-				if (hourDiff <= 24.0)
+				if (dayDiff <= 1.0)
 				{
 					if (ll.Date == currentTime.Date)
 					{

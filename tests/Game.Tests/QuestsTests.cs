@@ -195,6 +195,15 @@ namespace Game.Tests
             manager = Restart();
             manager.ReportEvent(PrinozaEvent.EnterPrinoza, 1, 1);
             Assert.Equal(0, Desc(manager, "Prinoza", "Play_Galtenor_3_Days_InARow").numComplete);
+            manager.Close();
+
+            // The next calendar day goes on, however many hours have passed.
+            row = db.SelectQuests().Single(q => q.QuestId == "Play_Galtenor_3_Days_InARow");
+            row.Data = "{\"last_launch_date\":" + DateTime.Now.Date.AddDays(-1).Ticks + "}";
+            db.UpdateQuest(row);
+            manager = Restart();
+            manager.ReportEvent(PrinozaEvent.EnterPrinoza, 1, 1);
+            Assert.Equal(1, Desc(manager, "Prinoza", "Play_Galtenor_3_Days_InARow").numComplete);
         }
 
         [Fact]
