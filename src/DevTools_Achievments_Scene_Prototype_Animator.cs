@@ -38,21 +38,22 @@ public class DevTools_Achievments_Scene_Prototype_Animator : MonoBehaviour
 			if (animation > 0)
 			{
 				isMoving = true;
-				// With animationTimer at 1, the lerp factor falls from 1 to 0 in about 3.3
-				// seconds.
+				// With animationTimer at 1, the timer falls from 1 to 0 in about 3.3
+				// seconds; the lerp runs from the end value by that fraction, so a move ends
+				// exactly at its end value.
 				animation -= 0.3f * Time.deltaTime;
 
 				if (isMoveUp && !isMoveDown)
 				{
 					transform.position =
-						Vector3.Lerp(new Vector3(transform.localPosition.x, transform.localPosition.y, posZDown),
-									new Vector3(transform.localPosition.x, transform.localPosition.y, posZUp), animation);
+						Vector3.Lerp(new Vector3(transform.localPosition.x, transform.localPosition.y, posZUp),
+									new Vector3(transform.localPosition.x, transform.localPosition.y, posZDown), animation / animationTimer);
 				}
 				if (isMoveDown && !isMoveUp)
 				{
 					transform.position =
-						Vector3.Lerp(new Vector3(transform.localPosition.x, transform.localPosition.y, posZUp),
-							new Vector3(transform.localPosition.x, transform.localPosition.y, posZDown), animation);
+						Vector3.Lerp(new Vector3(transform.localPosition.x, transform.localPosition.y, posZDown),
+							new Vector3(transform.localPosition.x, transform.localPosition.y, posZUp), animation / animationTimer);
 				}
 				
 				
@@ -83,17 +84,17 @@ public class DevTools_Achievments_Scene_Prototype_Animator : MonoBehaviour
 
 	void CameraPointedAt()
 	{
-		// Ignores hits while a move runs. The exact float compares mean a move only starts when Y
+		// Ignores hits while a move runs. The exact float compares mean a move only starts when Z
 		// equals one end value exactly.
 		if (!isMoving)
 		{
-			if (transform.position.y == posZDown)
+			if (transform.position.z == posZDown)
 			{
 				animation = animationTimer;
 				isMoveUp = true;
 			}
 
-			if (transform.position.y == posZUp)
+			if (transform.position.z == posZUp)
 			{
 				animation = animationTimer;
 				isMoveDown = true;
