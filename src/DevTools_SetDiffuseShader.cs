@@ -58,7 +58,7 @@ public class DevTools_SetDiffuseShader : MonoBehaviour
 
 
 				// Assigning material makes a per-renderer instance. The loop below edits a copy of
-				// the array and never writes it back.
+				// the array and writes it back.
 				rend.material = diffuseMaterial;
 				//replacing  material colors/textures with material w/o shadows, dropshadows, shades and other affects for PREVIEW
 				Material[] nomaterials = rend.materials;
@@ -66,6 +66,7 @@ public class DevTools_SetDiffuseShader : MonoBehaviour
 				{
 					nomaterials[z] = diffuseMaterial;
 				}
+				rend.materials = nomaterials;
 			}
 			// Each call flips between the diffuse and the standard preview material.
 			changed = true;
@@ -84,6 +85,7 @@ public class DevTools_SetDiffuseShader : MonoBehaviour
 				{
 					nomaterials[z] = diffuseStandardMaterial;
 				}
+				rend.materials = nomaterials;
 			}
 			changed = false;
 		}
