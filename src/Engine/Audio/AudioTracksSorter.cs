@@ -215,6 +215,7 @@ namespace Galtenor.Engine.Audio
             if (audioController.SoundsList != null)
             {
                 num = 0;
+                var oldLength = audioController.SoundsList.Length;
                 // A longer SoundsList is kept at its length; only the first testOutput.Length
                 // slots are compared and overwritten.
                 if (audioController.SoundsList.Length < testOutput.Length)
@@ -227,10 +228,10 @@ namespace Galtenor.Engine.Audio
 
                 for (var i = 0; i < testOutput.Length; i++)
                 {
-                    if (audioController.SoundsList[i].GetInstanceID() != testOutput[i].GetInstanceID())
+                    if (audioController.SoundsList[i] != testOutput[i])
                     {
                         audioController.SoundsList[i] = testOutput[i];
-                        num++;
+                        if (i < oldLength) num++;
                     }
                 }
             }
