@@ -33,8 +33,8 @@ namespace Galtenor.Engine.CogTasks.Tools
                 CogTaskSession session = sessions[sessions.Count - 2];
                 CogTaskSession session2 = sessions[sessions.Count - 1];
                 // The ratio of the last two scores; 0.6 after 0.5 raises difficulty by 1.2 times.
-                // A previous score of 0 gives an infinite or NaN factor.
-                double factor = session2.Score / session.Score;
+                // A previous score of 0 leaves the difficulty unscaled.
+                double factor = session.Score != 0 ? session2.Score / session.Score : 1.0;
                 AddNoise(kind, difficultyParams, factor);
             }
             return new CogTaskSessionInput { difficultyParams = difficultyParams, additionalParams = null };
