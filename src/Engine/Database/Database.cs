@@ -887,7 +887,7 @@ namespace Galtenor.Engine.Database
 		{
 			// Done passes quietly. Error takes its message from the connection; any other result
 			// uses the enum name.
-			if (result == SQLite3.Result.Done)
+			if (result == SQLite3.Result.OK || result == SQLite3.Result.Done)
 			{
 				return;
 			}
