@@ -44,7 +44,10 @@ namespace Galtenor.Engine.Database
 			// A count below zero means Dispose() ran more often than Lock(). The exception is
 			// thrown before Monitor.Exit, so the extra release is never attempted.
 			if (lockCount < 0)
+			{
+				++lockCount;
 				throw new InvalidOperationException("inconsistent number of calls to Lock() vs Dispose()");
+			}
 			Monitor.Exit(dlock);
 		}
 
