@@ -112,7 +112,7 @@ namespace Galtenor.Engine.Database.LowLevel
 				IntPtr st = GetInsertStatement();
 				try
 				{
-					SQLite3.BindText(st, 1, counterId, -1, IntPtr.Zero);
+					SQLite3.BindText(st, 1, counterId, -1, new IntPtr(-1));
 					SQLite3.BindInt64(st, 2, counter.Value);
 					SQLite3.Result r = SQLite3.Step(st);
 					db.SQLiteResultAssert(r);
