@@ -228,7 +228,7 @@ namespace Galtenor.Engine.Database.MigrationTool
 							{
 								st = SQLite3.Prepare2(sqc.Handle, sqStmt);
 								SQLite3.BindInt64(st, 1, dt.Ticks);
-								SQLite3.BindText(st, 2, dateString, -1, IntPtr.Zero);
+								SQLite3.BindText(st, 2, dateString, -1, new IntPtr(-1));
 								SQLite3.Result r = SQLite3.Step(st);
 								db.SQLiteResultAssert(r);
 								numChanges = SQLite3.Changes(sqc.Handle);
