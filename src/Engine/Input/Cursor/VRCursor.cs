@@ -366,10 +366,9 @@ namespace Galtenor.Engine.Input.Cursor
                     myTransform.forward = forward;
                     break;
                 case CursorMode.Mixed:
-                    // Computed before checking hit; with no hit hitResult.point is the default
-                    // zero vector, so dist is then the distance to the origin, clamped to at most
-                    // FixedDepth.
-                    float dist = Mathf.Clamp(Vector3.Distance(position, hitResult.point) - TargetOffset, 0, FixedDepth);
+                    // Distance to the hit minus the offset, clamped to at most FixedDepth; with
+                    // no hit the cursor sits at FixedDepth, so dist is FixedDepth.
+                    float dist = hit ? Mathf.Clamp(Vector3.Distance(position, hitResult.point) - TargetOffset, 0, FixedDepth) : FixedDepth;
                     Vector3 targetPosition;
                     // A hit closer than FixedDepth pulls the cursor onto the surface; anything
                     // farther, or no hit, keeps it at FixedDepth along the ray.
