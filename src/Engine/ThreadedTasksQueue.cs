@@ -112,9 +112,13 @@ namespace Galtenor.Engine {
 							break;
 						}
 
-						// An exception thrown by a task is not caught and ends the worker thread,
-						// leaving its awaiter waiting forever.
-						task.taskProc();
+						// An exception thrown by a task is logged and the task still counts as
+						// complete, so the worker thread keeps running.
+						try {
+							task.taskProc();
+						} catch (Exception e) {
+							Debug.LogException(e);
+						}
 						lock (task) {
 							task.isComplete = true;
 						}
@@ -211,6 +215,10 @@ namespace Galtenor.Engine {
 				// Blocks the calling thread, normally the main thread, until every worker has
 				// exited.
 				WaitHandle.WaitAll(events);
+				// The workers have exited; the events are set again so later waits also return.
+				foreach (var evt in events) {
+					evt.Set();
+				}
 			}
 
 			private void TerminateAwaiting() {

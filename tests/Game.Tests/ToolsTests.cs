@@ -114,6 +114,18 @@ namespace Game.Tests
             Permutations<int>.RotateRing(rings, 1, -1);
             Assert.Equal(new[] { 1, 2, 3 }, rings[1]);
         }
+
+        [Fact]
+        public void AThreadedTaskThatThrowsLeavesItsWorkerRunningTheNextTask()
+        {
+            Host.Reset();
+            var queue = new ThreadedTasksQueue(1);
+            var done = new System.Threading.ManualResetEventSlim();
+            queue.AddTask(() => { throw new InvalidOperationException("no board"); });
+            queue.AddTask(done.Set);
+            Assert.True(done.Wait(5000));
+            queue.CloseNow();
+        }
     }
 
     // A table's weights are set in the scene before its Awake runs.
