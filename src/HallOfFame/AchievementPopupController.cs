@@ -61,6 +61,7 @@ namespace Galtenor.HallOfFame
 
             Apply(questsManager, iconHolder.QuestDesc, iconHolder.iconImage.sprite);
 
+            canvasGroup.DOKill();
             gameObject.SetActive(true);
             // onComplete runs only once the fade-in finishes.
             var tween = canvasGroup.DOFade(1, appearDuration);

@@ -43,6 +43,21 @@ namespace DG.Tweening
             return sequence;
         }
 
+        // Kills the live tweens (not those inside a sequence) whose target is targetOrId.
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            int killed = 0;
+            foreach (Tween tween in liveTweens.ToArray())
+            {
+                if (!tween.killed && tween.owner == null && Equals(tween.target, targetOrId))
+                {
+                    tween.Kill(complete);
+                    killed++;
+                }
+            }
+            return killed;
+        }
+
         internal static void Add(Tween tween)
         {
             Hook();

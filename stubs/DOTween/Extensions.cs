@@ -82,6 +82,11 @@ namespace DG.Tweening
                 });
         }
 
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         internal static Tweener Make(UnityEngine.Object target, float duration, Action capture, Action<float> apply)
         {
             Tweener tweener = new Tweener(target, duration, capture, apply);

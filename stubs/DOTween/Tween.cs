@@ -12,6 +12,7 @@ namespace DG.Tweening
         internal bool killed;
         internal bool completed;
         internal Sequence owner;
+        internal object target;
         internal TweenCallback onComplete;
 
         // Own length without its delay.
@@ -46,7 +47,6 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        private readonly UnityEngine.Object target;
         private readonly float duration;
         private readonly Action capture;
         private readonly Action<float> apply;
@@ -77,7 +77,7 @@ namespace DG.Tweening
                 return;
             }
             // As DOTween's safe mode: a tween whose target was destroyed dies silently.
-            if (target == null)
+            if (target is UnityEngine.Object obj && obj == null)
             {
                 killed = true;
                 return;

@@ -519,6 +519,14 @@ namespace Game.Tests
             Assert.False(tapMia.newAchiImage.enabled);
             Assert.True(GaltenorEnvironment.Current.QuestsManager.GetQuests(Galtenor.Engine.Quests.QuestKind.Achievement, "Prinoza")
                 .Single(q => q.questId == "Tap_Mia").isRead);
+
+            // Hidden and opened again at once (as another group's icon does), the popup stays up.
+            popup.Hide();
+            Host.RunFrame();
+            tapMia.button.OnCursorClick();
+            Host.RunFrames(40);
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.Equal(1f, popup.canvasGroup.alpha);
         }
 
         #endregion
