@@ -169,9 +169,9 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
 
         public void OnCursorClick()
         {
-            // Clicks count only during Select, and the current node cannot be picked as its own
-            // answer.
-            if (Task.State != ConstellationTask.TaskState.Select || Task.NodeStimulus == this)
+            // Clicks count only during Select while highlightable, and the current node cannot be
+            // picked as its own answer.
+            if (Task.State != ConstellationTask.TaskState.Select || !isHighlightable || Task.NodeStimulus == this)
             {
                 return;
             }
