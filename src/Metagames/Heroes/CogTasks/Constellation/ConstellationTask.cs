@@ -119,8 +119,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
         {
             if (usePregeneratedPositions)
             {
-                // Sized to the pregenerated table and also reused for colour picks in
-                // GenerateBranchIndices, so that path requires usePregeneratedPositions.
+                // Sized to the pregenerated table.
                 PositionsDistributor = new RandomDistributor(pregenPositions.Length);
             }
             guiTimer.localPosition = Vector3.zero;
@@ -447,7 +446,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
             // repeats it; otherwise only starter colours are excluded.
             if (NumStimuli + NumBranches < ColoredMaterials.Length)
             {
-                PositionsDistributor.RandomSet(
+                ColorDistributor.RandomSet(
                     ColoredMaterials.Length,
                     NumBranches - 1,
                     generatedIndices,
@@ -456,7 +455,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Constellation
             }
             else
             {
-                PositionsDistributor.RandomSet(
+                ColorDistributor.RandomSet(
                     ColoredMaterials.Length,
                     NumBranches - 1,
                     generatedIndices,
