@@ -196,6 +196,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
             
             int numInvalid = 0;
             int numValid = 0;
+            List<CubicCoords> pinned = new List<CubicCoords>();
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
@@ -207,7 +208,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
 
                 
                 // A cube that Raycast reports as reachable becomes Removable.
-                if (arry.Raycast(cubicCoordse))
+                if (arry.Raycast(cubicCoordse) && !pinned.Exists(p => p == cubicCoordse))
                 {
                     arry.SetState(cubicCoordse, CubeState.Removable);
                 }
@@ -220,6 +221,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
                 if (numN == 1)
                 {
                     arry.SetState(nei, CubeState.Presents);
+                    pinned.Add(nei);
                 }
             }
 
