@@ -266,7 +266,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
                         if(cube == CubeState.Empty)
                             continue;
 
-                        if (Raycast(c) && cube == CubeState.Empty)
+                        if (Raycast(c) && cube == CubeState.Presents)
                         {
                             cubes[i, j, k] = CubeState.Removable;
                             removable.Add(c);
