@@ -58,6 +58,7 @@ namespace Galtenor.Metagames.Heroes
         private defaultTransform numberDefault;
 
         public Sequence startSequence;
+        private Sequence outerSequence, statusSequence, textSequence;
 
         [HideInInspector]
         public float parentSpeed = 1;
@@ -82,6 +83,9 @@ namespace Galtenor.Metagames.Heroes
             // Stops whichever sequence is running, the outer one or a nested one, so no tween
             // keeps writing to values that are reset below.
             startSequence.Kill();
+            outerSequence.Kill();
+            statusSequence.Kill();
+            textSequence.Kill();
 
             CanvasGroup backAlpha = back.GetComponent<CanvasGroup>();
             CanvasGroup iconBackAlpha = iconBack.GetComponent<CanvasGroup>();
@@ -138,12 +142,12 @@ namespace Galtenor.Metagames.Heroes
 
         /// <summary>
         /// The outer sequence only schedules the two stage callbacks, StatusAnim at 0 and TextAnim
-        /// at 0.5 s. Each callback then replaces startSequence with its own sequence, so ResetAnim
-        /// stops only the sequence assigned most recently.
+        /// at 0.5 s. Each callback then replaces startSequence with its own sequence; ResetAnim
+        /// stops the outer sequence and both stage sequences.
         /// </summary>
         public void StartAnim()
         {
-            startSequence = DOTween.Sequence();
+            startSequence = outerSequence = DOTween.Sequence();
             startSequence
                 .AppendCallback(StatusAnim)
                 .InsertCallback(0.5f,TextAnim);
@@ -156,7 +160,7 @@ namespace Galtenor.Metagames.Heroes
             CanvasGroup leftAlpha = left.GetComponent<CanvasGroup>();
             CanvasGroup rightAlpha = right.GetComponent<CanvasGroup>();
 
-            startSequence = DOTween.Sequence();
+            startSequence = textSequence = DOTween.Sequence();
             // Durations scale with parentSpeed. With parentSpeed 1, moves take 0.25 s and fades
             // about 0.14 s. The insert offsets are fixed seconds and do not scale.
             startSequence.Append(textPanel.DOLocalMoveY(textPanelDefault.d_position.y, parentSpeed / 4).SetEase(elasticEase))
@@ -178,7 +182,7 @@ namespace Galtenor.Metagames.Heroes
             CanvasGroup barAlpha = bar.GetComponent<CanvasGroup>();
             CanvasGroup numberAlpha = number.GetComponent<CanvasGroup>();
 
-            startSequence = DOTween.Sequence();
+            startSequence = statusSequence = DOTween.Sequence();
             // Insert times are absolute within this sequence, so the front icon (0.3 s) appears
             // before the back icon (0.5 s).
             startSequence
