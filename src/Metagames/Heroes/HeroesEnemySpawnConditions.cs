@@ -49,9 +49,8 @@ namespace Galtenor.Metagames.Heroes {
 
       }
 
-      // A single matching lane yields null here, so this rule fires only when at least two
-      // fighting lanes share the lowest health.
-      if (sets.Count > 1) {
+      // Null only when no permitted lane has a fighting front unit.
+      if (sets.Count > 0) {
         enemyIdx = sets[UnityEngine.Random.Range(0, sets.Count)];
         return new HeroesEnemySpawnInfo(enemyIdx);
       }
