@@ -130,6 +130,9 @@ namespace Galtenor.Metagames.Heroes
 				this.scaleInited = true;
 				this.heroBaseScale = hero.heroRoot.localScale;
 			}
+			if (this.meleeAttackEffects != null && this.effectsPool != null) {
+				this.RecycleMeleeEffects();
+			}
 			this.effectsPool = effectsPool;
 
 			this.hero = hero;
@@ -177,6 +180,9 @@ namespace Galtenor.Metagames.Heroes
 		/// </summary>
 		void AssignEffect(HeroesEffect effect)
 		{
+			if (this.particles != null) {
+				this.RecycleEffect();
+			}
 			this.particles = this.effectsPool.Spawn<ParticleSystem>(GetEffectIndex(effect));
 			this.particles.transform.SetParent(this.hero.transform, false);
 			this.particles.Play();
