@@ -422,9 +422,9 @@ namespace Galtenor.Metagames.Heroes
 				isPlaying = audioSpeaker.GetIsPlaying();
 			}
 
-			// Completion waits for spawnTime and for the own sound to finish; the item is hidden
+			// Completion waits for ownTime and for the own sound to finish; the item is hidden
 			// while the sound still plays, then shown again before the reset.
-			if (timer >= spawnTime)
+			if (timer >= ownTime)
 			{
 				if (!ownageFlyComplete && isPlaying)
 				{
