@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.Events;
+using System.Collections;
 
 namespace Galtenor.Metagames.Heroes
 {
@@ -29,6 +30,15 @@ namespace Galtenor.Metagames.Heroes
         /// </summary>
         public float sequenceSpeed = 3;
 
+        private bool childrenStarted;
+
+        private IEnumerator ShowAnimAfterChildrenStart()
+        {
+            yield return null;
+            childrenStarted = true;
+            ShowAnim();
+        }
+
         /// <summary>
         /// Content is activated first so the child animators are live before they are reset and
         /// started.
@@ -36,6 +46,12 @@ namespace Galtenor.Metagames.Heroes
         public void ShowAnim()
         {
             content.SetActive(true);
+
+            if (!childrenStarted)
+            {
+                StartCoroutine(ShowAnimAfterChildrenStart());
+                return;
+            }
 
             CanvasGroup selfAlpha = self.GetComponent<CanvasGroup>();
 
