@@ -20,6 +20,7 @@ namespace Galtenor.Metagames.Heroes{
     public Ease alphaEase = Ease.Linear, elasticEase = Ease.Linear, lineEase = Ease.Linear;
 
     public Sequence startSequence;
+    private Sequence statusSequence;
 
     /// <summary>
     /// Snapshot of a transform's local position, rotation and scale; SetParam reads them from the
@@ -64,6 +65,7 @@ namespace Galtenor.Metagames.Heroes{
     /// </summary>
     public void ResetAnim(){
       startSequence.Kill();
+      statusSequence.Kill();
       var backAlpha = back.GetComponent<CanvasGroup>();
       var topAlpha = top.GetComponent<CanvasGroup>();
       var downAlpha = down.GetComponent<CanvasGroup>();
@@ -98,8 +100,8 @@ namespace Galtenor.Metagames.Heroes{
       var backLevelAlpha = backLevel.GetComponent<CanvasGroup>();
       var textLevelAlpha = textLevel.GetComponent<CanvasGroup>();
 
-      // Overwrites startSequence, so a later ResetAnim kills only the tweens in this sequence, not
-      // the ones StatusAnim built.
+      // Overwrites startSequence; ResetAnim also kills the sequence StatusAnim built through
+      // statusSequence.
       startSequence = DOTween.Sequence()
       .Append(backLevel.DOScaleY(backLevelDefault.d_scale.y,parentSpeed/4).SetEase(elasticEase))
       .Insert(0, backLevelAlpha.DOFade(1,parentSpeed/7).SetEase(alphaEase))
@@ -117,7 +119,7 @@ namespace Galtenor.Metagames.Heroes{
 
       // With parentSpeed 1 the scales take 0.25s and the fades about 0.14s, while the later parts
       // start at fixed 0.6 to 0.8s offsets that do not scale with parentSpeed.
-      startSequence = DOTween.Sequence()
+      startSequence = statusSequence = DOTween.Sequence()
       .Append(back.DOScaleX(backDefault.d_scale.x,parentSpeed/4).SetEase(elasticEase))
       .Insert(0, backAlpha.DOFade(1,parentSpeed/7).SetEase(alphaEase))
       .Insert(0, shadow.DOScaleX(shadowDefault.d_scale.x,parentSpeed/4).SetEase(elasticEase))
