@@ -71,7 +71,13 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
         {
             if (instant)
             {
+                StopAllCoroutines();
                 Opacity = 0f;
+
+                if (onComplete != null)
+                {
+                    onComplete();
+                }
             }
             else
             {
