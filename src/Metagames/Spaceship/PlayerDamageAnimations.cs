@@ -44,7 +44,7 @@ namespace Galtenor.Metagames.Spaceship
 		public void ResetShields(int shields)
 		{
 			prevShield = shields;
-			shieldHealthAnimator.AnimateToValue(spaceship.InitialShields);
+			shieldHealthAnimator.AnimateToValue(shields);
 			
 			shieldSphereAnimator.SetRenderersEnabled(true);
 		}
