@@ -245,10 +245,10 @@ public class SpaceshipResearchScenario : MonoBehaviour
 					index++;
 				}
 				// If lastTaskKind is not in the sequence, lastIndex stays -1 and becomes 0, so the
-				// first entry is picked; after the final entry the index is past the end.
+				// first entry is picked; after the final entry a remaining kind is picked at random.
 				lastIndex++;
 
-				nextTaskKind = sequence[lastIndex];
+				nextTaskKind = lastIndex < sequence.Length ? sequence[lastIndex] : RandomPicker<CogTaskKind>.PickRandomElement(tasks, tk => true);
 
 				Debug.Log("predefinedSequence nextTaskKind = " + nextTaskKind.ToString());
 			}
