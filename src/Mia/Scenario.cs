@@ -178,6 +178,7 @@ namespace Galtenor.Mia
 				return;
 			}
 
+			StopAllCoroutines();
             CurrentIndex = index;
 			trackRoutine = PlayWithAction(index, track, onComplete);
 			StartCoroutine(trackRoutine);
@@ -216,6 +217,7 @@ namespace Galtenor.Mia
 			if (portion == null && !allowPlayFullTrack)
 				return;
 			
+			StopAllCoroutines();
 			CurrentIndex = index;
 			if (portion == null)
 				trackRoutine = PlayWithAction(index, track, onComplete);
