@@ -110,7 +110,7 @@ public class PadController : MonoBehaviour
 		}
 
 		mPadName = Input.GetJoystickNames();
-		mActivePadCount = mPadName.Length;
+		mActivePadCount = Mathf.Min(mPadName.Length, mMAXCONTROLLERS);
 
 		for (int i = 0; i < mActivePadCount; i++)
 		{
