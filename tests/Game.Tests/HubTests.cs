@@ -606,6 +606,13 @@ namespace Game.Tests
             panel.OnSwipeRight();
             Assert.Equal("7", panel.levelButtons[0].numTextField.text);
             Assert.True(panel.levelButtons[0].gameObject.activeSelf);
+
+            // Turned off with the scene part while it fades out, it still shows next time.
+            panel.Hide();
+            Host.RunFrames(2);
+            root.SetActive(false);
+            root.SetActive(true);
+            Assert.NotNull(panel.Show());
         }
 
         [Fact]

@@ -18,6 +18,11 @@ namespace Galtenor.Prinoza.GuiAnim{
 			canvasGroup = GetComponent<CanvasGroup>();
 		}
 
+		private void OnDisable() {
+			// Coroutines stop when the object is deactivated, so a running fade never clears the flag.
+			isFading = false;
+		}
+
 		public Coroutine Show() {
 			// Calls made during a fade are dropped and return null; callers yielding on the result
 			// must allow for that.
