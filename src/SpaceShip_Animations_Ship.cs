@@ -110,6 +110,8 @@ public class SpaceShip_Animations_Ship : MonoBehaviour {
 		HitShipChangeColorsToNormal();
 
 		shoot = false;
+		anim.SetBool ("Attack", false);
+		shootDurationTimer = shoot_Duration;
 		hitShield = false;
 		hitShip = false;
 		destroyShield = false;
@@ -141,7 +143,7 @@ public class SpaceShip_Animations_Ship : MonoBehaviour {
             // The final third of the shot stops emission on the parent particle system alone.
             if (shootDurationTimer < shoot_Duration / 3f)
             {
-                shoot_Particles.Play(false);
+                shoot_Particles.Stop(false);
             }           
 		}
 

@@ -459,6 +459,11 @@ namespace UnityEngine
             isPaused = false;
         }
 
+        public void Stop(bool withChildren)
+        {
+            Stop();
+        }
+
         public void Clear()
         {
         }
