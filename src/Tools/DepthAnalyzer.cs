@@ -78,9 +78,9 @@ namespace Galtenor.Tools
             RenderTexture.active = null;
             var pixels = readTexture.GetPixels32();
             var encodedDepthPixel = pixels[readPixelIndex];
-            // Color32 channels are 0..255 bytes, not 0..1, and the dot product with fracsInv is
-            // applied to those values.
-            var unity_depth = Vector4.Dot(new Vector4(encodedDepthPixel.r, encodedDepthPixel.g, encodedDepthPixel.b, encodedDepthPixel.a), fracsInv) * 1;
+            // Color32 channels are 0..255 bytes, not 0..1, so they are scaled to 0..1 before the
+            // dot product with fracsInv.
+            var unity_depth = Vector4.Dot(new Vector4(encodedDepthPixel.r, encodedDepthPixel.g, encodedDepthPixel.b, encodedDepthPixel.a) / 255f, fracsInv) * 1;
 
             depthText.text = "Depth: " + unity_depth;
         }

@@ -42,6 +42,11 @@ namespace UnityEngine
             return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
         }
 
+        public static Vector4 operator /(Vector4 a, float d)
+        {
+            return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
+        }
+
         public static implicit operator Vector4(Vector2 v)
         {
             return new Vector4(v.x, v.y, 0f, 0f);
