@@ -151,7 +151,7 @@ namespace Galtenor.Tools
                 array = new int[numStimuli];
             
             // 'stimuliLeftTotal' will not be less than 'numLocations'
-            while (numLocations > 0)
+            while (numLocations > 0 && numStimuli > 0)
             {
                 // provide the generating
                 FillArray(numStimuli);
