@@ -34,7 +34,7 @@ namespace Galtenor.Tools
 
 		void Start()
 		{
-			if (disableForStoreBuilds)
+			if (disableForStoreBuilds && !Debug.isDebugBuild)
 			{
 				// With store builds excluded, no listener is registered, so OnBackClick never
 				// runs.

@@ -5,6 +5,12 @@ namespace UnityEngine
 {
     public static class Debug
     {
+        // The player stands in for a release build.
+        public static bool isDebugBuild
+        {
+            get { return false; }
+        }
+
         public static void Log(object message)
         {
             Console.WriteLine(message);
