@@ -28,6 +28,7 @@ namespace Galtenor.Tools
                 return;
             }
             s_Instance = this;
+            InitReporter();
         }
 
         /// <summary>
