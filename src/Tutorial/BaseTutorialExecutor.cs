@@ -48,9 +48,9 @@ namespace Galtenor.Tutorial
 			callbacks.Started();
 			Controller.ProvideHint(Event.Hint);
 			Controller.ProvideMarker(Event.Marker);
-			Controller.PlayTrack(Event.Step.TrackIndex, OnTrackComplete, false);
 			SetStepStarted(Event.EventId, Event.Step);
 			Flush();	
+			Controller.PlayTrack(Event.Step.TrackIndex, OnTrackComplete, false);
 		}
 
 		public virtual void SetTutorialsEnabled(bool enabled)
@@ -139,7 +139,9 @@ namespace Galtenor.Tutorial
 			if (Event.Step.TrackRepeat)
             {
 				Controller.Mia.tutorialHelpButton.Show ();
+				Controller.Mia.Click -= OnMiaClick;
 				Controller.Mia.Click += OnMiaClick;
+			    Controller.Mia.TutorialHelp -= OnMiaClick;
 			    Controller.Mia.TutorialHelp += OnMiaClick;
                 Controller.Mia.GreetingDisabled = true;
 
@@ -161,6 +163,7 @@ namespace Galtenor.Tutorial
 				OnMarkerInSight();
 			}
 			else {
+				Controller.MarkerInSight -= OnMarkerInSight;
 				Controller.MarkerInSight += OnMarkerInSight;	
 			}
 		}
@@ -173,6 +176,7 @@ namespace Galtenor.Tutorial
 			Event.OnStepWaiting();
 			switch (Event.Step.EndType) {
 				case TutorialStep.StepEndType.WaitAction:
+					InputController.Instance.Filtered -= OnStepComplete;
 					InputController.Instance.Filtered += OnStepComplete;
 					break;
 				case TutorialStep.StepEndType.WaitClick:
@@ -389,12 +393,12 @@ namespace Galtenor.Tutorial
 		public virtual void ResetSettings(TutorialSettingsDict settings)
 		{
 			SessionSettings = CreateSettings(settings.IsTutorialsEnabled);
-			// The fresh settings built here go only to the local parameter; the executor's stored
-			// settings stay unchanged.
+			// The fresh settings built here replace the executor's stored settings.
 			if (settings.Count <=0 || Controller.ResetSettings)
             {
 				settings = CreateSettings(settings.IsTutorialsEnabled);
 			}
+			this.settings = settings;
 		}
 
 		public virtual void OnEventReceived(Galtenor.Engine.Events.Event evt)
