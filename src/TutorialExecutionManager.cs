@@ -124,6 +124,7 @@ namespace Galtenor {
                         var user = account.Database.User;
                         user.TutorialsEnabled = true;
                         account.Database.User = user;
+                        tutorialsEnabled = true;
 
                         account.Database.DropTutorialSettings();
 
@@ -153,6 +154,7 @@ namespace Galtenor {
                             var user = account.Database.User;
                             user.TutorialsEnabled = settings.Settings.IsTutorialsEnabled;
                             account.Database.User = user;
+                            tutorialsEnabled = user.TutorialsEnabled;
                         });
                     } else {
                         account.Database.UpdateTutorialSettings(settings);

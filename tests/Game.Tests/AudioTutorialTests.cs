@@ -236,6 +236,12 @@ namespace Game.Tests
             manager = RunHeroesTutorials(account, out executor);
             Assert.False(manager.GetIsTutorialsEnabled());
             Assert.Equal(new[] { "complete" }, Show(manager, HeroesTutorial.Heroes001Intro));
+            // Turned on and off again in one session, they stay off.
+            manager.SetTutorialsEnabled(true);
+            manager.SetTutorialsEnabled(false);
+            account.Logout();
+            account = new Account(null, Database.CreateOrGetUser(user.Id), loop);
+            Assert.False(RunHeroesTutorials(account, out executor).GetIsTutorialsEnabled());
             account.Logout();
 
             // Tutorials on, but the scene has no tutorial controller.
