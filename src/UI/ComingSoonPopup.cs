@@ -68,7 +68,7 @@ namespace Galtenor.UI
         public void Show()
         {
             state = PopupState.Showing;
-            startAngle = 0.0f;
+            startAngle = float.NaN;
             gameObject.SetActive(true);
             // Stops a fade still in progress so two fades never write alpha at once.
             StopAllCoroutines();
@@ -97,12 +97,11 @@ namespace Galtenor.UI
 
             float angle = Mathf.DeltaAngle(startAngle, cameraTransform.rotation.eulerAngles.y);
 
-            // startAngle is 0 after Show, so the first active frame records the camera yaw as the
-            // reference. A reference of exactly 0 or below is taken again each frame, so no hiding
-            // happens from it.
-            if (startAngle <= 0)
+            // startAngle is NaN after Show, so the first active frame records the camera yaw as the
+            // reference.
+            if (float.IsNaN(startAngle))
             {
-                startAngle = angle;
+                startAngle = cameraTransform.rotation.eulerAngles.y;
             }
             else if (Mathf.Abs(angle) >= hideAngleThreshold)
             {
