@@ -64,10 +64,10 @@ namespace Galtenor.UI
         {
             initialPos = transform.localPosition;
             initialScale = transform.localScale;
-            // moveDirection is given in parent space; converting it once here makes the local
-            // offset follow the button's own axes. Changing moveDirection after Start has no
-            // effect.
-            localDir = transform.InverseTransformVector(moveDirection);
+            // moveDirection is given in world space; converting it once here into the parent's
+            // space, that of localPosition, keeps moveAmount a world distance. Changing
+            // moveDirection after Start has no effect.
+            localDir = transform.parent != null ? transform.parent.InverseTransformVector(moveDirection) : moveDirection;
             state = State.Idle;
             // The component only runs while an animation is in flight; Update switches it off
             // again when it finishes.

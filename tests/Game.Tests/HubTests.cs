@@ -541,8 +541,17 @@ namespace Game.Tests
             var stay = Add<MovingButton>(root, "Stay");
             var moveOut = Add<MovingButton>(root, "MoveOut");
             moveOut.postClickBehavior = MovingButton.PostClickBehavior.MoveOutAndDisable;
+            var scaled = Add<MovingButton>(root, "Scaled");
+            root.transform.localScale = Vector3.one * 0.5f;
+            scaled.transform.localScale = Vector3.one * 2f;
             root.SetActive(true);
             Host.RunFrame();
+
+            // Pointed at, a button moves moveAmount along moveDirection in world space, whatever
+            // its own and its parent's scale.
+            scaled.OnCursorOver();
+            Host.RunFrames(60);
+            Assert.Equal(-scaled.moveAmount, scaled.transform.position.z, 3);
 
             var clicked = new List<string>();
             stay.Click += b => clicked.Add("stay");
