@@ -81,7 +81,7 @@ namespace Galtenor.UI {
         }
 
         public override void OnCursorClick() {
-            if (IsInteractable) {
+            if (IsInteractable && IsClickable) {
                 base.OnCursorClick();
                 // A click is sent as OnSubmit rather than OnPointerClick, so the Button's onClick
                 // fires without needing pointer press state.
