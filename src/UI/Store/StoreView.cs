@@ -59,6 +59,8 @@ namespace Galtenor.UI.Store  {
 
         private int numItemsBought = 0;
 
+        private bool isHiding;
+
         private void Start() {
             // One flash is an on and an off half, so each wait is the total time divided by twice
             // the repeat count. Example: 1 s and 3 repeats gives waits of about 0.167 s.
@@ -103,6 +105,7 @@ namespace Galtenor.UI.Store  {
         public void Show(MetagameKind kind = MetagameKind.Spaceship) {
             currentKind = kind;
             numItemsBought = 0;
+            isHiding = false;
             // Show pushes this state and Hide pops it; the calls must stay paired.
             InputController.Instance.PushAllowExitGamePopupState(false);
             if (badgeSpawner != null)
@@ -137,6 +140,9 @@ namespace Galtenor.UI.Store  {
         }
 
         public void Hide() {
+            if (isHiding)
+                return;
+            isHiding = true;
             SetInteractable(false);
             storeTransition.FadeIn(() => {
                 InputController.Instance.PopAllowExitGamePopupState();
