@@ -49,9 +49,9 @@ namespace Galtenor {
                 }
 
                 protected virtual void LoadFromXmlDoc(XmlDocument xmlDoc) {
-                    // Takes the first child of the document; a leading XML declaration or comment
-                    // would be this node and fail the name check.
-                    var cards = xmlDoc.ChildNodes[0];
+                    // Takes the root element of the document; a leading XML declaration or comment
+                    // is skipped.
+                    var cards = xmlDoc.DocumentElement;
                     if (cards.Name != this.rootNodeName) {
                         throw new LoadException("root node is not <{0}>, but {1}", this.rootNodeName, cards.Name);
                     }
