@@ -41,6 +41,7 @@ public class SelectionCircle : MonoBehaviour
             return;
 		if (instant)
 		{
+			StopAllCoroutines();
 			Renderer.enabled = false;
 			return;
 		}
