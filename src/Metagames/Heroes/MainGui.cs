@@ -35,8 +35,9 @@ namespace Galtenor.Metagames.Heroes {
             scoreAnim.ResetAnim();
             waveAnim.ResetAnim();
 
-            // Each call builds a new sequence; the parts' own tweens are restarted by their
-            // ResetAnim calls above.
+            // Each call kills the previous sequence and builds a new one; the parts' own tweens
+            // are restarted by their ResetAnim calls above.
+            startSequence.Kill();
             startSequence = DOTween.Sequence();
 
             // Прогоем анимации
