@@ -62,6 +62,7 @@ namespace Galtenor.Metagames.Heroes
             popupEndScoreAnim.ResetAnim();
             popupEndMenuAnim.ResetAnim();
 
+            startSequence.Kill();
             startSequence = DOTween.Sequence();
             // The 0.5 s interval gives the sequence enough length for all three callbacks to fire.
             // The score starts at 0 s, the head at 0.2 s and the menu at 0.4 s.
