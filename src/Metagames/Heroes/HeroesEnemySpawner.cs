@@ -1,474 +1,244 @@
-using System;
 using System.Collections.Generic;
 using Galtenor.Tools;
 using UnityEngine;
-using System.Linq;
 
-namespace Galtenor.Metagames.Heroes
-{
-    /// <summary>
-    /// Data computed once per spawn decision and shared by every condition: the best treasure per
-    /// lane and the heroes the enemy can afford.
-    /// </summary>
-    public class SpawnConditionPrecalculatedInfo
-    {
-        public Dictionary<int, LootKind> lootDictionary;
-        public FastList<int> allowedHeroesSet;
+namespace Galtenor.Metagames.Heroes {
+  /// <summary>
+  /// Every spawn is chosen by weighted conditions; the random-path condition is always added, so at
+  /// least one rule can answer.
+  /// </summary>
+  public class HeroesEnemySpawner : HeroesBaseHeroesSpawner {
+    [Header("Params")]
+    public float startSpawnDelay = 2f;
+    public int numSpawnedAtStart = 2;
+    public Vector2 spawnDelayRange = new Vector2(10f, 15f);
+
+    public bool onlyRandomPathCondition;
+
+    [Header("Score Factor (CT)")]
+    public float scoreFactorScatter = 0.1f;
+    [Header("Score Factor (CT) Progression")]
+    public float startingPlateauFactor = 0f;
+    public float startingPlateauEndTime = 10f;
+    public float endingPlateauFactor = 1f;
+    public float endingPlateauStartTime = 360f;
+
+    HeroesEnemySpawnManager spawnManager;
+
+    float startSpawnTimer;
+    float globalTimer;
+    float timer;
+    float nextSpawnTime;
+    bool waitSpawn;
+
+    FastList<int> trackIndices = new FastList<int>(10);
+    int nextHeroIndex = -1;
+
+    #region Overrides
+
+    public override void Init(HeroesController controller) {
+      base.Init(controller);
+
+      spawnManager = new HeroesEnemySpawnManager(controller, this);
+
+      if (!this.onlyRandomPathCondition) {
+        spawnManager.AddCondition(new HeroesAllPathsEmptyCondition(100));
+        spawnManager.AddCondition(new HeroesBiggerTreasureCondition(80));
+        spawnManager.AddCondition(new HeroesTreasuresCondition(80));
+        spawnManager.AddCondition(new HeroesSingleTreasurePathCondition(70));
+        spawnManager.AddCondition(new HeroesSendCounterUnitCondition(70));
+
+        spawnManager.AddCondition(new HeroesSendNotWeakUnitCondition(70));
+        spawnManager.AddCondition(new HeroesSendRandomUnitCondition(20));
+
+        spawnManager.AddCondition(new HeroesSendHelpToSmallerHealthFightingUnitCondition(60));
+        spawnManager.AddCondition(new HeroesSendHelpToRandomFightCondition(70));
+        spawnManager.AddCondition(new HeroesSendHelpToSingleFightCondition(70));
+      }
+
+      spawnManager.AddCondition(new HeroesRandomPathCondition(100));
+
+      // Starting spawns need distinct lanes, so there cannot be more of them than there are lanes.
+      if (numSpawnedAtStart > controller.TracksCount) {
+        throw new System.Exception();
+      }
     }
 
-    /// <summary>
-    /// EnemyType -1 means no unit was chosen, and the manager then picks a random affordable one.
-    /// </summary>
-    public class HeroesEnemySpawnInfo
-    {
-        private int enemyType = -1;
-        private int pathIndex = -1;
+    public override void Run(FastList<int> heroesSet = null) {
+      base.Run(heroesSet);
 
-        public HeroesEnemySpawnInfo(int pathIndex) : this(pathIndex, -1) { }
+      startSpawnTimer = 0f;
 
-        public HeroesEnemySpawnInfo(int pathIndex, int enemyType)
-        {
-            this.pathIndex = pathIndex;
-            this.enemyType = enemyType;
-        }
+      nextHeroIndex = -1;
 
-        public int PathIndex { get { return pathIndex; } }
-        public int EnemyType { get { return enemyType; } set { enemyType = value; } }
+      ResetTimer();
     }
 
-    /// <summary>
-    /// A rule that may suggest a lane and unit for the enemy. It only runs when its probability
-    /// check passes.
-    /// </summary>
-    public abstract class HeroesEnemySpawnCondition
-    {
-        private bool[] probabilityArray;
+    void SpawnStartingHeroes() {
+      trackIndices.Clear();
+      for (int i = 0; i < numSpawnedAtStart; i++) {
+        // Picks a lane not used yet, so each starting unit goes to its own track.
+        int idx = RandomIndexPicker.PickRandomIndex(Controller.TracksCount, track => { return !trackIndices.Contains(track); });
+        trackIndices.Add(idx);
+      }
 
-        public abstract HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo);
+      foreach (int idx in trackIndices) {
+        // The starting unit index is drawn only from units the enemy can afford now; an empty
+        // affordable set fails when indexing.
+        int prefabIndex = GetRandomHeroIndex();
 
-        protected int enemyType = -1;
-        protected int pathIndex = -1;
-        private int probability = 100;
+        if (Controller.CanSpawnHero(HeroSide.Enemy, prefabIndex)) {
+          HeroesHero prefab = PopHeroWithIndex(prefabIndex);
 
-        public HeroesEnemySpawnCondition() : this(100) { }
-        public HeroesEnemySpawnCondition(int probability)
-        {
-            Init(probability);
+          float enemyPowerFactor = Controller.GetEnemyPowerFactor(prefab.heroType);
+
+          Controller[idx].AssignHero(prefab, effectsPool, HeroSide.Enemy, 1.0f, enemyPowerFactor);
         }
+      }
 
-        public int Probability { get { return probability; } }
-
-        public void Init(int probability)
-        {
-            this.probability = probability;
-            CreateProbabilityArray(probability);
-        }
-
-        public bool CheckProbability()
-        {
-            return probabilityArray[UnityEngine.Random.Range(0, probabilityArray.Length)];
-        }
-
-        /// <summary>
-        /// Makes a 100-slot table in which exactly `probability` slots are true, so each check
-        /// succeeds probability% of the time. Values above 50 mark the smaller false set instead;
-        /// for example, 70 gives 30 random false slots out of 100. The table is built once per
-        /// Init, so only the draw changes between checks.
-        /// </summary>
-        private void CreateProbabilityArray(int probability)
-        {
-            List<int> tmpList = new List<int>(Enumerable.Range(0, 100));
-            bool state = probability > 50 ? false : true;
-
-            if (!state)
-            {
-                probability = 100 - probability;
-            }
-
-            probabilityArray = Enumerable.Repeat(!state, 100).ToArray();
-
-            int count = tmpList.Count;
-            while(probability > 0)
-            {
-                int rng = UnityEngine.Random.Range(0, count);
-                int index = tmpList[rng];
-                tmpList.RemoveAt(rng);
-                probabilityArray[index] = state;
-                probability--;
-                count--;
-            }
-        }
+      ResetTimer();
     }
 
-    public class HeroesEnemySpawnManager
-    {
-        private HeroesController controller;
-        private List<HeroesEnemySpawnCondition> conditions;
-        private HeroesEnemySpawner spawner;
+    public void SpawnForTutorial() {
+      int idx = Controller.TracksCount / 2;
+      int prefabIndex = GetRandomHeroIndex();
+      if (Controller.CanSpawnHero(HeroSide.Enemy, prefabIndex)) {
+        HeroesHero prefab = PopHeroWithIndex(prefabIndex);
+        
+        float enemyPowerFactor = Controller.GetEnemyPowerFactor(prefab.heroType);
 
-        public HeroesEnemySpawnManager(HeroesController controller, HeroesEnemySpawner spawner)
-        {
-            Init(controller, spawner);
-        }
-
-        public void Init(HeroesController controller, HeroesEnemySpawner spawner)
-        {
-            this.spawner = spawner;
-            this.controller = controller;
-            this.conditions = new List<HeroesEnemySpawnCondition>();
-        }
-
-        public void AddCondition(HeroesEnemySpawnCondition condition)
-        {
-            conditions.Add(condition);
-        }
-
-        /// <summary>
-        /// Conditions are tried in the order they were added; the first one that passes its chance
-        /// roll and returns a result wins. The result is null when no hero is affordable or no
-        /// condition applies.
-        /// </summary>
-        public HeroesEnemySpawnInfo Start(int[] permittedIndexes, FastList<int> heroesSet)
-        {
-            SpawnConditionPrecalculatedInfo precalculatedInfo = GeneratePrecalculatedInfo(permittedIndexes, heroesSet);
-
-            if (precalculatedInfo.allowedHeroesSet.Count > 0)
-            {
-                for (int i = 0, count = conditions.Count; i < count; ++i)
-                {
-                    HeroesEnemySpawnCondition condition = conditions[i];
-                    if (condition.CheckProbability())
-                    {
-                        HeroesEnemySpawnInfo info = condition.CalculateCondition(controller, spawner, permittedIndexes, precalculatedInfo);
-                        if (info != null)
-                        {
-                            Debug.Log("Condition worked " + condition.ToString());
-                            // A condition may leave the unit unchosen; a random affordable hero
-                            // fills it.
-                            if(info.EnemyType < 0)
-                            {
-                                info.EnemyType = precalculatedInfo.allowedHeroesSet[UnityEngine.Random.Range(0, precalculatedInfo.allowedHeroesSet.Count)];
-                            }
-                            return info;
-                        }
-                    }
-                }
-            }
-
-            return null;
-        }
-
-        private SpawnConditionPrecalculatedInfo GeneratePrecalculatedInfo(int[] permittedIndexes, FastList<int> heroesSet)
-        {
-            return new SpawnConditionPrecalculatedInfo
-            {
-                lootDictionary = GenerateLootDictionary(permittedIndexes),
-                allowedHeroesSet = GenerateAllowedHeroesSet(heroesSet)
-            };
-        }
-
-        /// <summary>
-        /// Keeps only the heroes the enemy side has energy to spawn right now.
-        /// </summary>
-        private FastList<int> GenerateAllowedHeroesSet(FastList<int> heroesSet)
-        {
-            FastList<int> allowed = new FastList<int>();
-            foreach (var hero in heroesSet)
-            {
-                if (controller.HasEnoughEnergyToSpawn(HeroSide.Enemy, hero))
-                {
-                    allowed.Add(hero);
-                }
-            }
-            return allowed;
-        }
-
-        /// <summary>
-        /// Maps lane index to its best treasure kind. Lanes holding no treasure are left out, so
-        /// Count is the number of lanes that have treasure.
-        /// </summary>
-        private Dictionary<int, LootKind> GenerateLootDictionary(int[] permittedIndexes)
-        {
-            Dictionary<int, LootKind> maxKindForTrack = new Dictionary<int, LootKind>();
-            int pathIndex = -1;
-            for (int i = 0, count = permittedIndexes.Length; i < count; ++i)
-            {
-                pathIndex = permittedIndexes[i];
-
-                var controllerTrack = controller[pathIndex];
-                var path = controllerTrack.path;
-
-                for (int j = 0, numCells = path.NumCells; j < numCells; ++j)
-                {
-                    if(path.loots[j] != null)
-                    {
-                        LootKind kind = path.loots[j].Kind;
-
-                        CheckMaxKind(maxKindForTrack, pathIndex, kind);
-                    }
-                }
-            }
-
-            return maxKindForTrack;
-        }
-
-        private void CheckMaxKind(Dictionary<int, LootKind> maxKindForTrack, int pathIndex, LootKind kind)
-        {
-            if (kind == LootKind.TreasureLarge || kind == LootKind.TreasureMedium || kind == LootKind.TreasureSmall)
-            {
-                if (maxKindForTrack.ContainsKey(pathIndex))
-                {
-                    // The ranking is Large > Medium > Small. Small never replaces an existing
-                    // entry, and Medium never replaces Large.
-                    if (kind == LootKind.TreasureLarge || (kind == LootKind.TreasureMedium && maxKindForTrack[pathIndex] != LootKind.TreasureLarge))
-                    {
-                        maxKindForTrack[pathIndex] = kind;
-                    }
-                }
-                else
-                {
-                    maxKindForTrack.Add(pathIndex, kind);
-                }
-            }
-        }
+        Controller[idx].AssignHero(prefab, effectsPool, HeroSide.Enemy, 1.0f, enemyPowerFactor);
+      }
     }
+
+    public override void Clean() {
+      base.Clean();
+      ResetTimer();
+    }
+
+    #endregion
 
     /// <summary>
-    /// Fires only when no permitted lane holds treasure or any hero, and then picks one of those
-    /// lanes at random.
+    /// The factor stays at the start value until the start time, then changes linearly, then stays
+    /// at the end value. With defaults, at 185 s it is (185-10)/350 = 0.5.
     /// </summary>
-    public class HeroesAllPathsEmptyCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesAllPathsEmptyCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            int count = permittedIndexes.Length;
-            Dictionary<int, LootKind> dict = precalculatedInfo.lootDictionary;
-            if (dict.Count > 0)
-            {
-                return null;
-            }
-
-            for (int i = 0; i < count; ++i)
-            {
-                var track = controller[permittedIndexes[i]];
-                if (track.HeroesCount() > 0)
-                {
-                    return null;
-                }
-            }
-
-            return new HeroesEnemySpawnInfo(permittedIndexes[UnityEngine.Random.Range(0, permittedIndexes.Length)]);
-        }
+    float GetScoreFactorByTime() {
+      if (globalTimer < startingPlateauEndTime) {
+        return startingPlateauFactor;
+      }
+      if (globalTimer > endingPlateauStartTime) {
+        return endingPlateauFactor;
+      }
+      float endTimeDiff = endingPlateauStartTime - startingPlateauEndTime;
+      float value = globalTimer - startingPlateauEndTime;
+      return Mathf.Lerp(startingPlateauFactor, endingPlateauFactor, value / endTimeDiff);
     }
 
-    public class HeroesBiggerTreasureCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesBiggerTreasureCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            Dictionary<int, LootKind> dict = precalculatedInfo.lootDictionary;
-
-            // Needs at least two lanes with treasure, because it compares sizes across lanes.
-            if (dict.Count > 1)
-            {
-                List<int> largeTreasure = new List<int>();
-                List<int> mediumTreasure = new List<int>();
-                List<int> smallTreasure = new List<int>();
-
-                foreach (var kv in dict)
-                {
-                    if (kv.Value == LootKind.TreasureLarge)
-                    {
-                        largeTreasure.Add(kv.Key);
-                    }
-                    if (kv.Value == LootKind.TreasureMedium)
-                    {
-                        mediumTreasure.Add(kv.Key);
-                    }
-                    if(kv.Value == LootKind.TreasureSmall)
-                    {
-                        smallTreasure.Add(kv.Key);
-                    }
-                }
-
-                // Picks the largest tier present. If only Small lanes exist, counter becomes 2 and
-                // nothing is returned.
-                List<int> values = largeTreasure.Count > 0 ? largeTreasure : mediumTreasure;
-                int counter = 0;
-
-                if(largeTreasure.Count == 0)
-                {
-                    counter++;
-                }
-                if(mediumTreasure.Count == 0)
-                {
-                    counter++;
-                }
-                if(smallTreasure.Count == 0)
-                {
-                    counter++;
-                }
-
-                // counter < 2 means at least two sizes are present, so the lanes differ and the
-                // bigger ones are worth targeting.
-                if (counter < 2)
-                {
-                    return new HeroesEnemySpawnInfo(values[UnityEngine.Random.Range(0, values.Count)]);
-                }
-            }
-
-            return null;
-        }
+    void ResetTimer() {
+      timer = 0f;
+      nextSpawnTime = MathExtensions.RandomRange(spawnDelayRange);
     }
 
-    public class HeroesRandomPathCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesRandomPathCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            int index = permittedIndexes[UnityEngine.Random.Range(0, permittedIndexes.Length)];
-            return new HeroesEnemySpawnInfo(index);
+    public override void DeltaUpdate(float deltaTime) {
+      globalTimer += deltaTime;
+
+      if (!CanSpawn) {
+        return;
+      }
+
+      if (nextHeroIndex < 0) {
+        // The energy wait is for a unit chosen once here; the spawn manager picks the type that is sent.
+        nextHeroIndex = HeroesSet[UnityEngine.Random.Range(0, HeroesSet.Count)];
+      }
+
+      if (!CheckEnergyToSpawn(nextHeroIndex)) {
+        return;
+      }
+
+      // The delay begins only once the energy is there; the first affordable frame just arms the
+      // timer.
+      if (!waitSpawn) {
+        waitSpawn = true;
+        ResetTimer();
+      }
+      else {
+        timer += deltaTime;
+
+        if (timer >= nextSpawnTime) {
+          // The wait flag is cleared even when nothing spawns, so a failed attempt starts a new
+          // random delay.
+          waitSpawn = false;
+
+          //select allowed paths
+          List<int> allowedPaths = new List<int>();
+          for (int i = 0; i < Controller.TracksCount; i++) {
+            // Uses the largest radius so the lane check holds for whichever unit is sent.
+            if (Controller[i].CanSpawn(HeroSide.Enemy, MaxRadius)) {
+              allowedPaths.Add(i);
+            }
+          }
+
+          if (allowedPaths.Count > 0) {
+            HeroesEnemySpawnInfo info = spawnManager.Start(allowedPaths.ToArray(), HeroesSet);
+            if (info != null) {
+              Debug.Log(string.Format("spawn enemy with type {1} on path {0}", info.PathIndex, info.EnemyType));
+              SpawnHeroWithPrefabId(info.PathIndex, info.EnemyType);
+            }
+            else {
+              Debug.Log("not enough energy or neither condition is not satisfied");
+            }
+          }
+          else {
+            Debug.LogWarning("Nowhere to spawn enemy, all tracks are busy");
+          }
         }
+      }
     }
 
-    /// <summary>
-    /// For each lane where the front player hero is not in melee, looks for an affordable unit
-    /// whose weakerType matches that hero's type. One lane is then picked at random.
-    /// </summary>
-    public class HeroesSendCounterUnitCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesSendCounterUnitCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            int count = permittedIndexes.Length;
-            HeroesTrackController track = null;
-            FastList<int> paths = new FastList<int>();
-            FastList<int> counterUnits = new FastList<int>();
-
-            int path = -1;
-            for (int i = 0; i < count; ++i)
-            {
-                path = permittedIndexes[i];
-                track = controller[path];
-                var playerHeroes = track.PlayerHeroes;
-
-                if (playerHeroes.Count > 0 && !playerHeroes.First().MeleeFighting)
-                {
-                    HeroesHero hero = playerHeroes.First();
-                    int counterUnit = FindCounterUnit(hero.selfType, precalculatedInfo.allowedHeroesSet, spawner);
-
-                    if (counterUnit > -1)
-                    {
-                        paths.Add(path);
-                        counterUnits.Add(counterUnit);
-                    }
-                }
-            }
-
-            if (paths.Count > 0)
-            {
-                int rng = UnityEngine.Random.Range(0, paths.Count);
-                return new HeroesEnemySpawnInfo(paths[rng], counterUnits[rng]);
-            }
-
-            return null;
+    bool CheckEnergyToSpawn() {
+      FastList<int> allowedSet = new FastList<int>();
+      foreach (int heroIndex in HeroesSet) {
+        if (Controller.HasEnoughEnergyToSpawn(HeroSide.Enemy, heroIndex)) {
+          return true;
         }
-
-        /// <summary>
-        /// Returns the first match in set order, or -1 when none matches.
-        /// </summary>
-        private int FindCounterUnit(int selfType, FastList<int> heroesSet, HeroesEnemySpawner spawner)
-        {
-            foreach (var index in heroesSet)
-            {
-                Transform prefab = spawner.heroesPool.GetPrefab(index);
-                HeroesHero checkHero = prefab.GetComponent<HeroesHero>();
-
-                if (checkHero.weakerType == selfType)
-                {
-                    return index;
-                }
-            }
-
-            return -1;
-        }
+      }
+      return false;
+    }
+    bool CheckEnergyToSpawn(int heroIndex) {
+      return Controller.HasEnoughEnergyToSpawn(HeroSide.Enemy, heroIndex);
     }
 
-    public class HeroesSendHelpToRandomFightCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesSendHelpToRandomFightCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            int count = permittedIndexes.Length;
-            HeroesTrackController track = null;
-            FastList<int> paths = new FastList<int>();
-
-            int path = -1;
-            for (int i = 0; i < count; ++i)
-            {
-                path = permittedIndexes[i];
-                track = controller[path];
-
-                var enemyHeroes = track.EnemyHeroes;
-                if (enemyHeroes.Count > 0 && enemyHeroes.First().MeleeFighting)
-                {
-                    paths.Add(path);
-                }
-            }
-
-            // Needs two or more lanes where the front enemy hero is in melee; a single fight is
-            // handled by the single fight condition.
-            if (paths.Count > 1)
-            {
-                path = paths[UnityEngine.Random.Range(0, paths.Count)];
-                return new HeroesEnemySpawnInfo(path);
-            }
-
-            return null;
+    FastList<int> GenerateAllowedHeroesSet(FastList<int> heroesSet) {
+      FastList<int> allowedSet = new FastList<int>();
+      foreach (int heroIndex in heroesSet) {
+        if (Controller.HasEnoughEnergyToSpawn(HeroSide.Enemy, heroIndex)) {
+          allowedSet.Add(heroIndex);
         }
+      }
+      return allowedSet;
     }
 
-    /// <summary>
-    /// Fires only when exactly one permitted lane has its front enemy hero in melee; a second such
-    /// lane makes it return null.
-    /// </summary>
-    public class HeroesSendHelpToSingleFightCondition : HeroesEnemySpawnCondition
-    {
-        public HeroesSendHelpToSingleFightCondition(int probability) : base(probability) { }
-        public override HeroesEnemySpawnInfo CalculateCondition(HeroesController controller, HeroesEnemySpawner spawner, 
-            int[] permittedIndexes, SpawnConditionPrecalculatedInfo precalculatedInfo)
-        {
-            int count = permittedIndexes.Length;
-            HeroesTrackController track = null;
-            int path = -1;
-            int resultPath = -1;
-            bool pathFound = false;
-
-            for (int i = 0; i < count; ++i)
-            {
-                path = permittedIndexes[i];
-                track = controller[path];
-
-                var enemyHeroes = track.EnemyHeroes;
-                if (enemyHeroes.Count > 0 && enemyHeroes.First().MeleeFighting)
-                {
-                    if (pathFound)
-                    {
-                        return null;
-                    }
-
-                    resultPath = path;
-                    pathFound = true;
-                }
-            }
-
-            if (pathFound)
-            {
-                return new HeroesEnemySpawnInfo(resultPath);
-            }
-
-            return null;
-        }
+    int GetRandomHeroIndex() {
+      FastList<int> allowedSet = GenerateAllowedHeroesSet(HeroesSet);
+      return allowedSet[Random.Range(0, allowedSet.Count)];
     }
+
+    void SpawnRandomHero(int idx) {
+      int prefabIndex = GetRandomHeroIndex();
+      SpawnHeroWithPrefabId(idx, prefabIndex);
+    }
+
+    void SpawnHeroWithPrefabId(int idx, int enemyId) {
+      if (Controller.CanSpawnHero(HeroSide.Enemy, enemyId)) {
+        // The next unit is cleared only after a successful spawn; otherwise the same unit is tried
+        // again.
+        nextHeroIndex = -1;
+        HeroesHero prefab = PopHeroWithIndex(enemyId);
+
+        float enemyPowerFactor = Controller.GetEnemyPowerFactor(prefab.heroType);
+        Controller[idx].AssignHero(prefab, effectsPool, HeroSide.Enemy, 1.0f, enemyPowerFactor);
+
+      }
+    }
+  }
 }
