@@ -21,7 +21,7 @@ namespace Galtenor.Engine {
 
                 // Returns null when no instance of exactly type T is registered; lookup is by the
                 // exact registered type, not base types.
-                return null as T;
+                return null;
             }
 
             //call only from a singleton object
@@ -42,7 +42,7 @@ namespace Galtenor.Engine {
 
                     DontDestroyOnLoad(holderGO);
                     holderGO.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontUnloadUnusedAsset;
-                    s_Holder = holderGO.AddComponent<DisposableSingletonHolder>() as DisposableSingletonHolder;
+                    s_Holder = holderGO.AddComponent<DisposableSingletonHolder>();
                 }
 
                 s_InstancesDict.Add(type, singletonObject);

@@ -98,7 +98,7 @@ namespace Galtenor.Engine {
 
 			private Dictionary<EventKind, FastList<Delegate>> handlers;
 			private GameObject go;
-			private LoopBehaviour lb;
+			private LoopBehaviour behaviour;
 
 			public LoopExecutor() {
 				this.handlers = new Dictionary<EventKind, FastList<Delegate>>(16, new EKComparer());
@@ -107,21 +107,21 @@ namespace Galtenor.Engine {
 				UnityEngine.Object.DontDestroyOnLoad(this.go);
 				this.go.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontUnloadUnusedAsset;
 
-				this.lb = this.go.AddComponent<LoopBehaviour>();
-				this.lb.Init(this);
+				this.behaviour = this.go.AddComponent<LoopBehaviour>();
+				this.behaviour.Init(this);
 			}
 
 			/// <summary>
-			/// Safe to call twice: the second call returns early because lb is already null.
+			/// Safe to call twice: the second call returns early because behaviour is already null.
 			/// </summary>
 			public void Close() {
-				if (this.lb == null) {
+				if (this.behaviour == null) {
 					return;
 				}
 
 				// Coroutines are stopped and handlers cleared before the object is destroyed, so
 				// no handler runs during the destroy frame.
-				this.lb.StopAllCoroutines();
+				this.behaviour.StopAllCoroutines();
 				foreach (var handlersList in this.handlers.Values) {
 					handlersList.Clear();
 				}
@@ -129,23 +129,23 @@ namespace Galtenor.Engine {
 				UnityEngine.Object.Destroy(this.go);
 
 				this.go = null;
-				this.lb = null;
+				this.behaviour = null;
 			}
 
 			/// <summary>
-			/// Coroutines depend on the behaviour; calling these after Close fails because lb is
+			/// Coroutines depend on the behaviour; calling these after Close fails because behaviour is
 			/// null.
 			/// </summary>
 			public Coroutine InvokeCoroutine(IEnumerable coroutine) {
-				return this.lb.StartCoroutine((coroutine as IEnumerable).GetEnumerator());
+				return this.behaviour.StartCoroutine(coroutine.GetEnumerator());
 			}
 
 			public Coroutine InvokeCoroutine(IEnumerator coroutine) {
-				return this.lb.StartCoroutine(coroutine as IEnumerator);
+				return this.behaviour.StartCoroutine(coroutine);
 			}
 
 			public void StopCoroutine(Coroutine coroutine) {
-				this.lb.StopCoroutine(coroutine);
+				this.behaviour.StopCoroutine(coroutine);
 			}
 
 			private void AddHandler(EventKind kind, Delegate handler) {

@@ -13,7 +13,7 @@ namespace Galtenor.Engine {
 		/// </summary>
 		public class ThreadedTasksQueue {
 			private GameObject go;
-			private EmptyBehaviour beh;
+			private EmptyBehaviour behaviour;
 
 			private int numWorkers;
 			private ThreadItem[] workers;
@@ -45,7 +45,7 @@ namespace Galtenor.Engine {
 			}
 
 			public Coroutine CloseSafe() {
-				return beh.StartCoroutine(CloseSafe_int());
+				return behaviour.StartCoroutine(CloseSafe_int());
 			}
 
 			private IEnumerator CloseSafe_int() {
@@ -179,7 +179,7 @@ namespace Galtenor.Engine {
 				// Set after enqueuing so the woken worker always finds the task.
 				workerToHandle.evtCycle.Set();
 
-				return beh.StartCoroutine(AwaitTaskRoutine(task));
+				return behaviour.StartCoroutine(AwaitTaskRoutine(task));
 			}
 
 			private IEnumerator AwaitTaskRoutine(TaskItem task) {
@@ -242,10 +242,10 @@ namespace Galtenor.Engine {
 					this.go.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector;
 				}
 
-				this.beh = this.go.AddComponent<EmptyBehaviour>();
+				this.behaviour = this.go.AddComponent<EmptyBehaviour>();
 				// Destroying the GameObject, for example on scene load without dontDestroyOnLoad,
 				// terminates and joins the workers.
-				this.beh.onDestroy = this.OnDestroy;
+				this.behaviour.onDestroy = this.OnDestroy;
 			}
 
 			private class EmptyBehaviour : MonoBehaviour {

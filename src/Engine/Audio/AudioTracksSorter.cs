@@ -211,18 +211,18 @@ namespace Galtenor.Engine.Audio
                 return;
             }
 
-            int num;
+            int numChanges;
             if (audioController.SoundsList != null)
             {
-                num = 0;
+                numChanges = 0;
                 var oldLength = audioController.SoundsList.Length;
                 // A longer SoundsList is kept at its length; only the first testOutput.Length
                 // slots are compared and overwritten.
                 if (audioController.SoundsList.Length < testOutput.Length)
                 {
-                    // Slots added by the resize count as changes, so num reports growth plus
+                    // Slots added by the resize count as changes, so numChanges reports growth plus
                     // replaced clips.
-                    num += testOutput.Length - audioController.SoundsList.Length;
+                    numChanges += testOutput.Length - audioController.SoundsList.Length;
                     Array.Resize(ref audioController.SoundsList, testOutput.Length);
                 }
 
@@ -231,7 +231,7 @@ namespace Galtenor.Engine.Audio
                     if (audioController.SoundsList[i] != testOutput[i])
                     {
                         audioController.SoundsList[i] = testOutput[i];
-                        if (i < oldLength) num++;
+                        if (i < oldLength) numChanges++;
                     }
                 }
             }
@@ -240,10 +240,10 @@ namespace Galtenor.Engine.Audio
                 // Shares the testOutput array itself, so a later Validate replaces testOutput but
                 // leaves this array as it was.
                 audioController.SoundsList = testOutput;
-                num = testOutput.Length;
+                numChanges = testOutput.Length;
             }
 
-            Debug.LogFormat("AudioTracksSorter : successfully put all sound, num changes = {0}.", num);
+            Debug.LogFormat("AudioTracksSorter : successfully put all sound, num changes = {0}.", numChanges);
         }
 
         public enum AudioSet

@@ -23,7 +23,7 @@ namespace Galtenor.Engine.CogTasks
 
 		private CogTaskKind currentKind = CogTaskKind.Unknown;
 		private ICogTaskExecutor currentExecutor = null;
-		private ICogTaskDifficultyAdapter currentDifficultyAdapted = null;
+		private ICogTaskDifficultyAdapter currentDifficultyAdapter = null;
 		private CogTaskExecutionManager currentExecManager = null;
         private IMetagameExecutor metagameExecutor = null;
 
@@ -53,7 +53,7 @@ namespace Galtenor.Engine.CogTasks
 			// Any leftover current field means an earlier task has not finished or been reset.
 			if (currentKind      != CogTaskKind.Unknown ||
 				currentExecutor   != null ||
-				currentDifficultyAdapted != null ||
+				currentDifficultyAdapter != null ||
 				currentExecManager != null)
 			{
 				throw new InvalidOperationException("current cogtask is not finished");
@@ -68,20 +68,20 @@ namespace Galtenor.Engine.CogTasks
             this.metagameExecutor = metagameExecutor;
 
 			currentExecutor = builder.CreateExecutor();
-			currentDifficultyAdapted = builder.CreateDifficultyAdapter();
+			currentDifficultyAdapter = builder.CreateDifficultyAdapter();
 			// The kind reported by the builder is checked, while the dictionary key kind is the
 			// one passed to the execution manager.
 			currentKind = builder.GetKind();
 				
 			if (currentKind == CogTaskKind.Unknown ||
-				currentExecutor == null || currentDifficultyAdapted == null)
+				currentExecutor == null || currentDifficultyAdapter == null)
 			{
 				throw new InvalidOperationException("ICogTaskBuilder did not provide necessary implementations");
 			}
 
 			currentExecManager = new CogTaskExecutionManager(account, eventDispatcher, kind, 
 				metagameExecutor,
-				currentExecutor, currentDifficultyAdapted,
+				currentExecutor, currentDifficultyAdapter,
 				OnCogTaskFinished, OnCogTaskSessionLogged);
 
 			// If Run fails, state is reset before throwing so a later Launch is not blocked.
@@ -106,7 +106,7 @@ namespace Galtenor.Engine.CogTasks
 		{
 			if (currentKind      == CogTaskKind.Unknown ||
 				currentExecutor   == null ||
-				currentDifficultyAdapted == null ||
+				currentDifficultyAdapter == null ||
 				currentExecManager == null)
 			{
 				throw new InvalidOperationException("current cogtask is not started");
@@ -176,7 +176,7 @@ namespace Galtenor.Engine.CogTasks
 		{
 			currentKind = CogTaskKind.Unknown;
 			currentExecutor = null;
-			currentDifficultyAdapted = null;
+			currentDifficultyAdapter = null;
 			currentExecManager = null;
 		}
 

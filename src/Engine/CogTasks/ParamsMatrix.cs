@@ -24,11 +24,11 @@ namespace Galtenor.Engine.CogTasks
         {
             this.size = vector.Size;
             this.indexMap = new Dictionary<ParamDefinition, int>(this.size);
-            int num = 0;
+            int index = 0;
             foreach (KeyValuePair<ParamDefinition, double> pair in vector)
             {
-                this.indexMap.Add(pair.Key, num);
-                num++;
+                this.indexMap.Add(pair.Key, index);
+                index++;
             }
             this.matrix = new double[this.size, this.size];
             this.MakeIdentity();
@@ -55,11 +55,11 @@ namespace Galtenor.Engine.CogTasks
 
         public double Get(ParamDefinition i, ParamDefinition j)
         {
-            int num;
-            int num2;
-            if ((this.indexMap.TryGetValue(i, out num) && this.indexMap.TryGetValue(j, out num2)))
+            int row;
+            int col;
+            if ((this.indexMap.TryGetValue(i, out row) && this.indexMap.TryGetValue(j, out col)))
             {
-                return this.matrix[num, num2];
+                return this.matrix[row, col];
             }
             // An unknown parameter throws, unlike Deserialize, which returns null on bad input.
             throw new IndexOutOfRangeException("ParamDefinition index not found in matrix");
@@ -88,11 +88,11 @@ namespace Galtenor.Engine.CogTasks
 
         public void SetAt(ParamDefinition i, ParamDefinition j, double val)
         {
-            int num;
-            int num2;
-            if ((this.indexMap.TryGetValue(i, out num) && this.indexMap.TryGetValue(j, out num2)))
+            int row;
+            int col;
+            if ((this.indexMap.TryGetValue(i, out row) && this.indexMap.TryGetValue(j, out col)))
             {
-                this.matrix[num, num2] = val;
+                this.matrix[row, col] = val;
             }
             else
             {
@@ -106,62 +106,62 @@ namespace Galtenor.Engine.CogTasks
         /// </summary>
         public static ParamsMatrix Deserialize(string jsonString)
         {
-            JObject matrix;
+            JObject json;
             try
             {
-                matrix = JObject.Parse(jsonString);
+                json = JObject.Parse(jsonString);
             }
             catch (Exception)
             {
                 return null;
             }
-            JArray array = matrix["indices"] as JArray;
-            JArray array2 = matrix["values"] as JArray;
-            if ((array == null) || (array2 == null))
+            JArray indices = json["indices"] as JArray;
+            JArray rows = json["values"] as JArray;
+            if ((indices == null) || (rows == null))
             {
                 return null;
             }
-            ParamsMatrix matrix2 = new ParamsMatrix();
-            matrix2.indexMap = new Dictionary<ParamDefinition, int>(array.Count);
+            ParamsMatrix result = new ParamsMatrix();
+            result.indexMap = new Dictionary<ParamDefinition, int>(indices.Count);
             // Size comes from the index list; values must then be exactly size by size.
-            matrix2.size = array.Count;
-            for (int i = 0; i < matrix2.size; i++)
+            result.size = indices.Count;
+            for (int i = 0; i < result.size; i++)
             {
-                JToken toke = array[i];
-                if (toke.Type != JTokenType.String)
+                JToken token = indices[i];
+                if (token.Type != JTokenType.String)
                 {
                     return null;
                 }
-                string str = toke.Value<string>();
+                string str = token.Value<string>();
                 ParamDefinition key = ParamDefinition.FromDefinitionString(str);
                 // A repeated name throws from Dictionary.Add instead of returning null.
-                matrix2.indexMap.Add(key, i);
+                result.indexMap.Add(key, i);
             }
-            matrix2.matrix = new double[matrix2.size, matrix2.size];
-            if (array2.Count != matrix2.size)
+            result.matrix = new double[result.size, result.size];
+            if (rows.Count != result.size)
             {
                 return null;
             }
-            for (int j = 0; j < matrix2.size; j++)
+            for (int j = 0; j < result.size; j++)
             {
-                JArray array3 = array2[j] as JArray;
-                if ((array3 == null) || (array3.Count != matrix2.size))
+                JArray row = rows[j] as JArray;
+                if ((row == null) || (row.Count != result.size))
                 {
                     return null;
                 }
-                for (int k = 0; k < matrix2.size; k++)
+                for (int k = 0; k < result.size; k++)
                 {
-                    JValue value = array3[k] as JValue;
+                    JValue value = row[k] as JValue;
                     // Only JSON float tokens are accepted, so an integer such as 1 instead of 1.0
                     // makes the whole matrix null.
                     if ((value == null) || (value.Type != JTokenType.Float))
                     {
                         return null;
                     }
-                    matrix2.matrix[j, k] = (double) value.Value;
+                    result.matrix[j, k] = (double) value.Value;
                 }
             }
-            return matrix2;
+            return result;
         }
 
         public string Serialize()
@@ -173,8 +173,8 @@ namespace Galtenor.Engine.CogTasks
             {
                 indices[pair.Value] = pair.Key.ToDefinitionString();
             }
-            JObject obj2 = new JObject();
-            obj2.Add("indices", new JArray(indices));
+            JObject json = new JObject();
+            json.Add("indices", new JArray(indices));
             JArray values = new JArray();
             for (int i = 0; i < this.size; i++)
             {
@@ -185,8 +185,8 @@ namespace Galtenor.Engine.CogTasks
                 }
                 values.Add(row);
             }
-            obj2.Add("values", values);
-            return obj2.ToString(Formatting.None, new JsonConverter[0]);
+            json.Add("values", values);
+            return json.ToString(Formatting.None, new JsonConverter[0]);
         }
 
         private ParamDefinition FindPdByIndex(int i)

@@ -36,13 +36,13 @@ namespace Galtenor.Engine.CogTasks
             int capacity = sourceDict.Count<KeyValuePair<ParamDefinition, double>>();
             this.indexMap = new Dictionary<ParamDefinition, int>(capacity);
             this.vector = new double[capacity];
-            int num2 = 0;
+            int index = 0;
             foreach (KeyValuePair<ParamDefinition, double> pair in sourceDict)
             {
                 // A repeated parameter throws from Dictionary.Add.
-                this.indexMap.Add(pair.Key, num2);
-                this.vector[num2] = pair.Value;
-                num2++;
+                this.indexMap.Add(pair.Key, index);
+                this.vector[index] = pair.Value;
+                index++;
             }
         }
 
@@ -62,24 +62,24 @@ namespace Galtenor.Engine.CogTasks
         /// </summary>
         public int GetDifficultyLevel(CogTaskKind taskKind)
         {
-            int num = 0;
+            int level = 0;
             foreach (KeyValuePair<ParamDefinition, int> pair in this.indexMap)
             {
                 if (pair.Key.TaskKind == taskKind)
                 {
-                    double num2 = this.vector[pair.Value];
-                    num += (int) Math.Floor((double) (num2 * (1.0 / pair.Key.Increment)));
+                    double value = this.vector[pair.Value];
+                    level += (int) Math.Floor(value * (1.0 / pair.Key.Increment));
                 }
             }
-            return num;
+            return level;
         }
 
         public double Get(ParamDefinition param)
         {
-            int num;
-            if (this.indexMap.TryGetValue(param, out num))
+            int index;
+            if (this.indexMap.TryGetValue(param, out index))
             {
-                return this.vector[num];
+                return this.vector[index];
             }
             // Unknown parameters throw ArgumentException here, while the matrix uses
             // IndexOutOfRangeException.
@@ -131,10 +131,10 @@ namespace Galtenor.Engine.CogTasks
 
         public void Set(ParamDefinition param, double val)
         {
-            int num;
-            if (this.indexMap.TryGetValue(param, out num))
+            int index;
+            if (this.indexMap.TryGetValue(param, out index))
             {
-                this.vector[num] = val;
+                this.vector[index] = val;
             }
             else
             {
@@ -149,12 +149,12 @@ namespace Galtenor.Engine.CogTasks
 
         public string Serialize()
         {
-            JObject obj2 = new JObject();
+            JObject json = new JObject();
             foreach (KeyValuePair<ParamDefinition, double> pair in this)
             {
-                obj2.Add(pair.Key.ToDefinitionString(), new JValue(pair.Value));
+                json.Add(pair.Key.ToDefinitionString(), new JValue(pair.Value));
             }
-            return obj2.ToString(Formatting.None, new JsonConverter[0]);
+            return json.ToString(Formatting.None, new JsonConverter[0]);
         }
 
         /// <summary>
@@ -163,15 +163,15 @@ namespace Galtenor.Engine.CogTasks
         /// </summary>
         public string SerializeParamsOfTask(CogTaskKind kind)
         {
-            JObject obj2 = new JObject();
+            JObject json = new JObject();
             foreach (KeyValuePair<ParamDefinition, double> pair in this)
             {
                 if (pair.Key.TaskKind == kind)
                 {
-                    obj2.Add(pair.Key.Name, new JValue(pair.Value));
+                    json.Add(pair.Key.Name, new JValue(pair.Value));
                 }
             }
-            return obj2.ToString(Formatting.None, new JsonConverter[0]);
+            return json.ToString(Formatting.None, new JsonConverter[0]);
         }
 
         /// <summary>

@@ -943,11 +943,11 @@ namespace Galtenor.Engine.Database
                 // with the parameter values and returns an object whose CommandText is the WHERE
                 // clause. For dbq => dbq.QuestId == q.QuestId, the clause compares the QuestId
                 // column with a parameter, and args holds the value of q.QuestId.
-                object tl = compExprMethod.Invoke(tableQuery, new object[] { pred, args });
+                object compiledExpr = compExprMethod.Invoke(tableQuery, new object[] { pred, args });
 
-                Type TqType = tl.GetType();
+                Type TqType = compiledExpr.GetType();
                 PropertyInfo TqProp = TqType.GetProperty("CommandText");
-                String query = TqProp.GetValue(tl, null).ToString();
+                String query = TqProp.GetValue(compiledExpr, null).ToString();
                 string doDelQuery = "delete from \"" + tableQuery.Table.TableName + "\"";
                 doDelQuery += " where " + query;
 

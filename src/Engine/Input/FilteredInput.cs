@@ -70,8 +70,7 @@ namespace Galtenor.Engine.Input
 
         public bool RemoveFiltersException(IFilteredListener listener)
         {
-            bool removed = IgnoreFilters.Remove(listener);
-            return removed;
+            return IgnoreFilters.Remove(listener);
         }
 
         public void ClearFiltersExceptions()

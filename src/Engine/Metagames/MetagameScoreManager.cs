@@ -46,15 +46,15 @@ namespace Galtenor.Engine.Metagames
         
         private void ReadMetagamesScore()
         {
-            var ll = Enum.GetValues(typeof(MetagameKind));
+            var allKinds = Enum.GetValues(typeof(MetagameKind));
             
             this.metagamesScoreDict = account.Database.SelectMetagamesScore();
             if (this.metagamesScoreDict == null)
                 this.metagamesScoreDict = new Dictionary<MetagameKind, MetagameScore>();
                 
-            if (this.metagamesScoreDict.Count < ll.Length)
+            if (this.metagamesScoreDict.Count < allKinds.Length)
             {
-                foreach (MetagameKind kind in ll)
+                foreach (MetagameKind kind in allKinds)
                 {
                     if (!this.metagamesScoreDict.ContainsKey(kind)) 
                         this.metagamesScoreDict[kind] = new MetagameScore { MetagameKind = kind };

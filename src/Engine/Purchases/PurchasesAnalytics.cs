@@ -14,11 +14,11 @@ namespace Galtenor.Engine.Purchases
 
         public void TakeCategorizedIncome(string incomeCategory, int incomeMoneyAmount, int prevMoney, int newMoney)
 		{
-			foreach (var tr in s_ReportThreshold) 
+			foreach (var threshold in s_ReportThreshold) 
             {
-				if (prevMoney < tr && newMoney >= tr) 
+				if (prevMoney < threshold && newMoney >= threshold) 
                 {
-					Galtenor.Analytics.Logger.ReportEvent(incomeCategory, "IncomeThreshold", tr.ToString());
+					Galtenor.Analytics.Logger.ReportEvent(incomeCategory, "IncomeThreshold", threshold.ToString());
 				}
 			}
 			Galtenor.Analytics.Logger.ReportEvent("Money", "Cogbits.Income", incomeCategory, incomeMoneyAmount);

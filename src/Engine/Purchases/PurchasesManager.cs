@@ -225,8 +225,8 @@ namespace Galtenor.Engine.Purchases
             }
 
             // Price 150 and 3 items give 450, which must not exceed the balance.
-            var totalItems = itemsAmount*price.GetPrice().Value;
-            return ingameMoneyAmount.Value >= totalItems;
+            var totalPrice = itemsAmount*price.GetPrice().Value;
+            return ingameMoneyAmount.Value >= totalPrice;
         }
 
         public bool GetIsPurchaseAvailable(string purchaseId)

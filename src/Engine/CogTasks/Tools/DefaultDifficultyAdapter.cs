@@ -12,12 +12,11 @@ namespace Galtenor.Engine.CogTasks.Tools
         /// </summary>
         private static void AddNoise(CogTaskKind kind, ParamsVector prms, double factor)
         {
-            IEnumerable<ParamDefinition> enumerable = KnownParams.ByKind(kind);
-            foreach (ParamDefinition definition in enumerable)
+            foreach (ParamDefinition definition in KnownParams.ByKind(kind))
             {
-                double num = prms.Normalized[definition];
-                double num2 = num * UnityEngine.Random.Range((float) 0.8f, (float) 1.2f);
-                prms.Normalized[definition] = num2 * factor;
+                double normalized = prms.Normalized[definition];
+                double noisy = normalized * UnityEngine.Random.Range(0.8f, 1.2f);
+                prms.Normalized[definition] = noisy * factor;
             }
         }
 
@@ -30,11 +29,11 @@ namespace Galtenor.Engine.CogTasks.Tools
             }
             else if (sessions.Count >= 2)
             {
-                CogTaskSession session = sessions[sessions.Count - 2];
-                CogTaskSession session2 = sessions[sessions.Count - 1];
+                CogTaskSession previousSession = sessions[sessions.Count - 2];
+                CogTaskSession lastSession = sessions[sessions.Count - 1];
                 // The ratio of the last two scores; 0.6 after 0.5 raises difficulty by 1.2 times.
                 // A previous score of 0 leaves the difficulty unscaled.
-                double factor = session.Score != 0 ? session2.Score / session.Score : 1.0;
+                double factor = previousSession.Score != 0 ? lastSession.Score / previousSession.Score : 1.0;
                 AddNoise(kind, difficultyParams, factor);
             }
             return new CogTaskSessionInput { difficultyParams = difficultyParams, additionalParams = null };

@@ -112,13 +112,11 @@ namespace Galtenor.Engine.CogTasks.Tools
             // level changed.
             Modify(needModifyParamsVector, additionalParams);
 
-            var reply = new CogTaskSessionInput
+            return new CogTaskSessionInput
             {
                 difficultyParams = difficultyParams,
                 additionalParams = additionalParams
             };
-
-            return reply;
         }
 
         private int FindNearestTableLevel(CogTaskKind kind, ParamsVector difficultyParams, ParamsDict<string> additionalParams)
@@ -126,11 +124,11 @@ namespace Galtenor.Engine.CogTasks.Tools
             if (additionalParams.ContainsKey(SeqKeyName))
             {
                 string sequence = additionalParams[SeqKeyName];
-                int currentLevel = difficultyTable.GetNumLevels() - 1;
+                int maxLevel = difficultyTable.GetNumLevels() - 1;
                 // Counts separators, not entries: "a;b;c" gives 2, an empty or null sequence gives
                 // 0; the result is clamped to the table range.
                 int count = String.IsNullOrEmpty(sequence) ? 0 : sequence.Split(';').Length - 1;
-                if (count > currentLevel) count = currentLevel;
+                if (count > maxLevel) count = maxLevel;
                 if (count < 0) count = 0;
                 return count;
             }

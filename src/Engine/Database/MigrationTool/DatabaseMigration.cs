@@ -91,20 +91,20 @@ namespace Galtenor.Engine.Database.MigrationTool
 		/// </summary>
 		private int MigrateSafe(Func<int> act)
 		{
-			int message = -1;
+			int reachedVersion = -1;
 			try
 			{
 				// The migration's changes and its log record commit together. Any exception rolls
 				// both back and returns -1.
 				sqc.BeginTransaction();
-				message = act();
+				reachedVersion = act();
 				sqc.Commit();
 			}
 			catch (Exception)
 			{
 				sqc.Rollback();
 			}
-			return message;
+			return reachedVersion;
 		}
 
 		/// <summary>
