@@ -56,8 +56,8 @@ namespace Galtenor.Metagames.Heroes
                 // The key packs the side into the high 16 bits and the hero type into the low
                 // bits. For example, side 1 with type 2 gives 65538. Both values must fit in 16
                 // bits, and a duplicate side/type pair in names makes Add throw.
-                var k = (((int)heroName.side) << 16) | ((int)heroName.type);
-                namesDict.Add(k, heroName.name);
+                var key = (((int)heroName.side) << 16) | ((int)heroName.type);
+                namesDict.Add(key, heroName.name);
             }
         }
 

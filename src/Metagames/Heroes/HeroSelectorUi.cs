@@ -193,8 +193,8 @@ namespace Galtenor.Metagames.Heroes
             this.onComplete = onComplete;
             var btn = buttons[buttonIndex];
 
-            var selectButton = btn;
-            selectButton.IsInteractable = true;
+            var oldButton = btn;
+            oldButton.IsInteractable = true;
             // When animated, a fresh button is always spawned, even for the same hero, while the
             // old one plays its hide animation; without animation, an unchanged hero keeps its
             // button and only the completion fires.
@@ -219,11 +219,11 @@ namespace Galtenor.Metagames.Heroes
             // animate
             if (animated)
             {
-                selectButton.heroAnimator.Hide();
+                oldButton.heroAnimator.Hide();
                 // Update animates this button regardless of state, then recycles it and calls
                 // onComplete once its animation stops; until then its click handlers stay
                 // subscribed.
-                buttonHiding = selectButton;
+                buttonHiding = oldButton;
             }
             else
             {
@@ -238,22 +238,19 @@ namespace Galtenor.Metagames.Heroes
         public bool HideExcept(int buttonIndex, Action onComplete = null)
         {
             this.onComplete = onComplete;
-            var result = StartHiding(buttonIndex);
-            return result;
+            return StartHiding(buttonIndex);
         }
 
         public bool ShowSpot(Action onComplete)
         {
             this.onComplete = onComplete;
-            var result = StartShowing();
-            return result;
+            return StartShowing();
         }
 
         public bool HideSpot(Action onComplete)
         {
             this.onComplete = onComplete;
-            var result = StartHiding();
-            return result;
+            return StartHiding();
         }
 
 
@@ -362,18 +359,18 @@ namespace Galtenor.Metagames.Heroes
         {
             // True while any hero is still animating; the state turns Visible only after every
             // animator has finished.
-            bool allStates = false;
+            bool anyAnimating = false;
             foreach (var btn in buttons)
             {
                 btn.heroAnimator.Animate(deltaTime);
                 if (btn.heroAnimator.IsStateAnimating)
                 {
-                    allStates = true;
+                    anyAnimating = true;
                 }
             }
 
             timer += deltaTime;
-            if (!allStates)
+            if (!anyAnimating)
             {
                 state = State.Visible;
                 CallCompletion();
@@ -383,18 +380,18 @@ namespace Galtenor.Metagames.Heroes
         private void AnimateHiding(float deltaTime)
         {
             // Stays true only if no animator is still running, including the kept button's.
-            bool allStates = true;
+            bool allFinished = true;
             foreach (var btn in buttons)
             {
                 btn.heroAnimator.Animate(deltaTime);
                 if (btn.heroAnimator.IsStateAnimating)
                 {
-                    allStates = false;
+                    allFinished = false;
                 }
             }
 
             timer += deltaTime;
-            if (allStates)
+            if (allFinished)
             {
                 state = State.Hidden;
                 for(var ii = 0; ii < buttons.Length; ++ii)

@@ -479,8 +479,7 @@ namespace Galtenor.Metagames.Heroes
 
         public HeroesAbilityValues CaptureAbility(HeroesLoot loot, int pathIndex, float additionalFactor = 1f)
         {
-            LootKind lk = loot.Kind;
-            HeroesAbilityDesc abi = dict[lk];
+            HeroesAbilityDesc abi = dict[loot.Kind];
             var values = new HeroesAbilityValues
             {
                 value = abi.values.value,

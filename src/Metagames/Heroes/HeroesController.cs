@@ -352,10 +352,10 @@ namespace Galtenor.Metagames.Heroes
 
             foreach (var spawner in treasuresSpawners)
             {
-                var ranSpawner = spawner as HeroesRandomTreasuresSpawner;
-                if (ranSpawner != null && ranSpawner.IsCrystalSpawner)
+                var randomSpawner = spawner as HeroesRandomTreasuresSpawner;
+                if (randomSpawner != null && randomSpawner.IsCrystalSpawner)
                 {
-                    ranSpawner.Run(currentLevel.firstCrystalTimeRange, currentLevel.nextCrystalTimeRange);
+                    randomSpawner.Run(currentLevel.firstCrystalTimeRange, currentLevel.nextCrystalTimeRange);
                 }
                 else
                 {
@@ -1508,9 +1508,9 @@ namespace Galtenor.Metagames.Heroes
             step.Waiting += () =>
             {
                 InputController.Instance.ClearFilters();
-                InputController.Instance.AddFilter((IFilteredListener)target, InputType.CursorOut);
-                InputController.Instance.AddFilter((IFilteredListener)target, InputType.CursorOver);
-                InputController.Instance.AddFilter((IFilteredListener)target, InputType.CursorClick, true);
+                InputController.Instance.AddFilter(target, InputType.CursorOut);
+                InputController.Instance.AddFilter(target, InputType.CursorOver);
+                InputController.Instance.AddFilter(target, InputType.CursorClick, true);
             };
 
             commands.ShowTutorial(step);
@@ -1612,7 +1612,7 @@ namespace Galtenor.Metagames.Heroes
         public void OnCellOwned(int cellindex, PathCellOwner owner)
         {
             int playerCellsCount = 0;
-            int enemyCellsCount = 0;
+            int enemyOwnedTracksCount = 0;
             int ownedTracksCount = 0;
 
             for (int trackIdx = 0; trackIdx < tracks.Length; trackIdx++)
@@ -1676,7 +1676,7 @@ namespace Galtenor.Metagames.Heroes
 
                 if (enemyCells >= cellsCount)
                 {
-                    enemyCellsCount++;
+                    enemyOwnedTracksCount++;
                 }
 
                 playerCellsCount += playerCells;
@@ -1684,7 +1684,7 @@ namespace Galtenor.Metagames.Heroes
 
             // Once the enemy holds any whole track, the 240-second Overlord report is cancelled
             // for this run.
-            if (enemyCellsCount > 0)
+            if (enemyOwnedTracksCount > 0)
             {
                 StopCoroutine(overlordRoutine);
             }

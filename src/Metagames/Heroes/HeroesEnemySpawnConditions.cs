@@ -18,7 +18,7 @@ namespace Galtenor.Metagames.Heroes {
       int numToCheck = permittedIndexes.Length;
 
       HeroesTrackController track;
-      FastList<int> sets = new FastList<int>();
+      FastList<int> weakestPaths = new FastList<int>();
       int smallerHealth = -1;
       int enemyIdx = -1;
 
@@ -39,9 +39,9 @@ namespace Galtenor.Metagames.Heroes {
             if (smallerHealth < 0 || healthPercent <= smallerHealth) {//add to set if same health
               // Only a strictly lower value clears the set, so lanes with equal health accumulate.
               if (healthPercent < smallerHealth) { //reset if smaller
-                sets.Clear();
+                weakestPaths.Clear();
               }
-              sets.Add(enemyIdx);
+              weakestPaths.Add(enemyIdx);
               smallerHealth = healthPercent;
             }
           }
@@ -50,8 +50,8 @@ namespace Galtenor.Metagames.Heroes {
       }
 
       // Null only when no permitted lane has a fighting front unit.
-      if (sets.Count > 0) {
-        enemyIdx = sets[UnityEngine.Random.Range(0, sets.Count)];
+      if (weakestPaths.Count > 0) {
+        enemyIdx = weakestPaths[UnityEngine.Random.Range(0, weakestPaths.Count)];
         return new HeroesEnemySpawnInfo(enemyIdx);
       }
       return null;
@@ -70,8 +70,8 @@ namespace Galtenor.Metagames.Heroes {
       int numToCheck = permittedIndexes.Length;
 
       HeroesTrackController track = null;
-      FastList<int> spawnTriggers = new FastList<int>();
-      FastList<int> spawnVictims = new FastList<int>();
+      FastList<int> paths = new FastList<int>();
+      FastList<int> units = new FastList<int>();
       int victimIndex = -1;
 
       for (int i = 0; i < numToCheck; i++) {
@@ -85,17 +85,17 @@ namespace Galtenor.Metagames.Heroes {
             // Lanes with no compatible unit are skipped, so the two lists stay aligned index by
             // index.
             if (notWeakIndex > -1) {
-              spawnVictims.Add(notWeakIndex);
-              spawnTriggers.Add(victimIndex);
+              units.Add(notWeakIndex);
+              paths.Add(victimIndex);
             }
           }
         }
       }
 
-      if (spawnTriggers.Count > 0) {
-        int i = UnityEngine.Random.Range(0, spawnTriggers.Count);
+      if (paths.Count > 0) {
+        int i = UnityEngine.Random.Range(0, paths.Count);
         // The same index is used in both lists so the lane and the unit chosen for it stay paired.
-        return new HeroesEnemySpawnInfo(spawnTriggers[i], spawnVictims[i]);
+        return new HeroesEnemySpawnInfo(paths[i], units[i]);
       }
       return null;
     }
@@ -130,7 +130,7 @@ namespace Galtenor.Metagames.Heroes {
       int numToCheck = permittedIndexes.Length;
 
       HeroesTrackController track = null;
-      FastList<int> spawnTriggers = new FastList<int>();
+      FastList<int> paths = new FastList<int>();
       int enemyIdx = -1;
 
       for (int i = 0; i < numToCheck; i++) {
@@ -139,13 +139,13 @@ namespace Galtenor.Metagames.Heroes {
         ReadOnlyCollection<HeroesHero> collection = track.PlayerHeroes;
         if (collection.Count > 0) {
           if (!collection.First().MeleeFighting) {
-            spawnTriggers.Add(enemyIdx);
+            paths.Add(enemyIdx);
           }
         }
       }
 
-      if (spawnTriggers.Count > 0) {
-        enemyIdx = spawnTriggers[UnityEngine.Random.Range(0, spawnTriggers.Count)];
+      if (paths.Count > 0) {
+        enemyIdx = paths[UnityEngine.Random.Range(0, paths.Count)];
         return new HeroesEnemySpawnInfo(enemyIdx);
       }
       return null;

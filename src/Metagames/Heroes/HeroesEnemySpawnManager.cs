@@ -77,23 +77,23 @@ namespace Galtenor.Metagames.Heroes
         /// </summary>
         private void CreateProbabilityArray(int probability)
         {
-            List<int> tmpList = new List<int>(Enumerable.Range(0, 100));
-            bool state = probability > 50 ? false : true;
+            List<int> freeSlots = new List<int>(Enumerable.Range(0, 100));
+            bool markValue = probability > 50 ? false : true;
 
-            if (!state)
+            if (!markValue)
             {
                 probability = 100 - probability;
             }
 
-            probabilityArray = Enumerable.Repeat(!state, 100).ToArray();
+            probabilityArray = Enumerable.Repeat(!markValue, 100).ToArray();
 
-            int count = tmpList.Count;
+            int count = freeSlots.Count;
             while(probability > 0)
             {
-                int rng = UnityEngine.Random.Range(0, count);
-                int index = tmpList[rng];
-                tmpList.RemoveAt(rng);
-                probabilityArray[index] = state;
+                int pick = UnityEngine.Random.Range(0, count);
+                int index = freeSlots[pick];
+                freeSlots.RemoveAt(pick);
+                probabilityArray[index] = markValue;
                 probability--;
                 count--;
             }
@@ -368,8 +368,8 @@ namespace Galtenor.Metagames.Heroes
 
             if (paths.Count > 0)
             {
-                int rng = UnityEngine.Random.Range(0, paths.Count);
-                return new HeroesEnemySpawnInfo(paths[rng], counterUnits[rng]);
+                int pick = UnityEngine.Random.Range(0, paths.Count);
+                return new HeroesEnemySpawnInfo(paths[pick], counterUnits[pick]);
             }
 
             return null;

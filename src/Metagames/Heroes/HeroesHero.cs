@@ -323,20 +323,20 @@ namespace Galtenor.Metagames.Heroes {
     }
 
     public void TakeLoot(HeroesLoot loot){
-      float powerFactor = 1;
+      float captureFactor = 1;
       if (loot.Kind.IsTreasure()) { // Loot symbols
         var power = track.GetAbilityProvider(side).GetValues(LootKind.PowerupLootPower).factor;
-        powerFactor *= power;
-        powerFactor *= CalcScoreFactor(lootPowerMin, lootPowerMax);
+        captureFactor *= power;
+        captureFactor *= CalcScoreFactor(lootPowerMin, lootPowerMax);
         // Damaged heroes capture weaker treasure: at half health the factor is halved.
-        powerFactor *= healthPoints / InitHealthPowered;
+        captureFactor *= healthPoints / InitHealthPowered;
 
         audioProvider.PlayAudio("crystal_harvest", loot.speaker);
       } else {
         audioProvider.PlayAudio("bonus_harvest", loot.speaker);
       }
 
-      track.GetAbilityProvider(side).CaptureAbility(loot, loot.Path.PathIndex, powerFactor);
+      track.GetAbilityProvider(side).CaptureAbility(loot, loot.Path.PathIndex, captureFactor);
     }
 
     private void ReleaseCell(){
@@ -462,16 +462,16 @@ namespace Galtenor.Metagames.Heroes {
       rangeAttackTimer = 0;
       rangeAttackState = RangeAttackState.CoolDown;
       animator.CooldownRange(damageRangeCooldown - rangeWeaponWarmup);
-      var min = CalcScoreFactor(RangeMinPowered, RangeMaxPowered);
-      var dmg = MathExtensions.RandomScattered(min, RangeScatterPowered);
+      var baseDamage = CalcScoreFactor(RangeMinPowered, RangeMaxPowered);
+      var dmg = MathExtensions.RandomScattered(baseDamage, RangeScatterPowered);
       dmg *= track.GetAbilityProvider(side).GetValues(LootKind.PowerupDamage).factor;
       track.RangeFire(rangeWeaponIndex, dmg, this, victim);
     }
 
     public float GetCurrentDamage() {
-      var min = CalcScoreFactor(MeleeMinPowered, MeleeMaxPowered);
-      min *= track.GetAbilityProvider(side).GetValues(LootKind.PowerupDamage).factor;
-      return min;
+      var baseDamage = CalcScoreFactor(MeleeMinPowered, MeleeMaxPowered);
+      baseDamage *= track.GetAbilityProvider(side).GetValues(LootKind.PowerupDamage).factor;
+      return baseDamage;
     }
 
     /// <summary>
@@ -523,8 +523,8 @@ namespace Galtenor.Metagames.Heroes {
     }
 
     private void CalcDamage(){
-      var min = CalcScoreFactor(MeleeMinPowered, MeleeMaxPowered);
-      var dmg = MathExtensions.RandomScattered(min, MeleeScatterPowered);
+      var baseDamage = CalcScoreFactor(MeleeMinPowered, MeleeMaxPowered);
+      var dmg = MathExtensions.RandomScattered(baseDamage, MeleeScatterPowered);
       meleeCurrentDamage = dmg * track.GetAbilityProvider(side).GetValues(LootKind.PowerupDamage).factor;
     }
 

@@ -481,8 +481,8 @@ namespace Galtenor.Metagames.Heroes
 		{
 			// Requires WalkForward or WalkBack to have run first, because walkClipName is set only
 			// there.
-			AnimationState forwardAnimState = this.animBody[this.walkClipName];
-			forwardAnimState.speed = speed * this.walkSpeedFactor;
+			AnimationState walkAnimState = this.animBody[this.walkClipName];
+			walkAnimState.speed = speed * this.walkSpeedFactor;
 		}
 
 
@@ -627,9 +627,9 @@ namespace Galtenor.Metagames.Heroes
 		}
 		
 		
-		public void SetHitHighlight(float hl)
+		public void SetHitHighlight(float highlight)
 		{
-			this.matPropBlock.SetFloat(this.idHit, hl);
+			this.matPropBlock.SetFloat(this.idHit, highlight);
 			this.characterRenderer.SetPropertyBlock(this.matPropBlock);
 		}
 

@@ -114,15 +114,15 @@ namespace Galtenor.Metagames.Heroes
 
         public void SpawnAtCave(LootKind kind, HeroSide side, HeroesPath path, HeroesLootPrefabs lootPrefabs, IAudioProvider audioProvider, int treasureMax, bool instant)
         {
-            int so = (int)side;
+            int sideIndex = (int)side;
             // Cave loot has no path coordinate, so it gets -1.
             float coordinate = -1;
-            Vector3 position = path.caveLootPositions[so].position;
+            Vector3 position = path.caveLootPositions[sideIndex].position;
             this.side = side;
             this.treasureMax = treasureMax;
             // Player cave loot is treated as a fence; only enemy cave loot is marked as in the
             // cave.
-            Spawn(kind, path.caveLoots, so, path, position, coordinate, lootPrefabs, audioProvider, side == HeroSide.Player, side == HeroSide.Enemy, instant);
+            Spawn(kind, path.caveLoots, sideIndex, path, position, coordinate, lootPrefabs, audioProvider, side == HeroSide.Player, side == HeroSide.Enemy, instant);
         }
 
         public void Spawn(LootKind kind, HeroesLoot[] lootsArray, int sectionIndex, HeroesPath path, Vector3 position, float coordinate, HeroesLootPrefabs lootPrefabs, IAudioProvider audioProvider, bool isBarrier, bool isInCave, bool instant)

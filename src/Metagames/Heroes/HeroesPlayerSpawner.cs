@@ -259,8 +259,8 @@ namespace Galtenor.Metagames.Heroes
 					() =>
 					{
 						this.Spawn(this.selectedTrack, heroPrefabIndex);
-						int taskUiIndex = -1;
-						heroSelectorUI.ReplaceButton(buttonIndex, taskUiIndex);
+						int newHeroIndex = -1;
+						heroSelectorUI.ReplaceButton(buttonIndex, newHeroIndex);
 						this.state = State.Idle;
 						Controller[selectedTrack].path.highlighter.DeselectPath();
 						selectedTrack = -1;
@@ -283,8 +283,8 @@ namespace Galtenor.Metagames.Heroes
 		public override void OnCogTaskFinished(CogTaskKind kind, double score, Action onCanReleasePause)
 		{
 			base.OnCogTaskFinished (kind, score, onCanReleasePause);
-			int taskUiIndex = -1;
-			heroSelectorUI.ReplaceButton(this.selectedHeroButtonIndex, taskUiIndex, true,
+			int newHeroIndex = -1;
+			heroSelectorUI.ReplaceButton(this.selectedHeroButtonIndex, newHeroIndex, true,
 				()=>
 				{
 					if (onCanReleasePause != null)

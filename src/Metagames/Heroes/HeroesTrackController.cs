@@ -64,29 +64,29 @@ namespace Galtenor.Metagames.Heroes
 		public void Pause()
 		{
 			trackButton.IsInteractable = false;
-			var enumerator = enemyHeroes.GetEnumerator();
+			var enemyEnumerator = enemyHeroes.GetEnumerator();
 
-			while (enumerator.MoveNext())
-				enumerator.Current.Pause();
+			while (enemyEnumerator.MoveNext())
+				enemyEnumerator.Current.Pause();
 
-			var enumerator2 = playerHeroes.GetEnumerator();
+			var playerEnumerator = playerHeroes.GetEnumerator();
 
-			while (enumerator2.MoveNext())
-				enumerator2.Current.Pause();
+			while (playerEnumerator.MoveNext())
+				playerEnumerator.Current.Pause();
 		}
 
 		public void Resume()
 		{
 			trackButton.IsInteractable = true;
-			var enumerator = enemyHeroes.GetEnumerator();
+			var enemyEnumerator = enemyHeroes.GetEnumerator();
 
-			while (enumerator.MoveNext())
-				enumerator.Current.Resume();
+			while (enemyEnumerator.MoveNext())
+				enemyEnumerator.Current.Resume();
 
-			var enumerator2 = playerHeroes.GetEnumerator();
+			var playerEnumerator = playerHeroes.GetEnumerator();
 
-			while (enumerator2.MoveNext())
-				enumerator2.Current.Resume();
+			while (playerEnumerator.MoveNext())
+				playerEnumerator.Current.Resume();
 		}
 
 		public void Run()
@@ -144,11 +144,11 @@ namespace Galtenor.Metagames.Heroes
 
 		public void UpdateOffsideHeroesOnly(float deltaTime)
 		{
-			var anim = offsideHeroes.GetEnumerator();
+			var heroEnumerator = offsideHeroes.GetEnumerator();
 
-			while (anim.MoveNext())
+			while (heroEnumerator.MoveNext())
 			{
-				anim.Current.Animate(deltaTime);
+				heroEnumerator.Current.Animate(deltaTime);
 			}
 		}
 
@@ -281,21 +281,21 @@ namespace Galtenor.Metagames.Heroes
 			}
 		}
 
-		private void CheckDealDamage(HeroesHero h1, HeroesHero h2)
+		private void CheckDealDamage(HeroesHero attacker, HeroesHero victim)
 		{
-			var dmgValue = h1.PopDamageToDeal();
+			var dmgValue = attacker.PopDamageToDeal();
 			if (dmgValue > 0f)
 			{
-				var dead = !h2.TakeDamage(h1, dmgValue, false);
+				var dead = !victim.TakeDamage(attacker, dmgValue, false);
 				if (dead)
 				{
 					// The victim here is always the front hero, so index 0 is the one removed.
-					HeroesList(h2.side).RemoveAt(0);
-					OnHeroDied(h2);
-					h1.NoFight(0f);
+					HeroesList(victim.side).RemoveAt(0);
+					OnHeroDied(victim);
+					attacker.NoFight(0f);
 				}
 
-				controller.HandleHeroDamage(h2, dmgValue);
+				controller.HandleHeroDamage(victim, dmgValue);
 			}
 		}
 
@@ -530,9 +530,9 @@ namespace Galtenor.Metagames.Heroes
 
 			var dist = Mathf.Abs(agressor.Coordinate - victim.Coordinate);
 			// Range is given in path units; uniformLength turns it into coordinates.
-			var minDist = agressor.damageRangeDistance*path.uniformLength;
+			var attackRange = agressor.damageRangeDistance*path.uniformLength;
 
-			if (dist <= minDist)
+			if (dist <= attackRange)
 			{
 				agressor.ProcessRangeAttack(victim, deltaTime);
 				return true;
@@ -554,11 +554,11 @@ namespace Galtenor.Metagames.Heroes
 			// Every ranged attacker fires only at the opposing front hero.
 			var firstVictim = victims[0];
 
-			var anim = agressors.GetEnumerator();
+			var heroEnumerator = agressors.GetEnumerator();
 
-			while (anim.MoveNext())
+			while (heroEnumerator.MoveNext())
 			{
-				var agressor = anim.Current;
+				var agressor = heroEnumerator.Current;
 				if (!agressor.MeleeFighting)
 				{
 					DoRangeAttack(agressor, firstVictim, deltaTime);
@@ -675,17 +675,17 @@ namespace Galtenor.Metagames.Heroes
 
 		public void Reset()
 		{
-			var enumerator = enemyHeroes.GetEnumerator();
+			var enemyEnumerator = enemyHeroes.GetEnumerator();
 
-			while (enumerator.MoveNext())
-				enumerator.Current.SelfRecycle();
+			while (enemyEnumerator.MoveNext())
+				enemyEnumerator.Current.SelfRecycle();
 
 			enemyHeroes.Clear();
 			
-			var enumerator2 = playerHeroes.GetEnumerator();
+			var playerEnumerator = playerHeroes.GetEnumerator();
 
-			while (enumerator2.MoveNext())
-				enumerator2.Current.SelfRecycle();
+			while (playerEnumerator.MoveNext())
+				playerEnumerator.Current.SelfRecycle();
 
 			playerHeroes.Clear();
 		}
@@ -693,8 +693,7 @@ namespace Galtenor.Metagames.Heroes
 		public void AssignHero(HeroesHero hero, Tools.PrefabsPool effectsPool, HeroSide side, float scoreFactor, float powerFactor = 1f)
 		{
 			float realScaleFactor = heroScaleFunc(scoreFactor);
-			var hpFactor = scoreFactor;
-			hero.Init(this, effectsPool, infoPanelsController, side, hpFactor, powerFactor, realScaleFactor, controller);
+			hero.Init(this, effectsPool, infoPanelsController, side, scoreFactor, powerFactor, realScaleFactor, controller);
 
 			HeroesList(side).Add(hero);
 

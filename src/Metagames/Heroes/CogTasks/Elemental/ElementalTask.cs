@@ -278,8 +278,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
         /// </summary>
         private float GetAnimationProgress(float time) {
             float p = Mathf.Clamp01(Timer / time);
-            float k = scaleCurve.Evaluate(p);
-            return k;
+            return scaleCurve.Evaluate(p);
         }
 
         private void UpdateRemember() {
@@ -308,7 +307,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
             // current one, bringing the previous layer back.
             int l = RotationDir < 0 ? (ActiveLayer + 1) : ActiveLayer;
             int baseAngle = RotationDir < 0 ? 270 : (270 + RingAngleStep);
-            int alpha1 = RotationDir < 0 ? 0 : RingAngleStep;
+            int rotation = RotationDir < 0 ? 0 : RingAngleStep;
             int r = 0;
             while (l < NumLayers) {
                 // With fewer than three layers the stagger is skipped and all layers move
@@ -317,11 +316,11 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
                 // Only the first moving layer changes its radius, on a CCW turn, pulling in
                 // towards the stack.
                 float scale = (RingScale - ((r == 0 && RotationDir < 0) ? l * (1.0f + LayerGap) : 0.0f));
-                Layers[l].PreFold(p, baseAngle, alpha1, scale);
+                Layers[l].PreFold(p, baseAngle, rotation, scale);
                 ++r;
                 ++l;
                 baseAngle += RingAngleStep;
-                alpha1 += RingAngleStep;
+                rotation += RingAngleStep;
             }
             if (Timer >= StackPreFoldingTime) {
                 SetState(TaskState.WatingInput);
@@ -493,12 +492,12 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
             LayersCont.localRotation = Quaternion.Euler(270, 0, 0);
             int l = 0;
             int baseAngle = 270;
-            int alpha1 = 0;
+            int rotation = 0;
             while (l < NumLayers) {
-                Layers[l].SetPosition(baseAngle, alpha1, RingScale, GridSize, l);
+                Layers[l].SetPosition(baseAngle, rotation, RingScale, GridSize, l);
                 ++l;
                 baseAngle += RingAngleStep;
-                alpha1 += RingAngleStep;
+                rotation += RingAngleStep;
             }
         }
 
@@ -515,13 +514,12 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental {
 
         private void GenerateLayers() {
             LayerdMaps = new LayerMap[NumLayers];
-            // Built from the top layer down; each map gets its index as the line passed to
+            // Built from the top layer down; each map gets its index as the layer passed to
             // Generate.
             for (int i = NumLayers - 1; i >= 0; --i) {
-                int freeCnt = CubesInLayers[i];
+                int cubesInLayer = CubesInLayers[i];
                 LayerMap map = new LayerMap(GridSize, CubesPool);
-                int line = i;
-                map.Generate(freeCnt, line);
+                map.Generate(cubesInLayer, i);
                 LayerdMaps[i] = map;
             }
         }

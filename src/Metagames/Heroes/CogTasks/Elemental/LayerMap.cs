@@ -75,7 +75,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental
                     if (neighbours.Count == 0)
                         cube = new Vector2(UnityEngine.Random.Range(0, GridSize), UnityEngine.Random.Range(0, GridSize));
                     else
-                        cube = neighbours[(int)(UnityEngine.Random.Range(0, neighbours.Count))];
+                        cube = neighbours[UnityEngine.Random.Range(0, neighbours.Count)];
                 } while(added.IndexOf(cube) >= 0);
                 added.Add(cube);
 
@@ -207,8 +207,8 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental
             while (times > 0)
             {
                 times--;
-                var rotate = UnityEngine.Random.value > 0.5f;
-                if (rotate)
+                var counterClockwise = UnityEngine.Random.value > 0.5f;
+                if (counterClockwise)
                     RotateCCW();
                 else
                     RotateCW();
@@ -285,8 +285,8 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Elemental
             var result = new LayerMap[layers.Length];
             for (int i = 0; i < layers.Length; i++)
             {
-                int copy = layers[i];
-                result[i] = new LayerMap(gridSize, pool).CopyMap(maps[copy], copy);
+                int sourceLayer = layers[i];
+                result[i] = new LayerMap(gridSize, pool).CopyMap(maps[sourceLayer], sourceLayer);
             }
             return result;
         }

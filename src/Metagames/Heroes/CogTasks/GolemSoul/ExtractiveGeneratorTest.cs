@@ -51,8 +51,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
 
         void AddToHistory()
         {
-            var state = cubes.Clone();
-            histList.Add(state);
+            histList.Add(cubes.Clone());
         }
 
         void Draw()

@@ -202,8 +202,8 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
 
             foreach (CubicCoords cubicCoordse in arry.GetAllCoords())
             {
-                CubeItem state = arry[cubicCoordse];
-                if(state.state == CubeState.Empty)
+                CubeItem item = arry[cubicCoordse];
+                if(item.state == CubeState.Empty)
                     continue;
 
                 

@@ -66,12 +66,12 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
                 }
             }
 
-            int numCreated = num;
+            int numLeft = num;
 
             PutCube(cCenter);
-            numCreated--;
+            numLeft--;
 
-            for (; numCreated > 0; numCreated--)
+            for (; numLeft > 0; numLeft--)
             {
                 AddCube(false, SquareDistribution);
             }
@@ -101,8 +101,7 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         /// </summary>
         private int RandomSide(CubicCoords c)
         {
-            int i = RandomIndexPicker.PickRandomIndex((int) Side.Back + 1, i => SideAvailable(c, i));
-            return i;
+            return RandomIndexPicker.PickRandomIndex((int) Side.Back + 1, i => SideAvailable(c, i));
         }
 
         static float SquareDistribution(float rnd)

@@ -448,15 +448,15 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
                     continue;
                 }
 
-                int val = -1;
+                int nearestDist = -1;
                 foreach (KeyValuePair<GolemSoulCube, CubeSide> pair in visibleList)
                 {
                     if ((int)pair.Value != i) { continue; }
                     CubicCoords c = pair.Key.Coords;
                     int dist = c.DistanceFromSide(pair.Value, cubes.Size);
-                    if (val == -1 || val > dist)
+                    if (nearestDist == -1 || nearestDist > dist)
                     {
-                        val = dist;
+                        nearestDist = dist;
                         sidesNearestCubes[i] = pair.Key;
                     }
                 }
@@ -544,8 +544,8 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         {
             // Random.Range with ints excludes the maximum, so each angle is one of the multiples
             // of 45 from 0 to 315.
-            float rotY = ((int)UnityEngine.Random.Range(0, 8)) * 45;
-            float rotX = ((int)UnityEngine.Random.Range(0, 8)) * 45;
+            float rotY = UnityEngine.Random.Range(0, 8) * 45;
+            float rotX = UnityEngine.Random.Range(0, 8) * 45;
 
             var rotCurr = CubesRootLocalRotation;
 

@@ -19,10 +19,10 @@ namespace Galtenor.Metagames.Heroes.CogTasks.GolemSoul
         {
             distribution = new int[range];
             for (int i = 0; i < numIterations; ++i) {
-                // The int overload excludes the upper bound, so level is 0..range-1 and always
+                // The int overload excludes the upper bound, so value is 0..range-1 and always
                 // indexes distribution.
-                int level = Random.Range(0, range);
-                distribution[level] += 1;
+                int value = Random.Range(0, range);
+                distribution[value] += 1;
             }
         }
     }
