@@ -15,7 +15,7 @@ namespace Galtenor.Metagames.Spaceship
     public class EnemySpawner : MonoBehaviour
     {
         /// <summary>
-        /// Ships per group; the typical range is advisory only and is never read by the shown code.
+        /// Ships per group; the typical range is advisory only and GroupSize is not read anywhere.
         /// </summary>
         public int GroupSize = 3;       // типично: [1, 12]
         public float HexScale = 6.0f;   // типично [1, 5.3]
@@ -352,8 +352,7 @@ namespace Galtenor.Metagames.Spaceship
             enemyIdCounter++;
             int uniqueId = enemyIdCounter;
 
-            EnemyDesc enemy = new EnemyDesc(new EnemyId(uniqueId), transform, armorSpreadMinPercent, armorSpreadMaxPercent);
-            return enemy;
+            return new EnemyDesc(new EnemyId(uniqueId), transform, armorSpreadMinPercent, armorSpreadMaxPercent);
         }
 
         private void ApplyCurving(Vector3 min, Vector3 mid, Vector3 max)

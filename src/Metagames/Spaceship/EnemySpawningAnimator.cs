@@ -90,17 +90,17 @@ namespace Galtenor.Metagames.Spaceship
 				TimingDistributor.State state;
 				float segment = timings.ProgressFor(i, Timer, out state);
 				
-				var positions = this.positions[i];
+				var path = this.positions[i];
 				
 				switch (state)
 				{
 				case TimingDistributor.State.Running:
 					float alpha = curve.Evaluate(segment);
-					enemy.localPosition = Vector3.Lerp(positions.Key, positions.Value, alpha);
+					enemy.localPosition = Vector3.Lerp(path.Key, path.Value, alpha);
 					enemy.localScale = Vector3.Lerp(initialScale, Vector3.one, alpha);
 					break;
 				case TimingDistributor.State.Finished:
-					enemy.localPosition = positions.Value;
+					enemy.localPosition = path.Value;
 					enemy.localScale = Vector3.one;
 					// Nulling the entry marks the enemy done so later frames skip it; positions
 					// stay aligned by index.

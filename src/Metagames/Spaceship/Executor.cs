@@ -306,7 +306,7 @@ namespace Galtenor.Metagames.Spaceship
             }
             else if (evt is TrialFinishedEvent)
             {
-                var evt1 = evt as TrialFinishedEvent;
+                var finishedEvent = evt as TrialFinishedEvent;
 
                 var elapsed = DateTime.Now - lastDatetime;
 

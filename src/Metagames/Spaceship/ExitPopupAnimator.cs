@@ -53,8 +53,7 @@ namespace Galtenor.Metagames.Spaceship
 			base.Animate(progress, scaleProgress);
 			
 			
-			var yPos = 1 - progress;
-			weaponBtnsGroup.alpha	= yPos;
+			weaponBtnsGroup.alpha	= 1 - progress;
 			// Buttons scale down as the popup scales, e.g. scaleProgress 0.5 gives half the
 			// initial scale, and 1 gives zero.
 			weaponBtns.localScale	= (1 - scaleProgress) * btnsInitialScale;

@@ -29,9 +29,9 @@ namespace Galtenor.Metagames.Spaceship {
     }
 
     private State state;
-    private Vector3 p1;
-    private Vector3 p2;
-    private Vector3 p3;
+    private Vector3 startPoint;
+    private Vector3 controlPoint;
+    private Vector3 targetPoint;
     private FastList<LineRenderer> lineRenderers = new FastList<LineRenderer>();
     private float timer;
     private FastList<EnemyDesc> tempEnemiesList = new FastList<EnemyDesc>();
@@ -39,9 +39,9 @@ namespace Galtenor.Metagames.Spaceship {
     protected override void ActivateBonus(Vector3 nearEnemiesPosition) {
       base.ActivateBonus(nearEnemiesPosition);
 
-      p1 = transform.position;
-      p3 = nearEnemiesPosition;
-      p2 = MathExtensions.RandomPointBetween(p1, p3, 0.5f, 0.5f);
+      startPoint = transform.position;
+      targetPoint = nearEnemiesPosition;
+      controlPoint = MathExtensions.RandomPointBetween(startPoint, targetPoint, 0.5f, 0.5f);
 
       particlesActivate.Play();
 
@@ -61,7 +61,7 @@ namespace Galtenor.Metagames.Spaceship {
         case State.FlyingToPosition:
           float t = Mathf.Clamp01(timer / moveToPositionDuration);
           float tt = SpawnCurve.Evaluate(t);
-          this.transform.position = MathExtensions.BiSpline(p1, p2, p3, tt);
+          this.transform.position = MathExtensions.BiSpline(startPoint, controlPoint, targetPoint, tt);
           if (timer >= moveToPositionDuration) {
             timer = 0;
             state = State.BlowingUp;
@@ -101,9 +101,8 @@ namespace Galtenor.Metagames.Spaceship {
       tempEnemiesList.AddRange(Spaceship.enemySpawner.Enemies);
       foreach (var enemyDesc in tempEnemiesList) {
         EnemyShip ship = enemyDesc.Ship;
-        int a = ship.armor;
         // Example: 0.3 share of armor 120 gives 36 damage.
-        int damage = Mathf.RoundToInt(damagePercents * a);
+        int damage = Mathf.RoundToInt(damagePercents * ship.armor);
         DamageEvent de = new DamageEvent(new EnemyId[] { enemyDesc.Id }, damage, damage, 1.0f, CogTaskKind.Unknown, SpaceBonusKind.Bomb);
         Spaceship.DealDamageToEnemies(de);
       }
@@ -131,7 +130,7 @@ namespace Galtenor.Metagames.Spaceship {
         }
 
         var enemy = enemies[index];
-        r.SetPosition(0, this.p3);
+        r.SetPosition(0, this.targetPoint);
         r.SetPosition(1, enemy.Transform.position);
         index++;
       }

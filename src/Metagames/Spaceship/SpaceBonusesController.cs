@@ -35,15 +35,15 @@ namespace Galtenor.Metagames.Spaceship {
     /// 0.5 chance of no pickup.
     /// </summary>
     public void WaveChanged(SpaceWave waveDesc) {
-      float p = 0;
+      float cumulative = 0;
       for (int index = 0; index < bonusesProbabilities.Length; index++) {
         var prefab = bonusesPool.GetPrefab<SpaceBonus>(index);
-        var b = prefab.Kind;
+        var kind = prefab.Kind;
         // Array.Find returns the default value when the wave lists no entry for this kind.
-        var bp = Array.Find(waveDesc.bonusesParams, (pbp) => { return pbp.bonusKind == b; });
-        float f = bp != null ? bp.spawnProbability * 0.01f : 0f;
-        bonusesProbabilities[index] = p + f;
-        p += f;
+        var bonusParams = Array.Find(waveDesc.bonusesParams, (entry) => { return entry.bonusKind == kind; });
+        float chance = bonusParams != null ? bonusParams.spawnProbability * 0.01f : 0f;
+        bonusesProbabilities[index] = cumulative + chance;
+        cumulative += chance;
       }
     }
 

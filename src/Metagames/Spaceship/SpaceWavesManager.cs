@@ -143,13 +143,10 @@ public class SpaceWavesManager : MonoBehaviour, IEqualityComparer<EnemyType> {
 	EnemyType[] ParseShips(string val)
 	{
 		var shipsList = new List<EnemyType>();
-		char enemyShipPrefabChar;
 		foreach (char c in val) {
-			enemyShipPrefabChar = c;
-			var sPrefabIndex = (int)enemyShipPrefabChar - (int)'1';
-			var enemy = enemyShipsPool.prefabs[sPrefabIndex].GetComponent<EnemyShip>();
-			EnemyType e = enemy.type;
-			shipsList.Add(e);
+			var prefabIndex = (int)c - (int)'1';
+			var enemy = enemyShipsPool.prefabs[prefabIndex].GetComponent<EnemyShip>();
+			shipsList.Add(enemy.type);
 		}
 		return shipsList.ToArray();
 	}

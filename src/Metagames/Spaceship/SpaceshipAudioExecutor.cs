@@ -9,8 +9,7 @@ namespace Galtenor.Metagames.Spaceship
         {
             // FindObjectOfType searches all loaded objects and returns null when no controller is
             // active.
-            var controller = UnityEngine.Object.FindObjectOfType<SpaceshipAudioController>();
-            return controller;
+            return UnityEngine.Object.FindObjectOfType<SpaceshipAudioController>();
         }
     }
 }

@@ -687,17 +687,17 @@ namespace Galtenor.Metagames.Spaceship
 				return;
 			}
 
-			bool has = false;
+			bool hasShieldedEnemy = false;
 			foreach (var enemy in enemySpawner.Enemies)
 			{
 				if (enemy.Ship.shields > 0)
 				{
-					has = true;
+					hasShieldedEnemy = true;
 					break;
 				}
 			}
 
-			if (has)
+			if (hasShieldedEnemy)
 			{
 				if(weaponSelector.hintController.ForceHint(CogTaskKind.FireStorm))
 				{
@@ -1129,17 +1129,17 @@ namespace Galtenor.Metagames.Spaceship
 
 			int money = 0;
 			bool diedSomeEnemy = false;
-			bool diedSomeEnemyPrev;
+			bool shipDied;
 
 			if (evt.ShipsIds != null)
 			{
 				foreach (var shipId in evt.ShipsIds)
 				{
-					int moneyPartial = DamageToEnemyShip(shipId, evt, out diedSomeEnemyPrev);
-					diedSomeEnemy = diedSomeEnemy || diedSomeEnemyPrev;
+					int moneyPartial = DamageToEnemyShip(shipId, evt, out shipDied);
+					diedSomeEnemy = diedSomeEnemy || shipDied;
 					money += moneyPartial;
 
-					if (evt.BonusKind == SpaceBonusKind.Bomb && diedSomeEnemyPrev)
+					if (evt.BonusKind == SpaceBonusKind.Bomb && shipDied)
 					{
                         QuestReporter.ReportEvent(QuestEvent.KillShipWithBonusBomb, 1, 1);
 					}
@@ -1149,11 +1149,11 @@ namespace Galtenor.Metagames.Spaceship
 			{
 				if (selectedShipId.IsDefined)
 				{
-					int moneyPartial = DamageToEnemyShip(selectedShipId, evt, out diedSomeEnemyPrev);
-					diedSomeEnemy = diedSomeEnemy || diedSomeEnemyPrev;
+					int moneyPartial = DamageToEnemyShip(selectedShipId, evt, out shipDied);
+					diedSomeEnemy = diedSomeEnemy || shipDied;
 					money += moneyPartial;
 
-					if (evt.BonusKind == SpaceBonusKind.Bomb && diedSomeEnemyPrev)
+					if (evt.BonusKind == SpaceBonusKind.Bomb && shipDied)
 					{
                         QuestReporter.ReportEvent(QuestEvent.KillShipWithBonusBomb, 1, 1);
 					}

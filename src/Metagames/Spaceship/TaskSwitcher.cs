@@ -51,9 +51,9 @@ public class TaskSwitcher : MonoBehaviour, IFireTarget
 
 	private void OnTaskAudio(AudioEvent e)
 	{
-		SpaceshipAudio spaceship = e as SpaceshipAudio;
-		if(spaceship.Track is SoundTrack){
-			AudioController.PlaySound(spaceship);
+		SpaceshipAudio audio = e as SpaceshipAudio;
+		if(audio.Track is SoundTrack){
+			AudioController.PlaySound(audio);
 		}
 	}
 
@@ -65,7 +65,7 @@ public class TaskSwitcher : MonoBehaviour, IFireTarget
 
 	void StartTask()
 	{
-		bool collider = true;
+		bool collidersEnabled = true;
 		var MomentaryTasks = new HashSet<Type>
 		{
 			typeof(DroneTask),
@@ -73,10 +73,10 @@ public class TaskSwitcher : MonoBehaviour, IFireTarget
 			};
 		var taskType = Tasks[CurrentTask].GetType();
 		// Momentary tasks turn enemy colliders off; all other tasks need them on.
-		collider = !MomentaryTasks.Contains(taskType);
+		collidersEnabled = !MomentaryTasks.Contains(taskType);
 		foreach (var enemy in Enemies.Enemies)
 		{
-			enemy.Collider.enabled = collider;
+			enemy.Collider.enabled = collidersEnabled;
 		}
 		currentWeapon = Weapons[CurrentTask];
 		// The task begins only after the weapon's show callback, so BeginTask receives a visible

@@ -224,7 +224,7 @@ namespace Galtenor.Metagames.Spaceship
 			}
 			
 			//bounds
-			Bounds coolBounds			= new Bounds(transform.position, Vector3.one);
+			Bounds bounds			= new Bounds(transform.position, Vector3.one);
 			if (newRenderers != null)
 			{
 				bool	first			= true;
@@ -232,23 +232,23 @@ namespace Galtenor.Metagames.Spaceship
 				{
 					if (first)
 					{
-						coolBounds		= renderer.bounds;
+						bounds		= renderer.bounds;
 						first			= false;
 					}
 					else
 					{
-						coolBounds.Encapsulate(renderer.bounds);
+						bounds.Encapsulate(renderer.bounds);
 					}
 				}
 			}
 			
 			//convert center to local space
-			Vector3	coolCenter			= coolBounds.center - transform.position;
-			Vector3	coolSize			= coolBounds.size;
-			if (coolCenter != center || coolSize != size)
+			Vector3	localCenter			= bounds.center - transform.position;
+			Vector3	boundsSize			= bounds.size;
+			if (localCenter != center || boundsSize != size)
 			{
-				center					= coolCenter;
-				size					= coolSize;
+				center					= localCenter;
+				size					= boundsSize;
 			}
 			
 			if (renderersChanged)

@@ -49,8 +49,7 @@ namespace Galtenor.Metagames.Spaceship {
 		/// </summary>
 		public bool ForceHint(CogTaskKind weaponKind) {
 			WeaponBtn btn = weaponSelector.FindWeaponBtn(weaponKind);
-			State localState = state;
-			switch ( localState ) {
+			switch ( state ) {
 				case State.Hidden: {
 						btnNext = null;
 						btnCurrent = btn;

@@ -168,7 +168,7 @@ namespace Galtenor.Metagames.Spaceship {
 
         private void AllBlink(BaseWeapon weapon, bool hit)
         {
-            foreach (EnemyDesc ed in (IEnumerable<EnemyDesc>)enemiesList)
+            foreach (EnemyDesc ed in enemiesList)
             {
                 Blink(ed, weapon, hit);
             }

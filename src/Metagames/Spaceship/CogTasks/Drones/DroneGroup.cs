@@ -474,11 +474,11 @@ public class DroneGroup : MonoBehaviour
 			Vector2 xyEnemy = hex.Position();
 			Vector3 enemyPosition = new Vector3(xyEnemy.x, xyEnemy.y, finalPos.z);
 
-			foreach (Vector2 pos2 in corners)
+			foreach (Vector2 corner in corners)
 			{
 				// Each corner offset from the enemy hex centre is scaled and turned with the
 				// enemy's rotation, giving six slots per enemy.
-				Vector3 scaledPosition = new Vector3(pos2.x, pos2.y, finalPos.z) - enemyPosition;
+				Vector3 scaledPosition = new Vector3(corner.x, corner.y, finalPos.z) - enemyPosition;
 
 				scaledPosition *= scale;
 				scaledPosition = enemy.Transform.rotation * scaledPosition;

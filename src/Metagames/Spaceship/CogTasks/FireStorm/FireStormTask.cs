@@ -662,8 +662,8 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
             var trArray = connectionPrefabs.AllSpawned.ToArray();
             foreach (var tr in trArray)
             {
-                var fmc = tr.GetComponent<FireStormConnection>();
-                fmc.Hide(fmc.SelfRecycle, false);
+                var connection = tr.GetComponent<FireStormConnection>();
+                connection.Hide(connection.SelfRecycle, false);
             }
 
             if (Stimuli != null)
@@ -752,8 +752,8 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
                 }
             }
 
-            var p = new Galtenor.Tools.Permutations<Stimulus>();
-            p.Complete += (int matches, int permutes) =>
+            var permutations = new Galtenor.Tools.Permutations<Stimulus>();
+            permutations.Complete += (int matches, int permutes) =>
             {
                 if (matches > 0)
                 {
@@ -764,7 +764,7 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
                     PreGenerate();
                 }
             };
-            p.Permute(stimuli);
+            permutations.Permute(stimuli);
         }
 
 
@@ -786,9 +786,9 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.FireStorm
                 {
                     distance += y == 0 ? FirstRingsStep : RingsStep;
                     int type = stimuli[y][x].Color;
-                    var traj = dronesPrefabs.Spawn<FireStormStimulus>(0);
-                    traj.Init(AngleStep * x, distance, type, StimuliMaterials[type]);
-                    Stimuli[y][x] = traj;
+                    var stimulus = dronesPrefabs.Spawn<FireStormStimulus>(0);
+                    stimulus.Init(AngleStep * x, distance, type, StimuliMaterials[type]);
+                    Stimuli[y][x] = stimulus;
                 }
             }
 

@@ -570,15 +570,13 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             // entry for 4 and counts above 9 use the entry for 9. For example, 7 stimuli gives
             // entry 3, which is 2 identical pairs.
             int limitedNumStimuli = UnityEngine.Mathf.Clamp(StimuliCount, c_BaseNumStimuli, c_BaseNumStimuli + c_PairsPerNumStimulis.Length - 1);
-            int result = c_PairsPerNumStimulis[limitedNumStimuli - c_BaseNumStimuli];
-            return result;
+            return c_PairsPerNumStimulis[limitedNumStimuli - c_BaseNumStimuli];
         }
         private PewPewStimulus PickNotInitedStimulus()
         {
-            PewPewStimulus sti = RandomPicker<PewPewStimulus>.PickRandomElement(Stimuli,
+            return RandomPicker<PewPewStimulus>.PickRandomElement(Stimuli,
                 (sti2) => { return !sti2.IsInited; }
             );
-            return sti;
         }
         private void Spawn()
         {
@@ -619,18 +617,18 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             // negative.
             for (int i = 0; i < numPairs; ++i)
             {
-                CreateStimulusPair(out PewPewStimulus sti1, out PewPewStimulus sti2);
+                CreateStimulusPair(out PewPewStimulus first, out PewPewStimulus second);
                 numLeft -= 2;
 
 
                 if (allSameIndex < 0)
                 {
-                    allSameIndex = sti1.Index;
-                    allSameColor = sti1.Color;
+                    allSameIndex = first.Index;
+                    allSameColor = first.Color;
                 }
                 else if (allSameDetection)
                 {
-                    if (allSameIndex != sti1.Index || allSameColor != sti1.Color)
+                    if (allSameIndex != first.Index || allSameColor != first.Color)
                     {
                         allSameDetection = false;
                     }
@@ -642,23 +640,23 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             // never shows only one kind of creature.
             while (numLeft > 0)
             {
-                PewPewStimulus sti3 = PickNotInitedStimulus();
+                PewPewStimulus stimulus = PickNotInitedStimulus();
                 // This branch is reached only when one slot is left and every stimulus built so
                 // far is identical. A board with zero pairs never enters it, because allSameIndex
                 // is still -1 there.
                 if(numLeft == 1 && allSameDetection)
                 {
-                    CreateStimulusExcept(sti3, allSameIndex, allSameColor);
+                    CreateStimulusExcept(stimulus, allSameIndex, allSameColor);
                     UnityEngine.Debug.LogWarning("CreateStimulusExcept()");
                 }
                 else
                 {
-                    CreateStimulusRandom(sti3);
+                    CreateStimulusRandom(stimulus);
                 }
                 --numLeft;
                 if (allSameDetection)
                 {
-                    if (allSameIndex != sti3.Index || allSameColor != sti3.Color)
+                    if (allSameIndex != stimulus.Index || allSameColor != stimulus.Color)
                     {
                         allSameDetection = false;
                     }
@@ -666,9 +664,9 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             }
             for (int i = 0; i < Stimuli.Count; i++)
             {
-                PewPewStimulus sti4 = Stimuli[i];
-                SetStimuliPosition(sti4, i);
-                sti4.SetPopped(false);
+                PewPewStimulus stimulus = Stimuli[i];
+                SetStimuliPosition(stimulus, i);
+                stimulus.SetPopped(false);
             }
             TutorialStepStart();
         }
@@ -682,12 +680,12 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             float angle = (Mathf.Deg2Rad) * (firstAngle + step * i);
             float x = Mathf.Cos(angle) * circleRadius;
             float z = -Mathf.Sin(angle) * circleRadius;
-            Transform posInContainer = sti.transform;
+            Transform stimulusTransform = sti.transform;
             // Shifting back by circleRadius puts the centre stimulus (angle -90) at the container
             // origin. Each stimulus faces outward from the circle centre.
-            posInContainer.localPosition = new Vector3(x, 0, z - circleRadius);
+            stimulusTransform.localPosition = new Vector3(x, 0, z - circleRadius);
             Vector3 forward = new Vector3(x, 0, z);
-            posInContainer.forward = forward;
+            stimulusTransform.forward = forward;
         }
         private void TranslateStimuli(Vector3 translation)
         {
@@ -733,11 +731,11 @@ namespace Galtenor.Metagames.Spaceship.CogTasks.PewPew
             int index;
             int color = UnityEngine.Random.Range(0, ColorsCount);
             s1 = PickNotInitedStimulus();
-            var monstre = monstersPool.SpawnRandomOne(out index);
-            s1.Init(index, color, StimuliMaterials[color], monstre, debug);
+            var firstMonster = monstersPool.SpawnRandomOne(out index);
+            s1.Init(index, color, StimuliMaterials[color], firstMonster, debug);
             s2 = PickNotInitedStimulus();
-            var monste2 = monstersPool.Spawn(index);
-            s2.Init(index, color, StimuliMaterials[color], monste2, debug);
+            var secondMonster = monstersPool.Spawn(index);
+            s2.Init(index, color, StimuliMaterials[color], secondMonster, debug);
         }
         private bool IsStimulPaired(PewPewStimulus sti)
         {
