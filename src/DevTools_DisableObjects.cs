@@ -7,7 +7,7 @@ public class DevTools_DisableObjects : MonoBehaviour
 
 	public bool disableByTap_AllParticles;
 
-	int i = 0;
+	int groupIndex = 0;
 
 	float timer = 0f;
 	// Use this for initialization
@@ -43,26 +43,26 @@ public class DevTools_DisableObjects : MonoBehaviour
 			// or the index fails.
 			AudioSource audio = GetComponent<AudioSource>();
 			audio.Play();
-			Debug.Log("Object " + i + " of " + objectsToDisable.Length);
-			if (!objectsToDisable[i].activeSelf)
+			Debug.Log("Object " + groupIndex + " of " + objectsToDisable.Length);
+			if (!objectsToDisable[groupIndex].activeSelf)
 			{
-				objectsToDisable[i].SetActive(true);
-				Debug.Log("Objects group " + objectsToDisable[i].name + " is set to " + objectsToDisable[i].activeSelf);
+				objectsToDisable[groupIndex].SetActive(true);
+				Debug.Log("Objects group " + objectsToDisable[groupIndex].name + " is set to " + objectsToDisable[groupIndex].activeSelf);
 			}
-			else if (objectsToDisable[i].activeSelf)
+			else if (objectsToDisable[groupIndex].activeSelf)
 			{
-				objectsToDisable[i].SetActive(false);
-				Debug.Log("Objects group " + objectsToDisable[i].name + " is set to " + objectsToDisable[i].activeSelf);
+				objectsToDisable[groupIndex].SetActive(false);
+				Debug.Log("Objects group " + objectsToDisable[groupIndex].name + " is set to " + objectsToDisable[groupIndex].activeSelf);
 			}
 
 			// Subtracting minus one adds one. The index wraps so the groups cycle in order.
-			i = i -(-1);
-			if (i == objectsToDisable.Length)
+			groupIndex = groupIndex -(-1);
+			if (groupIndex == objectsToDisable.Length)
 			{
-				i = 0;
+				groupIndex = 0;
 			}
 
-			Debug.Log(i);
+			Debug.Log(groupIndex);
 		}
 	}
 

@@ -191,13 +191,13 @@ public class PadController : MonoBehaviour
 		//special case d-pad (digital pad)
 		//LEFT NEGATIVE
 		//RIGHT POSITIVE
-		float padLeg = Input.GetAxis((index + "_6th axis"));
-		mPadData[id].left = padLeg < 0 ? true : false;
-		mPadData[id].right = padLeg > 0 ? true : false;
+		float padHorizontal = Input.GetAxis((index + "_6th axis"));
+		mPadData[id].left = padHorizontal < 0 ? true : false;
+		mPadData[id].right = padHorizontal > 0 ? true : false;
 		
-		float padTra = Input.GetAxis((index + "_7th axis"));
-		mPadData[id].up = padTra > 0 ? true : false;
-		mPadData[id].down = padTra < 0 ? true : false;
+		float padVertical = Input.GetAxis((index + "_7th axis"));
+		mPadData[id].up = padVertical > 0 ? true : false;
+		mPadData[id].down = padVertical < 0 ? true : false;
 
 		//this seems to be better for the triggers
 		mPadData[id].leftTrigger = Input.GetAxis((index + "_9th axis"));
@@ -234,15 +234,15 @@ public class PadController : MonoBehaviour
 		//special case d-pad (digital pad)
 		//LEFT NEGATIVE
 		//RIGHT POSITIVE
-		float padLeg = Input.GetAxis((index + "_5th axis"));
-		mPadData[id].left = padLeg < 0 ? true : false;
-		mPadData[id].right = padLeg > 0 ? true : false;
+		float padHorizontal = Input.GetAxis((index + "_5th axis"));
+		mPadData[id].left = padHorizontal < 0 ? true : false;
+		mPadData[id].right = padHorizontal > 0 ? true : false;
 
 		//DUNNO WHY
-		float padTra = Input.GetAxis((index + "_6th axis"));
+		float padVertical = Input.GetAxis((index + "_6th axis"));
 		// On this layout the vertical d-pad axis has the opposite sign to the XBOX360 reader.
-		mPadData[id].up = padTra < 0 ? true : false;
-		mPadData[id].down = padTra > 0 ? true : false;
+		mPadData[id].up = padVertical < 0 ? true : false;
+		mPadData[id].down = padVertical > 0 ? true : false;
 
 		//this seems to be better for the triggers
 		mPadData[id].leftTrigger = Input.GetAxis((index + "_13th axis"));

@@ -105,7 +105,7 @@ public class UiGraphicCutter : MonoBehaviour, IMaterialModifier
                 }
         }
 
-        cutPosition = (Vector2)m * 0.5f;
+        cutPosition = m * 0.5f;
         cutVector = m;
 
         Vector2 rectSize = graphic.rectTransform.GetSize();

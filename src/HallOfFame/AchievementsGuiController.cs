@@ -48,9 +48,9 @@ namespace Galtenor.HallOfFame
                 return;
             }
 
-            foreach(var aCt in groupControllers)
+            foreach(var groupController in groupControllers)
             {
-                aCt.Init(env, this);
+                groupController.Init(env, this);
             }
         }
 
@@ -75,11 +75,11 @@ namespace Galtenor.HallOfFame
         /// </summary>
         public void WillShowPopup(AchievementsGroupController groupController)
         {
-            foreach(var aCt in groupControllers)
+            foreach(var otherGroup in groupControllers)
             {
-                if (!object.ReferenceEquals(aCt, groupController))
+                if (!object.ReferenceEquals(otherGroup, groupController))
                 {
-                    aCt.HidePopup();
+                    otherGroup.HidePopup();
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace Galtenor.HallOfFame
         /// </summary>
         protected override BaseAudioController FindController()
         {
-            return GameObject.FindObjectOfType<HallOfFameAudioController>() as BaseAudioController;
+            return GameObject.FindObjectOfType<HallOfFameAudioController>();
         }
     }
 }

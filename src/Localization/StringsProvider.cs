@@ -216,12 +216,11 @@ namespace Galtenor.Localization
 				// Resets to the parent's length so the key of the previous sibling does not carry
 				// over.
 				sb.Length = sbLength;
-				var key2 = prop.Key;
 				if (sb.Length > 0)
 				{
 					sb.Append('.');
 				}
-				sb.Append(key2);
+				sb.Append(prop.Key);
 				TraverseObject(joChild, prop.Key, sbLength, sb.Length, depth + 1, childNode);
 			}
 			// The current language was found but no tags matched, so parsing fails.

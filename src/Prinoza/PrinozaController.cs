@@ -413,9 +413,8 @@ public class PrinozaController : MonoBehaviour, IAudioProvider, IEventDispatcher
     /// </summary>
     private void TrackHeadRotation()
     {
-        float tmp = startRotationAngle;
         var rotationY = Camera.main.transform.rotation.eulerAngles.y;
-        var rotationAngle = Mathf.DeltaAngle(tmp, rotationY);
+        var rotationAngle = Mathf.DeltaAngle(startRotationAngle, rotationY);
         // Maps the signed offset from the start angle into 0..360.
         if (rotationAngle < 0)
             rotationAngle = 360 + rotationAngle;

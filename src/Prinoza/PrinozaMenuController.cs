@@ -127,12 +127,12 @@ namespace Galtenor.Prinoza {
 		/// whole screen. Turning them off applies at once and unlocks the About button.
 		/// </summary>
 		void HandleTutorSwitchClick(SimpleButton btn) {
-			bool isKeep = prinozaController.TutorialManager.GetIsTutorialsEnabled();
+			bool enableTutorials = prinozaController.TutorialManager.GetIsTutorialsEnabled();
 			// After the flip, true means tutorials are being re-enabled.
-			isKeep = !isKeep;
-			AssignTutorBtnText(isKeep);
+			enableTutorials = !enableTutorials;
+			AssignTutorBtnText(enableTutorials);
 
-			if (isKeep) {
+			if (enableTutorials) {
 				analyticsResetTutors.Report();
 				prinozaController.TutorialManager.ResetTutorials();
 				Hide();

@@ -15,7 +15,7 @@ namespace Galtenor.Prinoza
         /// </summary>
         protected override BaseTutorialController FindController()
         {
-            return GameObject.FindObjectOfType<PrinozaTutorialController>() as BaseTutorialController;
+            return GameObject.FindObjectOfType<PrinozaTutorialController>();
         }
 
         protected override Dictionary<string, TutorialStep> TutorialSteps

@@ -25,8 +25,7 @@ namespace Tests
             // Each run uses a new distributor with the same argument 16.
             var distr = new RandomDistributor(16);
             List<int> results = new List<int>();
-            var output = (ICollection<int>)results;
-            distr.Distribute(numLocations, numStimuli, output);
+            distr.Distribute(numLocations, numStimuli, results);
             StringBuilder sb = new StringBuilder();
             foreach(var r in results)
                 sb.AppendFormat("{0} ", r);

@@ -88,7 +88,7 @@ namespace Galtenor.TitleScreen
             {
                 // Subtracting a negative step makes the timer rise; at 0.87 per second it reaches
                 // 1 in about 1.15 s.
-                timerHeadphonesColorChange -= (float)(-Time.deltaTime * 0.87f);
+                timerHeadphonesColorChange -= -Time.deltaTime * 0.87f;
                 headphonesImage.color = Color.Lerp(headphonesImageColor00, headphonesImageColor01, timerHeadphonesColorChange);
                 if (timerHeadphonesColorChange > 1.0f || timerHeadphonesColorChange == 1.0f)
                 {
@@ -108,7 +108,7 @@ namespace Galtenor.TitleScreen
             }
             if (phase01Animation == true)
             {
-                timerMaterialCut1 -= (float)(-Time.deltaTime * 0.87f);
+                timerMaterialCut1 -= -Time.deltaTime * 0.87f;
                 materialCut1 = Mathf.Lerp(0.0f, 1.0f, timerMaterialCut1);
                 materialLine.SetFloat(idCut2, materialCut1);
                 if (audioPlay == false)
@@ -128,7 +128,7 @@ namespace Galtenor.TitleScreen
             }
             if (phase02Animation == true)
             {
-                timerMaterialCut2 -= -(float)(Time.deltaTime * 0.5f);
+                timerMaterialCut2 -= -(Time.deltaTime * 0.5f);
                 materialCut2 = Mathf.Lerp(0.0f, 0.985f, timerMaterialCut2);
                 materialLine.SetFloat(idCut1, materialCut2);
             }
@@ -138,7 +138,7 @@ namespace Galtenor.TitleScreen
             }
             if (phase03Animation == true)
             {
-                textColorTimer -= -(float)(Time.deltaTime * 0.3f);
+                textColorTimer -= -(Time.deltaTime * 0.3f);
                 textColor = Color.Lerp(textColor00, textColor01, textColorTimer);
                 materialLogo.SetFloat(idAnimation, textColorTimer);
                 text.color = textColor;
@@ -150,7 +150,7 @@ namespace Galtenor.TitleScreen
             }
             if (phase04Animation == true)
             {
-                text_textColorTimer -= -(float)(Time.deltaTime * 1.7f);
+                text_textColorTimer -= -(Time.deltaTime * 1.7f);
                 text_textColor = Color.Lerp(text_textColor00, text_textColor01, text_textColorTimer);
                 text_text.color = text_textColor;
             }

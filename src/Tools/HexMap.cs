@@ -111,7 +111,6 @@ namespace Galtenor.Tools {
 		/// <returns></returns>
 		public static HashSet<HexCoord> Rect(RectShape shape, int width, int height) {
 			HashSet<HexCoord> coords = new HashSet<HexCoord>();
-			int _q, _r;
 			int q_offset;
 			for (int r = 0; r < height; r++) {
 				// Moves each row start back one step every two rows so the rows line up as a
@@ -120,12 +119,10 @@ namespace Galtenor.Tools {
 				for (int q = -q_offset; q < width - q_offset; ++q) {
 					switch (shape) {
 						case RectShape.Even:
-							_r = -q - r;
-							coords.Add(new HexCoord(_r, r));
+							coords.Add(new HexCoord(-q - r, r));
 							break;
 						case RectShape.Odd:
-							_q = q;
-							coords.Add(new HexCoord(_q, r));
+							coords.Add(new HexCoord(q, r));
 							break;
 					}
 				}

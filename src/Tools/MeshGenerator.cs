@@ -71,12 +71,12 @@ namespace Galtenor.Tools
 			ringMesh.normals = normals.StrictLengthArray;
 			ringMesh.uv = uv.StrictLengthArray;
 
-			int indicesCount = (vertSide - 1) * meshPiece * 2;
-			ExposedList<int> indices = new ExposedList<int>(indicesCount*3);
+			int trianglesCount = (vertSide - 1) * meshPiece * 2;
+			ExposedList<int> indices = new ExposedList<int>(trianglesCount*3);
 			// One quad per adjacent column pair, e.g. numVertices 25 gives 26 columns, 25 quads
 			// and 150 indices for the flat ring.
-			int numTriangles = indicesCount / 2;
-			for(int i = 0; i < numTriangles; i++) {
+			int numQuads = trianglesCount / 2;
+			for(int i = 0; i < numQuads; i++) {
 				int offset = (i + i/(vertSide-1))*2;
 				int idx0 = offset;
 				int idx1 = offset+1;

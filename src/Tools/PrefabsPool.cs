@@ -235,9 +235,9 @@ namespace Galtenor.Tools
             // only within a round.
             while (numUnique > prefabs.Length)
             {
-                int min = prefabs.Length;
-                SpawnNumUnique_int<T>(min, outCollection);
-                numUnique -= min;
+                int roundSize = prefabs.Length;
+                SpawnNumUnique_int<T>(roundSize, outCollection);
+                numUnique -= roundSize;
             }
             SpawnNumUnique_int<T>(numUnique, outCollection);
         }
@@ -484,14 +484,13 @@ namespace Galtenor.Tools
 
             Transform instance = null;
             Stack<Transform> stack = recycled[index];
-            Stack<Transform> stackVar = stack;
-            if (stack == null || stackVar.Count <= 0)
+            if (stack == null || stack.Count <= 0)
             {
                 instance = InstantiatePrefab(index);
             }
             else
             {
-                instance = stackVar.Pop();
+                instance = stack.Pop();
             }
             spawned.Add(instance);
             

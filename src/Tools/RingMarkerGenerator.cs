@@ -163,9 +163,8 @@ namespace Galtenor.Tools
             // that mesh even though its radius may differ.
             if (!ringMeshes.TryGetValue(thickness, out Mesh mesh))
             {
-                Mesh g = MeshGenerator.CreateRing(radius, true, thickness, numVertices);
-                mesh = g;
-                ringMeshes.Add(thickness, g);
+                mesh = MeshGenerator.CreateRing(radius, true, thickness, numVertices);
+                ringMeshes.Add(thickness, mesh);
             }
 
             foreach (Transform ring in rings)

@@ -44,14 +44,14 @@ namespace Galtenor.UI {
             if (autoSizeCollider) {
                 if (uiButton == null)
                     uiButton = GetComponent<Button>();
-                var rectScale = uiButton.transform as RectTransform;
-                if (rectScale != null) {
+                var rectTransform = uiButton.transform as RectTransform;
+                if (rectTransform != null) {
                     var col = GetComponent<BoxCollider>();
                     // The collider depth is fixed at 1; only x and y follow the rect size.
-                    var trectSize = rectScale.GetSize();
+                    var rectSize = rectTransform.GetSize();
                     var colSize = col.size;
-                    if (Vector2.Distance(trectSize, colSize) >= 1.0f)
-                        col.size = new Vector3(trectSize.x, trectSize.y, 1.0f);
+                    if (Vector2.Distance(rectSize, colSize) >= 1.0f)
+                        col.size = new Vector3(rectSize.x, rectSize.y, 1.0f);
                 }
             }
         }

@@ -39,12 +39,12 @@ namespace Accounts.UI
             GaltenorEnvironment environment = new GaltenorEnvironment(user);
             // update user from account
             Account account = environment.Account;
-            User di_user = account.Database.User;
+            User dbUser = account.Database.User;
             // Writes the name back only when the edited field differs from the stored one.
-            if (!di_user.Name.Equals(nameField.text))
+            if (!dbUser.Name.Equals(nameField.text))
             {
-                di_user.Name = nameField.text;
-                account.Database.User = di_user;
+                dbUser.Name = nameField.text;
+                account.Database.User = dbUser;
             }
             // change current environment to this and load level
             environment.SetAsCurrent();

@@ -136,50 +136,50 @@ namespace Galtenor.Proto.MemCube
             int index = (int)side;
             bool isActive = index < ActiveEdges;
 
-            // Tiles are one unit apart and centred; for Size 5, cfg is 2, giving coordinates
+            // Tiles are one unit apart and centred; for Size 5, halfExtent is 2, giving coordinates
             // -2..2, and faces sit at ±2.5.
             float z = Size / 2f;
-            float cfg = (Size - 1) * 0.5f;
+            float halfExtent = (Size - 1) * 0.5f;
 
             for (int x = 0; x < Size; x++)
                 for (int y = 0; y < Size; y++)
                 {
                     var stimulus = Cube.SpawnRandomOne<MemCubeStimulus>();
-                    var required = stimulus.transform;
+                    var tileTransform = stimulus.transform;
 
                     stimulus.name += string.Format(" {0} ({1},{2})", side, x, y);
 
                     switch (side)
                     {
-                        case CubeSide.Front: { required.localPosition = new Vector3(x - cfg, cfg - y, -z); } break;
+                        case CubeSide.Front: { tileTransform.localPosition = new Vector3(x - halfExtent, halfExtent - y, -z); } break;
                         case CubeSide.Back:
                             {
-                                required.localRotation = Quaternion.Euler(0, 180, 0);
-                                required.localPosition = new Vector3(cfg - x, cfg - y, z);
+                                tileTransform.localRotation = Quaternion.Euler(0, 180, 0);
+                                tileTransform.localPosition = new Vector3(halfExtent - x, halfExtent - y, z);
                             }
                             break;
                         case CubeSide.Left:
                             {
-                                required.localRotation = Quaternion.Euler(0, 90, 0);
-                                required.localPosition = new Vector3(-z, cfg - y, cfg - x);
+                                tileTransform.localRotation = Quaternion.Euler(0, 90, 0);
+                                tileTransform.localPosition = new Vector3(-z, halfExtent - y, halfExtent - x);
                             }
                             break;
                         case CubeSide.Right:
                             {
-                                required.localRotation = Quaternion.Euler(0, -90, 0);
-                                required.localPosition = new Vector3(z, cfg - y, x - cfg);
+                                tileTransform.localRotation = Quaternion.Euler(0, -90, 0);
+                                tileTransform.localPosition = new Vector3(z, halfExtent - y, x - halfExtent);
                             }
                             break;
                         case CubeSide.Top:
                             {
-                                required.localRotation = Quaternion.Euler(90, 0, 0);
-                                required.localPosition = new Vector3(cfg - x, z, cfg - y);
+                                tileTransform.localRotation = Quaternion.Euler(90, 0, 0);
+                                tileTransform.localPosition = new Vector3(halfExtent - x, z, halfExtent - y);
                             }
                             break;
                         case CubeSide.Bottom:
                             {
-                                required.localRotation = Quaternion.Euler(-90, 0, 0);
-                                required.localPosition = new Vector3(cfg - x, -z, cfg - y);
+                                tileTransform.localRotation = Quaternion.Euler(-90, 0, 0);
+                                tileTransform.localPosition = new Vector3(halfExtent - x, -z, halfExtent - y);
                             }
                             break;
                     }
@@ -213,13 +213,13 @@ namespace Galtenor.Proto.MemCube
         /// </summary>
         void SetTargetsOnEdge(int index)
         {
-            int min = TargetsPerEdge;
+            int remainingTargets = TargetsPerEdge;
             Neighbours.Clear();
             Map = new TargetsMap(Size);
 
-            while (min > 0)
+            while (remainingTargets > 0)
             {
-                min--;
+                remainingTargets--;
 
                 MemCubeStimulus current;
                 // Repeats until a non-target tile is found; this relies on the candidate set
