@@ -44,7 +44,7 @@ namespace UnityEngine
         }
 
         // Every object but the DontDestroyOnLoad ones goes; the host builds the level's objects
-        // (Host.LevelLoading). Done at the end of the frame, or at once outside a frame.
+        // (Host.LevelLoading). Done at the end of the frame, or of the next frame when asked between frames.
         public static void LoadLevel(string name)
         {
             Host.LoadLevel(name);

@@ -191,9 +191,9 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                var cc = (Component)Activator.CreateInstance(c.GetType());
-                copy.Attach(cc);
-                map[c] = cc;
+                var componentCopy = (Component)Activator.CreateInstance(c.GetType());
+                copy.Attach(componentCopy);
+                map[c] = componentCopy;
             }
             foreach (Transform child in from.children)
             {

@@ -56,8 +56,8 @@ namespace XInputDotNetPure
     {
         public static GamePadState GetState(PlayerIndex playerIndex)
         {
-            ButtonState up = ButtonState.Released;
-            return new GamePadState(new GamePadButtons(up, up), new GamePadDPad(up, up, up, up));
+            ButtonState released = ButtonState.Released;
+            return new GamePadState(new GamePadButtons(released, released), new GamePadDPad(released, released, released, released));
         }
     }
 }
