@@ -106,7 +106,7 @@ namespace Game.Tests
         }
 
         // SQLite removes the write-ahead log when the file's last connection closes.
-        private static bool Open(User user)
+        private static bool IsOpen(User user)
         {
             return File.Exists(Database.FormatDbPathName(user.Id.ToString()) + "-wal");
         }
@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.Null(GaltenorEnvironment.Current);
             Assert.False(first.IsReady);
             Assert.Null(first.Account);
-            Assert.False(Open(user));
+            Assert.False(IsOpen(user));
 
             // The next start takes the stored user instead of making another.
             AwakeHub(false);
@@ -165,7 +165,7 @@ namespace Game.Tests
             Assert.Null(hub.Account);
 
             // The replaced user's file is let go and the row's Delete removes it.
-            Assert.False(Open(last));
+            Assert.False(IsOpen(last));
             Row(last, last.Name).Delete();
             Assert.Equal(new[] { "Ada" }, Database.GetAllUsers().Select(u => u.Name));
         }
@@ -242,7 +242,7 @@ namespace Game.Tests
             second.SetAsCurrent();
             Assert.Same(second, GaltenorEnvironment.Current);
             Assert.False(first.IsReady);
-            Assert.False(Open(one));
+            Assert.False(IsOpen(one));
 
             string log = Logged(() =>
             {
@@ -255,7 +255,7 @@ namespace Game.Tests
             Assert.Single(log.Split('\n'), l => l.StartsWith("GaltenorEnvironment: closed."));
             Assert.Null(GaltenorEnvironment.Current);
             Assert.False(second.IsReady);
-            Assert.False(Open(two));
+            Assert.False(IsOpen(two));
 
             new GaltenorEnvironment(two).SetAsCurrent();
             Assert.Equal(2, ShipsDestroyed().numComplete);

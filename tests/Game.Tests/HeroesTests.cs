@@ -86,8 +86,7 @@ namespace Game.Tests
 
         private static void RunFor(float seconds)
         {
-            int frames = Mathf.CeilToInt(seconds / Host.FrameStep);
-            Host.RunFrames(frames);
+            Host.RunFrames(Mathf.CeilToInt(seconds / Host.FrameStep));
         }
 
         private static void RunUntil(Func<bool> condition, float maxSeconds)

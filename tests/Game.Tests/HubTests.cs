@@ -531,7 +531,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region Slips and tools
+        #region Buttons, panels and tools
 
         [Fact]
         public void AMovingButtonThatDisablesItselfStillFiresItsClick()
