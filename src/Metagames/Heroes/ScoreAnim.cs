@@ -45,6 +45,7 @@ namespace Galtenor.Metagames.Heroes
         public Ease elasticEase = Ease.Linear;
         public Ease lineEase = Ease.Linear;
         public Sequence startSequence;
+        private Sequence statusSequence;
 
         private void Start()
         {
@@ -62,10 +63,10 @@ namespace Galtenor.Metagames.Heroes
         }
         public void ResetAnim()
         {
-            // The field is reassigned in StatusAnim and MoneyAnim, so every sequence they and
-            // StartAnim build is targeted at this component and killed by target here.
+            // The field is reassigned in StatusAnim and MoneyAnim; the status group's sequence is
+            // also kept in statusSequence, so both are killed here.
             startSequence.Kill();
-            DOTween.Kill(this);
+            statusSequence.Kill();
 
             var backCanvas = back.GetComponent<CanvasGroup>();
             var topCanvas = top.GetComponent<CanvasGroup>();
@@ -107,7 +108,7 @@ namespace Galtenor.Metagames.Heroes
         public void StartAnim()
         {
             //控制顺序
-            startSequence = DOTween.Sequence().SetTarget(this);
+            startSequence = DOTween.Sequence();
             // Both callbacks fire at time 0 of this sequence, so the status and money groups begin
             // together; each builds its own sequence.
             startSequence.AppendCallback(StatusAnim).InsertCallback(0,MoneyAnim);
@@ -121,7 +122,7 @@ namespace Galtenor.Metagames.Heroes
 
             // This overwrites startSequence, so the field ends up referring to whichever group's
             // sequence was built last.
-            startSequence = DOTween.Sequence().SetTarget(this);
+            startSequence = DOTween.Sequence();
             startSequence.Append(backMoney.DOScaleY(backMoneyDefault.d_scale.y, parentSpeed/4).SetEase(elasticEase))
             .Insert(0,backMoneyCanvas.DOFade(1,parentSpeed/7).SetEase(alphaEase))
             .Insert(0.4f,iconMoney.DOScale(iconMoneyDefault.d_scale,parentSpeed/4).SetEase(elasticEase))
@@ -138,7 +139,7 @@ namespace Galtenor.Metagames.Heroes
             var iconScoreCanvas = iconScore.GetComponent<CanvasGroup>();
             var textScoreCanvas = textScore.GetComponent<CanvasGroup>();
 
-            startSequence = DOTween.Sequence().SetTarget(this);
+            startSequence = statusSequence = DOTween.Sequence();
             // With parentSpeed 1 the back and shadow widen together over 0.25s; the score icon,
             // ornaments and score text follow at 0.5s to 0.8s, so the group ends near 1.05s.
             startSequence.Append(back.DOScaleX(backDefault.d_scale.x, parentSpeed/4).SetEase(elasticEase))
