@@ -44,7 +44,7 @@ namespace DG.Tweening
         }
 
         // Kills the live tweens (not those inside a sequence) whose target is targetOrId.
-        public static int Kill(object targetOrId, bool complete = false)
+        internal static int Kill(object targetOrId, bool complete = false)
         {
             int killed = 0;
             foreach (Tween tween in liveTweens.ToArray())
