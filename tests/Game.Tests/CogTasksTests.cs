@@ -335,6 +335,16 @@ namespace Game.Tests
             Assert.Equal(4.0, Play(false).DifficultyParams[KnownParams.Polygons.DiffLevel]);
             Assert.Equal(3.0, Play(false).DifficultyParams[KnownParams.Polygons.DiffLevel]);
         }
+
+        [Fact]
+        public void ACubeTrialWithSixSymbolsNeverShowsOneLayoutTwice()
+        {
+            for (int trial = 0; trial < 50; trial++)
+            {
+                int[][] layouts = PolygonsPresets.GetRandomSymbols(PolygonsTask.FigureType.Cube, 6, 3);
+                Assert.Equal(3, layouts.Select(layout => string.Join(",", layout)).Distinct().Count());
+            }
+        }
     }
 
     // The metagame a cog task is launched for, keeping what the task manager tells it.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -187,9 +188,9 @@ namespace Galtenor.Metagames.Heroes.CogTasks.Polygons
             for (int i = 0; i < numStimuli; ++i)
             {
                 int[] preset = suitablePresets[Random.Range(0, suitablePresets.Count)];
-                // Removing the chosen array means the next draw cannot return the same layout
-                // again.
-                suitablePresets.Remove(preset);
+                // Removing every array equal to the chosen one means the next draw cannot return
+                // the same layout again.
+                suitablePresets.RemoveAll(layout => layout.SequenceEqual(preset));
                 res[i] = SelectIndexes(indexes, preset);
             }
             return res;
