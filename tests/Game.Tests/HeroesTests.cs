@@ -356,6 +356,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondReplacementWhileTheFirstHeroStillHidesReturnsBothHeroesAndCompletesBoth()
+        {
+            Launch().tracks[0].trackButton.OnCursorClick();
+            var selector = scene.PlayerSpawner.heroSelectorUI;
+            RunUntil(() => selector.IsVisible, 10f);
+            var completed = new List<int>();
+            selector.ReplaceButton(0, -1, true, () => completed.Add(0));
+            selector.ReplaceButton(1, -1, true, () => completed.Add(1));
+            RunUntil(() => completed.Contains(1), 10f);
+
+            Assert.Equal(new[] { 0, 1 }, completed);
+            Assert.Equal(selector.Buttons.Length, selector.heroesPool.AllSpawned.Count());
+        }
+
+        [Fact]
         public void AGolemSoulTaskWithEveryExtraStoneFoundGivesAFullStrengthHero()
         {
             int found = 0;

@@ -190,6 +190,14 @@ namespace Galtenor.Metagames.Heroes
 
         public void ReplaceButton(int buttonIndex, int newHeroIndex, bool animated = false, Action onComplete = null)
         {
+            // A replacement still animating out is finished at once: its hero is recycled and its
+            // completion called before the new one is stored.
+            if (buttonHiding != null)
+            {
+                RecycleButton(buttonHiding);
+                buttonHiding = null;
+                CallCompletion();
+            }
             this.onComplete = onComplete;
             var btn = buttons[buttonIndex];
 
