@@ -321,6 +321,7 @@ namespace Game.Tests
     public class SpaceshipTests : IDisposable
     {
         private readonly SpaceshipScene scene = new SpaceshipScene();
+        private readonly float frameStep = Host.FrameStep;
         private GaltenorEnvironment env;
 
         public SpaceshipTests()
@@ -339,6 +340,7 @@ namespace Game.Tests
                 env.Close();
             }
             Host.Reset();
+            Host.FrameStep = frameStep;
         }
 
         private void OnLevelLoading(string level)
@@ -678,6 +680,11 @@ namespace Game.Tests
             RunFor(1f);
 
             Assert.Contains("Lose on the first wave", completed);
+
+            // The game over leaves the play timer running: half an hour in Stardust completes its quest.
+            Host.FrameStep = 1f;
+            RunFor(30 * 60f);
+            Assert.Contains("Play Stardust 30 minutes in a row", completed);
         }
 
         [Fact]

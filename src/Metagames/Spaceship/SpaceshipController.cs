@@ -161,6 +161,9 @@ namespace Galtenor.Metagames.Spaceship
 		float	timer;
 
 		WaitForSeconds			waitForGameOverReaction;
+		// The run's pending first wave, tutorial start or game-over reaction; Terminate stops it
+		// and leaves the quest timers started in Start running.
+		Coroutine				runCoroutine;
 
 		BaseWeapon				currentWeapon;
 		bool guiAnimHappened = false;
@@ -460,7 +463,7 @@ namespace Galtenor.Metagames.Spaceship
 		}
 
 		/// <summary>
-		/// Coroutines stop last. GameOver starts its reaction coroutine after calling this.
+		/// The run's coroutine stops last. GameOver starts its reaction coroutine after calling this.
 		/// </summary>
 		void Terminate()
 		{
@@ -478,7 +481,10 @@ namespace Galtenor.Metagames.Spaceship
 			weaponSelector.SetButtonSelected(CogTaskKind.Unknown, false);
 
 			SetMetagameEnabled(false);
-			StopAllCoroutines();
+			if (runCoroutine != null)
+			{
+				StopCoroutine(runCoroutine);
+			}
 		}
 
 		void GameOver()
@@ -488,7 +494,7 @@ namespace Galtenor.Metagames.Spaceship
 
 			Terminate();
 
-			StartCoroutine(GameOverReaction());
+			runCoroutine = StartCoroutine(GameOverReaction());
 
             if (currentWaveNum == 0)
             {
@@ -595,7 +601,7 @@ namespace Galtenor.Metagames.Spaceship
 			if (!guiAnimHappened)
 			{
 				guiAnimHappened = true;
-				StartCoroutine(SpawnWaveDelayed(waveNumber));
+				runCoroutine = StartCoroutine(SpawnWaveDelayed(waveNumber));
 			}
 			else
 			{
@@ -1527,7 +1533,7 @@ namespace Galtenor.Metagames.Spaceship
 				Pause();
 				InputController.Instance.DisableAllInput();
 				
-				StartCoroutine(TutorialDelayedStart());
+				runCoroutine = StartCoroutine(TutorialDelayedStart());
 			}
 			else
 			{
